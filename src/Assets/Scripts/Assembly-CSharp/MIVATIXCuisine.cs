@@ -1,0 +1,121 @@
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.Networking;
+using TMPro;
+
+public class MIVATIXCuisine : MIVATIXParent
+{
+    public List<ModificationCuisine> m_ModificationList = new List<ModificationCuisine>();
+
+    public override void Start()
+    {
+        m_TypeMIVATIX = TypeMIVATIX.Cuis;
+        m_MIVATIXType = "cuisine";
+
+        MIVATIXManager.instance.m_MIVATIXList[(int)m_TypeMIVATIX] = this;
+    }
+
+    public override void Update()
+    {
+
+    }
+
+    public override void OpenMIVATIX()
+    {
+        if (!isReadyToUse)
+            return;
+        if (!isActivate)
+        {
+            base.OpenMIVATIX();
+        }
+        else
+        {
+            CloseMIVATIX();
+        }
+    }
+    public override void CloseMIVATIX()
+    {
+        if (isActivate)
+        {
+            base.CloseMIVATIX();
+        }
+    }
+
+    public override void ResetMIVATIX()
+    {
+        base.ResetMIVATIX();
+    }
+    public override int GetCountModification()
+    {
+        if (m_ModificationList.Count > 0) { return m_ModificationList.Count; }
+        return base.GetCountModification();
+    }
+
+    public override IEnumerator GetModificationList()
+    {
+        base.GetModificationList();
+        yield return 0;
+    }
+
+    public override IEnumerator ApplyModification()
+    {
+        yield return 0;
+    }
+
+    public IEnumerator UpdateModification(ModificationCuisine toUpdate)
+    {
+        yield return 0;
+    }
+    public IEnumerator DeleteModificationRequest(ModificationCuisine toDelete)
+    {
+        yield return 0;
+    }
+
+    public void AddModification(FurnitureBehaviour furniture, int type)
+    {
+        
+    }
+
+
+    public void DeleteModification(FurnitureBehaviour furniture, int type)
+    {
+        
+    }
+
+    public ModificationTemplate GetExistingModificationByType(int type, FurnitureBehaviour furniture)
+    {
+        return null;
+    }
+
+    public FurnitureBehaviour GetFurnitureLinked(ModificationTemplate mod)
+    {
+        FurnitureBehaviour furniture = null;
+        return furniture;
+    }
+
+    public float GetModifPrice(FurnitureBehaviour actualFB, int type)
+    {
+        return 0;
+    }
+    public override void UpdateModificationPriceTotal()
+    {
+    }
+
+    public void PopulateModificationMenu(FurnitureBehaviour caller)
+    {
+    }
+
+    public void LockUnusedCategorie()
+    {
+    }
+}
+
+[System.Serializable]
+public class ModificationCuisine : ModificationMIVATIX
+{
+    public int modification_type;
+    public int base_object_id;
+    public int current_object_id;
+    public int furniture_id;
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+
+[System.Serializable]
+public class ListModificationMenuiserie
+{
+    public ModificationMenuiserie[] menuiserie_modifs;
+}

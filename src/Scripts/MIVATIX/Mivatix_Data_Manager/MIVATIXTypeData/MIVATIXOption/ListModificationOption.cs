@@ -1,0 +1,8 @@
+using UnityEngine;
+
+
+[System.Serializable]
+public class ListModificationOption
+{
+    public ModificationOption[] option_modifs;
+}

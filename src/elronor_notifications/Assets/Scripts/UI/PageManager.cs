@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public class PageManager : MonoBehaviour
+{
+    void Start()
+    {
+        
+    }
+
+    void Update()
+    {
+        
+    }
+}
