@@ -1,0 +1,356 @@
+// Stand-in for UnityEngine's physics: colliders (box, sphere, mesh by its triangles) hit by Physics.Raycast in world
+// space with layer masks; a Rigidbody keeps its values and moves by its velocity; there is no other simulation.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public class Collider : Component
+    {
+        public bool enabled { get; set; } = true;
+        public bool isTrigger { get; set; }
+
+        public Rigidbody attachedRigidbody
+        {
+            get { return GetComponentInParent<Rigidbody>(); }
+        }
+
+        public Bounds bounds
+        {
+            get { return Geometry.TransformBounds(LocalBounds(), transform.localToWorldMatrix); }
+        }
+
+        internal virtual Bounds LocalBounds()
+        {
+            return new Bounds(Vector3.zero, Vector3.zero);
+        }
+
+        // Intersection dans l'espace local du collider ; t est le paramètre du rayon local.
+        internal virtual bool LocalRaycast(Vector3 origin, Vector3 direction, out float t, out Vector3 normal)
+        {
+            t = 0f;
+            normal = Vector3.zero;
+            return false;
+        }
+
+        public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
+        {
+            hitInfo = default(RaycastHit);
+            if (!bounds.IntersectRay(ray) && !bounds.Contains(ray.origin))
+            {
+                return false;
+            }
+            Matrix4x4 toWorld = transform.localToWorldMatrix;
+            Matrix4x4 toLocal = toWorld.inverse;
+            Vector3 o = toLocal.MultiplyPoint3x4(ray.origin);
+            Vector3 d = toLocal.MultiplyVector(ray.direction);
+            if (!LocalRaycast(o, d, out float t, out Vector3 n) || t < 0f)
+            {
+                return false;
+            }
+            Vector3 point = toWorld.MultiplyPoint3x4(o + d * t);
+            float distance = Vector3.Distance(ray.origin, point);
+            if (distance > maxDistance)
+            {
+                return false;
+            }
+            hitInfo = new RaycastHit
+            {
+                point = point,
+                normal = toLocal.transpose.MultiplyVector(n).normalized,
+                distance = distance,
+                m_Collider = this
+            };
+            return true;
+        }
+    }
+
+    public sealed class BoxCollider : Collider
+    {
+        public Vector3 center { get; set; }
+        public Vector3 size { get; set; } = Vector3.one;
+
+        internal override Bounds LocalBounds()
+        {
+            return new Bounds(center, size);
+        }
+
+        internal override bool LocalRaycast(Vector3 origin, Vector3 direction, out float t, out Vector3 normal)
+        {
+            Vector3 min = center - size * 0.5f;
+            Vector3 max = center + size * 0.5f;
+            float tMin = float.NegativeInfinity;
+            float tMax = float.PositiveInfinity;
+            normal = Vector3.zero;
+            t = 0f;
+            for (int axis = 0; axis < 3; axis++)
+            {
+                if (Mathf.Abs(direction[axis]) < 1e-12f)
+                {
+                    if (origin[axis] < min[axis] || origin[axis] > max[axis])
+                    {
+                        return false;
+                    }
+                    continue;
+                }
+                float t1 = (min[axis] - origin[axis]) / direction[axis];
+                float t2 = (max[axis] - origin[axis]) / direction[axis];
+                float sign = -1f;
+                if (t1 > t2)
+                {
+                    float tmp = t1;
+                    t1 = t2;
+                    t2 = tmp;
+                    sign = 1f;
+                }
+                if (t1 > tMin)
+                {
+                    tMin = t1;
+                    normal = Vector3.zero;
+                    normal[axis] = sign;
+                }
+                tMax = Mathf.Min(tMax, t2);
+                if (tMin > tMax)
+                {
+                    return false;
+                }
+            }
+            // Comme Unity, un rayon qui part de l'intérieur ne touche pas ce collider.
+            t = tMin;
+            return tMin >= 0f;
+        }
+    }
+
+    public sealed class SphereCollider : Collider
+    {
+        public Vector3 center { get; set; }
+        public float radius { get; set; } = 0.5f;
+
+        internal override Bounds LocalBounds()
+        {
+            return new Bounds(center, Vector3.one * radius * 2f);
+        }
+
+        internal override bool LocalRaycast(Vector3 origin, Vector3 direction, out float t, out Vector3 normal)
+        {
+            Vector3 oc = origin - center;
+            float a = Vector3.Dot(direction, direction);
+            float b = 2f * Vector3.Dot(oc, direction);
+            float c = Vector3.Dot(oc, oc) - radius * radius;
+            float disc = b * b - 4f * a * c;
+            t = 0f;
+            normal = Vector3.zero;
+            if (disc < 0f || a == 0f)
+            {
+                return false;
+            }
+            float sq = Mathf.Sqrt(disc);
+            t = (-b - sq) / (2f * a);
+            normal = (origin + direction * t - center).normalized;
+            return t >= 0f;
+        }
+    }
+
+    public sealed class MeshCollider : Collider
+    {
+        public Mesh sharedMesh { get; set; }
+        public bool convex { get; set; }
+
+        internal override Bounds LocalBounds()
+        {
+            return sharedMesh != null ? sharedMesh.bounds : base.LocalBounds();
+        }
+
+        internal override bool LocalRaycast(Vector3 origin, Vector3 direction, out float t, out Vector3 normal)
+        {
+            t = float.PositiveInfinity;
+            normal = Vector3.zero;
+            if (sharedMesh == null)
+            {
+                return false;
+            }
+            Vector3[] v = sharedMesh.vertices;
+            int[] tris = sharedMesh.triangles;
+            for (int i = 0; i + 2 < tris.Length; i += 3)
+            {
+                Vector3 a = v[tris[i]];
+                Vector3 e1 = v[tris[i + 1]] - a;
+                Vector3 e2 = v[tris[i + 2]] - a;
+                Vector3 p = Vector3.Cross(direction, e2);
+                float det = Vector3.Dot(e1, p);
+                if (Mathf.Abs(det) < 1e-12f)
+                {
+                    continue;
+                }
+                Vector3 s = origin - a;
+                float u = Vector3.Dot(s, p) / det;
+                if (u < 0f || u > 1f)
+                {
+                    continue;
+                }
+                Vector3 q = Vector3.Cross(s, e1);
+                float w = Vector3.Dot(direction, q) / det;
+                if (w < 0f || u + w > 1f)
+                {
+                    continue;
+                }
+                float hit = Vector3.Dot(e2, q) / det;
+                // Comme Unity, une face n'est touchée que du côté de sa normale (ordre horaire des sommets).
+                Vector3 n = Vector3.Cross(e1, e2);
+                if (hit >= 0f && hit < t && (convex || Vector3.Dot(n, direction) < 0f))
+                {
+                    t = hit;
+                    normal = n.normalized;
+                }
+            }
+            return !float.IsPositiveInfinity(t);
+        }
+    }
+
+    public struct RaycastHit
+    {
+        internal Collider m_Collider;
+
+        public Vector3 point { get; set; }
+        public Vector3 normal { get; set; }
+        public float distance { get; set; }
+
+        public Collider collider
+        {
+            get { return m_Collider; }
+        }
+
+        public Transform transform
+        {
+            get { return m_Collider != null ? m_Collider.transform : null; }
+        }
+
+        public Rigidbody rigidbody
+        {
+            get { return m_Collider != null ? m_Collider.attachedRigidbody : null; }
+        }
+    }
+
+    public static class Physics
+    {
+        public const int IgnoreRaycastLayer = 1 << 2;
+        public const int DefaultRaycastLayers = ~IgnoreRaycastLayer;
+        public const int AllLayers = ~0;
+
+        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
+        {
+            return Raycast(new Ray(origin, direction), out RaycastHit hit, maxDistance, layerMask);
+        }
+
+        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
+        {
+            return Raycast(new Ray(origin, direction), out hitInfo, maxDistance, layerMask);
+        }
+
+        public static bool Raycast(Ray ray, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
+        {
+            return Raycast(ray, out RaycastHit hit, maxDistance, layerMask);
+        }
+
+        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
+        {
+            RaycastHit[] hits = RaycastAll(ray, maxDistance, layerMask);
+            hitInfo = default(RaycastHit);
+            if (hits.Length == 0)
+            {
+                return false;
+            }
+            hitInfo = hits[0];
+            foreach (RaycastHit h in hits)
+            {
+                if (h.distance < hitInfo.distance)
+                {
+                    hitInfo = h;
+                }
+            }
+            return true;
+        }
+
+        public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
+        {
+            List<RaycastHit> hits = new List<RaycastHit>();
+            foreach (Object o in Runtime.FindObjects(typeof(Collider), false))
+            {
+                Collider c = (Collider)o;
+                if (c.enabled && (layerMask & (1 << c.gameObject.layer)) != 0 && c.Raycast(ray, out RaycastHit hit, maxDistance))
+                {
+                    hits.Add(hit);
+                }
+            }
+            return hits.ToArray();
+        }
+
+        public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
+        {
+            return RaycastAll(new Ray(origin, direction), maxDistance, layerMask);
+        }
+    }
+
+    [Flags]
+    public enum RigidbodyConstraints
+    {
+        None = 0,
+        FreezePositionX = 2,
+        FreezePositionY = 4,
+        FreezePositionZ = 8,
+        FreezeRotationX = 16,
+        FreezeRotationY = 32,
+        FreezeRotationZ = 64,
+        FreezePosition = 14,
+        FreezeRotation = 112,
+        FreezeAll = 126
+    }
+
+    public sealed class Rigidbody : Component
+    {
+        public float mass { get; set; } = 1f;
+        public float drag { get; set; }
+        public float angularDrag { get; set; } = 0.05f;
+        public bool useGravity { get; set; } = true;
+        public bool isKinematic { get; set; }
+        public Vector3 velocity { get; set; }
+        public Vector3 centerOfMass { get; set; }
+        public RigidbodyConstraints constraints { get; set; }
+
+        static Rigidbody()
+        {
+            Engine.FixedStep += () =>
+            {
+                foreach (Object o in Runtime.FindObjects(typeof(Rigidbody), false))
+                {
+                    Rigidbody body = (Rigidbody)o;
+                    if (!body.isKinematic && body.velocity != Vector3.zero)
+                    {
+                        Vector3 v = body.velocity;
+                        RigidbodyConstraints c = body.constraints;
+                        Vector3 step = new Vector3(
+                            (c & RigidbodyConstraints.FreezePositionX) != 0 ? 0f : v.x,
+                            (c & RigidbodyConstraints.FreezePositionY) != 0 ? 0f : v.y,
+                            (c & RigidbodyConstraints.FreezePositionZ) != 0 ? 0f : v.z);
+                        body.transform.position += step * Time.fixedDeltaTime;
+                    }
+                }
+            };
+        }
+    }
+
+    public class Collision
+    {
+        public Collider collider { get; internal set; }
+
+        public GameObject gameObject
+        {
+            get { return collider != null ? collider.gameObject : null; }
+        }
+
+        public Transform transform
+        {
+            get { return collider != null ? collider.transform : null; }
+        }
+    }
+}
