@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine.Networking;
 using TMPro;
+using elronor;
 
 public class MIVATIXPeinture : MIVATIXParent
 {
@@ -260,7 +261,7 @@ public class MIVATIXPeinture : MIVATIXParent
             CanvasManager.instance.PopulateModificationList(m_TypeMIVATIX);
             UpdateModificationPriceTotal();
 
-            StartCoroutine(UpdateMIVATIXState((int)MIVATIXParent.TypeMIVATIX.Mur, (ClientManager.instance.m_Client.m_MIVATIXOverviewList[ClientManager.instance.m_DisplayedAppartement]).mivatix_id));
+            StartCoroutine(UpdateMIVATIXState((int)TypeMIVATIX.Mur, (ClientManager.instance.m_Client.m_MIVATIXOverviewList[ClientManager.instance.m_DisplayedAppartement]).mivatix_id, 0));
         }
 
         yield return base.UpdateLabelModification(label);
@@ -289,7 +290,7 @@ public class MIVATIXPeinture : MIVATIXParent
                 CanvasManager.instance.PopulateModificationList(m_TypeMIVATIX);
             }
 
-            StartCoroutine(UpdateMIVATIXState((int)MIVATIXParent.TypeMIVATIX.Mur, (ClientManager.instance.m_Client.m_MIVATIXOverviewList[ClientManager.instance.m_DisplayedAppartement]).mivatix_id));
+            StartCoroutine(UpdateMIVATIXState((int)TypeMIVATIX.Mur, (ClientManager.instance.m_Client.m_MIVATIXOverviewList[ClientManager.instance.m_DisplayedAppartement]).mivatix_id, 0));
         }
     }
 
@@ -320,7 +321,7 @@ public class MIVATIXPeinture : MIVATIXParent
 
         m_TotalPrice = t_Price;
 
-        StartCoroutine(UpdateMIVATIXPrice((int)MIVATIXParent.TypeMIVATIX.Mur, (ClientManager.instance.m_Client.m_MIVATIXOverviewList[ClientManager.instance.m_DisplayedAppartement]).mivatix_id, m_TotalPrice));
+        StartCoroutine(UpdateMIVATIXPrice((int)TypeMIVATIX.Mur, (ClientManager.instance.m_Client.m_MIVATIXOverviewList[ClientManager.instance.m_DisplayedAppartement]).mivatix_id, m_TotalPrice));
         UpdateDisplayedPrice();
         CanvasManager.instance.UpdateTotalMIVATIXPrice();
         CanvasManager.instance.PopulateModificationList(m_TypeMIVATIX);

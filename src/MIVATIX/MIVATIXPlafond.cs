@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine.Networking;
+using elronor;
 
 public class MIVATIXPlafond : MIVATIXParent
 {
@@ -90,12 +91,12 @@ public class MIVATIXPlafond : MIVATIXParent
     {
     }
 
-    public ModificationTemplate GetExistingModificationByType(int type, FurnitureBehaviour furniture)
+    public ModificationMIVATIX GetExistingModificationByType(int type, FurnitureBehaviour furniture)
     {
         return null;
     }
 
-    public FurnitureBehaviour GetFurnitureLinked(ModificationTemplate mod)
+    public FurnitureBehaviour GetFurnitureLinked(ModificationMIVATIX mod)
     {
         return null;
     }

@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine.Networking;
+using elronor;
 
 public class MIVATIXPlinthe : MIVATIXParent
 {
@@ -221,7 +222,7 @@ public class MIVATIXPlinthe : MIVATIXParent
             CanvasManager.instance.PopulateModificationList(m_TypeMIVATIX);
             UpdateModificationPriceTotal();
 
-            StartCoroutine(UpdateMIVATIXState((int)MIVATIXParent.TypeMIVATIX.Plin, (ClientManager.instance.m_Client.m_MIVATIXOverviewList[ClientManager.instance.m_DisplayedAppartement]).mivatix_id));
+            StartCoroutine(UpdateMIVATIXState((int)TypeMIVATIX.Plin, (ClientManager.instance.m_Client.m_MIVATIXOverviewList[ClientManager.instance.m_DisplayedAppartement]).mivatix_id, 0));
         }
 
         yield return base.UpdateLabelModification(label);
@@ -258,7 +259,7 @@ public class MIVATIXPlinthe : MIVATIXParent
                 CanvasManager.instance.PopulateModificationList(m_TypeMIVATIX);
             }
 
-            StartCoroutine(UpdateMIVATIXState((int)MIVATIXParent.TypeMIVATIX.Plin, (ClientManager.instance.m_Client.m_MIVATIXOverviewList[ClientManager.instance.m_DisplayedAppartement]).mivatix_id));
+            StartCoroutine(UpdateMIVATIXState((int)TypeMIVATIX.Plin, (ClientManager.instance.m_Client.m_MIVATIXOverviewList[ClientManager.instance.m_DisplayedAppartement]).mivatix_id, 0));
         }
     }
 
@@ -288,7 +289,7 @@ public class MIVATIXPlinthe : MIVATIXParent
 
         m_TotalPrice = t_Price;
 
-        StartCoroutine(UpdateMIVATIXPrice((int)MIVATIXParent.TypeMIVATIX.Plin, (ClientManager.instance.m_Client.m_MIVATIXOverviewList[ClientManager.instance.m_DisplayedAppartement]).mivatix_id, m_TotalPrice));
+        StartCoroutine(UpdateMIVATIXPrice((int)TypeMIVATIX.Plin, (ClientManager.instance.m_Client.m_MIVATIXOverviewList[ClientManager.instance.m_DisplayedAppartement]).mivatix_id, m_TotalPrice));
         UpdateDisplayedPrice();
         CanvasManager.instance.UpdateTotalMIVATIXPrice();
 

@@ -516,7 +516,7 @@ public class CanvasManager : MonoBehaviour
     }
     public void HideBlockedMIVATIX()
     {
-        MIVATIXSummary summary = ClientManager.instance.m_Client.m_MIVATIXOverviewList[ClientManager.instance.m_DisplayedAppartement];
+        MIVATIXOverview summary = ClientManager.instance.m_Client.m_MIVATIXOverviewList[ClientManager.instance.m_DisplayedAppartement];
 
         bool[] isEnable = MIVATIXManager.instance.MIVATIXEnable();
 

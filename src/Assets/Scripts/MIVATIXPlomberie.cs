@@ -6,6 +6,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityGLTF;
 using UnityEngine.Networking;
+using elronor;
 
 public class MIVATIXPlomberie : MIVATIXParent
 {
@@ -62,7 +63,7 @@ public class MIVATIXPlomberie : MIVATIXParent
             //Update MIVATIX icon
             UpdateMIVATIXIcon();
 
-            ObjectManager.instance.ToggleObject(false, trueMode:false, pickEnable:false);
+            ObjectManager.instance.ToggleObject(false, enable:false, all:false);
             InputController.instance.ToggleSelectionMode(true, true);
 
             CanvasManager.instance.ToggleAddPlomberiePopup(true);
@@ -81,7 +82,7 @@ public class MIVATIXPlomberie : MIVATIXParent
             CanvasManager.instance.ToggleChangePiecePlomberiePopup(false);
             CanvasManager.instance.ToggleDeleteMenuPlomberie(false);
 
-            ObjectManager.instance.ToggleObject(true, trueMode:true, pickEnable:true);
+            ObjectManager.instance.ToggleObject(true, enable:true, all:true);
             InputController.instance.ToggleSelectionMode(true, false);
 
             //Add plomberie placement popup

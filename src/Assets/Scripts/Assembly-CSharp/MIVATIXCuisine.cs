@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Networking;
 using TMPro;
+using elronor;
 
 public class MIVATIXCuisine : MIVATIXParent
 {
@@ -83,12 +84,12 @@ public class MIVATIXCuisine : MIVATIXParent
         
     }
 
-    public ModificationTemplate GetExistingModificationByType(int type, FurnitureBehaviour furniture)
+    public ModificationMIVATIX GetExistingModificationByType(int type, FurnitureBehaviour furniture)
     {
         return null;
     }
 
-    public FurnitureBehaviour GetFurnitureLinked(ModificationTemplate mod)
+    public FurnitureBehaviour GetFurnitureLinked(ModificationMIVATIX mod)
     {
         FurnitureBehaviour furniture = null;
         return furniture;

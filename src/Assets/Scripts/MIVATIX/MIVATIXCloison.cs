@@ -4,6 +4,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Networking;
+using elronor;
 
 public class MIVATIXCloison : MIVATIXParent
 {

@@ -8,7 +8,7 @@ using DG.Tweening;
 
 namespace elronor
 {
-    public enum TypeMIVATIX { Elec, Sol, Mur, Sdb, Plin, Cuis, Pte, Plom, Cloi, Plaf, Color, Menui, Global, Options, TOT }
+    public enum TypeMIVATIX { Elec, Sol, Mur, Sdb, Plin, Cuis, Pte, Plom, Cloi, Plaf, Color, Menui, Global, Options, TOT, Custom = Global, Option = Options, Count = TOT }
     public class GuiManager : MonoBehaviour
     {
 

@@ -8,6 +8,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
 using UnityEngine.Networking;
+using elronor;
 
 public class MIVATIXElectrique : MIVATIXParent
 {

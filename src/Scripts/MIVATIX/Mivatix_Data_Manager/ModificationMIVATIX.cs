@@ -15,4 +15,10 @@ public class ModificationMIVATIX
     public int number_plan = 0; // 0 si ca vien du configurateur,!= 0 si ca vien d'un plan
 
     public bool already_use = false;
+
+    // Etat d'une modification : 0 en cours a envoyer, 2 appliquee (hors total).
+    public enum ModifState { NEW = 0, REMOVED = 2, Deleted = REMOVED }
+
+    // Type d'une modification de salle d'eau.
+    public enum ModifType { PommeauDouche = 1, ParedDouche = 2, ModelChange = 3, FaienceModification = 4, SwitchedDouBai = 5 }
 }

@@ -2,6 +2,7 @@ using DG.Tweening;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
+using elronor;
 
 public class CloisonParent : MonoBehaviour
 {

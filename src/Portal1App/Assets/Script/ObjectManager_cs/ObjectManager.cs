@@ -12,6 +12,7 @@ using UnityEngine.Rendering;
 using UnityEngine.SceneManagement;
 using UnityEngine.UIElements;
 using UnityGLTF;
+using elronor;
 
 public class ObjectManager : MonoBehaviour
 {

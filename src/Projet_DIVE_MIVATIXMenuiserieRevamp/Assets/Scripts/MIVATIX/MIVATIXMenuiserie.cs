@@ -95,7 +95,7 @@ public class MIVATIXMenuiserie : MIVATIXParent
     {
         for (int i = 0; i < m_ModificationList.Count; i++)
         {
-            if (m_ModificationList[i].state == (int)ModifState.NEW)
+            if (m_ModificationList[i].state == (int)ModificationMIVATIX.ModifState.NEW)
             {
                 return true;
             }
@@ -278,7 +278,7 @@ public class MIVATIXMenuiserie : MIVATIXParent
 
         for (int k = 0; k < m_ModificationList.Count; k++)
         {
-            if (m_ModificationList[k].state != (int)ModifState.REMOVED)
+            if (m_ModificationList[k].state != (int)ModificationMIVATIX.ModifState.REMOVED)
             {
                 if (m_ModificationList[k].modification_type == (int)ModificationMIVATIXType.ChangeModel)
                 {
@@ -455,7 +455,7 @@ public class MIVATIXMenuiserie : MIVATIXParent
         BaseUpdateModification();
 
         WWWForm form = new WWWForm();
-        toUpdate.state = (int)ModifState.NEW;
+        toUpdate.state = (int)ModificationMIVATIX.ModifState.NEW;
         form.AddField("data", JsonUtility.ToJson(toUpdate));
 
         using (UnityWebRequest www = UnityWebRequest.Post(LoadingManager.root + m_UpdateMIVATIXMenuiseriePhp, form))
@@ -546,7 +546,7 @@ public class MIVATIXMenuiserie : MIVATIXParent
                 newMod.zone = "";
                 newMod.material_id = 0;
 
-                newMod.state = (int)ModifState.NEW;
+                newMod.state = (int)ModificationMIVATIX.ModifState.NEW;
 
                 newMod.modif_price = GetModifPrice(furniture, (int)type);
                 newMod.emplacement = GetModifEmplacement(furniture.gameObject.transform.position, furniture.gameObject.transform.forward, false, false);
@@ -608,7 +608,7 @@ public class MIVATIXMenuiserie : MIVATIXParent
                 newMod.zone = zone;
                 newMod.material_id = material.id;
 
-                newMod.state = (int)ModifState.NEW;
+                newMod.state = (int)ModificationMIVATIX.ModifState.NEW;
 
                 newMod.modif_price = material.price;
                 newMod.emplacement = GetModifEmplacement(furniture.gameObject.transform.position, furniture.gameObject.transform.forward, false, false);
@@ -774,7 +774,7 @@ public class MIVATIXMenuiserie : MIVATIXParent
                 {
                     case (int)ModificationMIVATIXType.ChangeModel:
                         {
-                            bundlePrice += m_ModificationList[i].state == (int)ModifState.REMOVED ? 0 : m_ModificationList[i].modif_price;
+                            bundlePrice += m_ModificationList[i].state == (int)ModificationMIVATIX.ModifState.REMOVED ? 0 : m_ModificationList[i].modif_price;
                             break;
                         }
                     case (int)ModificationMIVATIXType.Translation:
@@ -784,7 +784,7 @@ public class MIVATIXMenuiserie : MIVATIXParent
                         }
                     case (int)ModificationMIVATIXType.ModifyMaterial:
                         {
-                            bundlePrice += m_ModificationList[i].state == (int)ModifState.REMOVED ? 0 : m_ModificationList[i].modif_price;
+                            bundlePrice += m_ModificationList[i].state == (int)ModificationMIVATIX.ModifState.REMOVED ? 0 : m_ModificationList[i].modif_price;
                             break;
                         }
                 }

@@ -270,12 +270,12 @@ public class MIVATIXOptions : MIVATIXParent
        
     }
 
-    public ModificationTemplate GetExistingModificationByType(int type, FurnitureBehaviour furniture)
+    public ModificationMIVATIX GetExistingModificationByType(int type, FurnitureBehaviour furniture)
     {
       return null;
     }
 
-    public FurnitureBehaviour GetFurnitureLinked(ModificationTemplate mod)
+    public FurnitureBehaviour GetFurnitureLinked(ModificationMIVATIX mod)
     {
         return null;
     }

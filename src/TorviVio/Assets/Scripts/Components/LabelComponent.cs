@@ -6,9 +6,16 @@ using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.UI;
 using Newtonsoft.Json.Linq;
+using elronor;
 
 public class LabelComponent : MonoBehaviour
 {
+    // Types d'etiquette comparés à Label.type ; le WC est l'etiquette bloquee de la salle d'eau.
+    public static class TypeMaterial
+    {
+        public const int WC = (int)LabelType.BloqueLabel;
+    }
+
     //data of the current label
     public Label m_Label;
 

@@ -1,6 +1,7 @@
 using UnityEngine.UI;
 using UnityEngine;
 using TMPro;
+using elronor;
 
 public class ApplyGUI : MonoBehaviour
 {

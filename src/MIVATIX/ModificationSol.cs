@@ -1,0 +1,6 @@
+[System.Serializable]
+public class ModificationSol : ModificationMIVATIX
+{
+    public int label_id;
+    public string labelName;
+}
