@@ -1,6 +1,7 @@
 // The stand-in for the DIVE PHP backend: POST library/phps/unity/<area>/<script>.php answered from the store, data/www served at the site root.
 using System.Globalization;
 using System.Text.Json.Nodes;
+using Microsoft.AspNetCore.Http.Features;
 using Microsoft.AspNetCore.StaticFiles;
 using Microsoft.Extensions.FileProviders;
 
@@ -15,6 +16,12 @@ namespace DiveServer
         {
             WebApplicationBuilder builder = WebApplication.CreateBuilder(args);
             builder.Logging.SetMinimumLevel(LogLevel.Warning);
+            builder.WebHost.ConfigureKestrel(kestrel => kestrel.Limits.MaxRequestBodySize = null);
+            builder.Services.Configure<FormOptions>(form =>
+            {
+                form.ValueLengthLimit = int.MaxValue;
+                form.MultipartBodyLengthLimit = long.MaxValue;
+            });
             WebApplication app = builder.Build();
 
             string data = Path.GetFullPath(builder.Configuration["data"] ?? "data");
@@ -38,6 +45,9 @@ namespace DiveServer
                 ServeUnknownFileTypes = true,
                 DefaultContentType = "application/octet-stream"
             });
+
+            // api.ipify.org, que le client interroge pour son adresse publique, est redirige ici : la racine repond l'adresse de l'appelant.
+            app.MapGet("/", (HttpContext context) => context.Connection.RemoteIpAddress?.MapToIPv4().ToString() ?? "");
 
             app.MapPost("/library/phps/unity/{**script}", async (HttpContext context, string script) =>
             {

@@ -14,14 +14,21 @@ namespace UnityEngine
         public RenderTexture targetTexture { get; set; }
         private float m_Aspect = -1f;
 
+        private static readonly System.Collections.Generic.List<Camera> s_Cameras = new System.Collections.Generic.List<Camera>();
+
+        public Camera()
+        {
+            s_Cameras.Add(this);
+        }
+
         public static Camera main
         {
             get
             {
-                foreach (Object o in Runtime.FindObjects(typeof(Camera), false))
+                s_Cameras.RemoveAll(c => c.m_Destroyed);
+                foreach (Camera cam in s_Cameras)
                 {
-                    Camera cam = (Camera)o;
-                    if (cam.enabled && cam.CompareTag("MainCamera"))
+                    if (cam.enabled && cam.m_GameObject != null && cam.m_GameObject.activeInHierarchy && cam.CompareTag("MainCamera"))
                     {
                         return cam;
                     }

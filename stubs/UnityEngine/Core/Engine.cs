@@ -1,6 +1,7 @@
 // Stand-in for the host side of the Unity Player: what the player program (player/) and the tests drive. The scenes
 // are registered by the host and built in code; each Step runs one frame.
 using System;
+using System.Net;
 
 namespace UnityEngine
 {
@@ -10,8 +11,30 @@ namespace UnityEngine
         internal static event Action BeforeUpdate;
         internal static event Action EndOfFrame;
 
-        // Le serveur qui répond à toute requête vers un hôte distant (chemin et requête gardés) ; ce poste n'a pas d'autre réseau.
-        public static string server { get; set; }
+        private static string s_Server;
+
+        // Le serveur qui répond à toute requête vers un hôte distant (chemin et requête gardés), celles des scripts par
+        // System.Net (WebClient) comprises ; ce poste n'a pas d'autre réseau.
+        public static string server
+        {
+            get { return s_Server; }
+            set
+            {
+                s_Server = value;
+                WebRequest.RegisterPrefix("http://", RemoteCreator.instance);
+                WebRequest.RegisterPrefix("https://", RemoteCreator.instance);
+            }
+        }
+
+        private sealed class RemoteCreator : IWebRequestCreate
+        {
+            internal static readonly RemoteCreator instance = new RemoteCreator();
+
+            public WebRequest Create(Uri uri)
+            {
+                return WebRequest.CreateHttp(Redirect(uri.ToString()));
+            }
+        }
 
         internal static Uri Redirect(string url)
         {
@@ -23,6 +46,13 @@ namespace UnityEngine
             Uri target = new Uri(server);
             return new UriBuilder(uri) { Scheme = target.Scheme, Host = target.Host, Port = target.Port }.Uri;
         }
+
+        // Cote hote : ce qu'un GetComponent qui ne trouve rien rend (les objets de remplacement de la scene recoivent le
+        // composant demande, comme l'objet de la scene d'origine le portait).
+        public static Func<GameObject, Type, Component> missingComponent;
+
+        // Cote hote : l'enfant qu'un GetChild hors des enfants existants rend, de meme.
+        public static Func<Transform, int, Transform> missingChild;
 
         public static void RegisterScene(int buildIndex, string name, Action build)
         {

@@ -7,6 +7,7 @@ namespace UnityEngine
 {
     public sealed class GameObject : Object
     {
+        private static readonly Dictionary<Type, object[]> s_Required = new Dictionary<Type, object[]>();
         internal readonly List<Component> m_Components = new List<Component>();
         internal Transform m_Transform;
         internal bool m_ActiveSelf = true;
@@ -125,7 +126,12 @@ namespace UnityEngine
                 }
                 return m_Transform;
             }
-            foreach (RequireComponent req in componentType.GetCustomAttributes(typeof(RequireComponent), true))
+            if (!s_Required.TryGetValue(componentType, out object[] required))
+            {
+                required = componentType.GetCustomAttributes(typeof(RequireComponent), true);
+                s_Required[componentType] = required;
+            }
+            foreach (RequireComponent req in required)
             {
                 if (req.m_Type0 != null && GetComponent(req.m_Type0) == null)
                 {
@@ -148,7 +154,7 @@ namespace UnityEngine
                     return found;
                 }
             }
-            return default(T);
+            return Engine.missingComponent != null && Engine.missingComponent(this, typeof(T)) is T made ? made : default(T);
         }
 
         public Component GetComponent(Type type)
@@ -160,7 +166,7 @@ namespace UnityEngine
                     return c;
                 }
             }
-            return null;
+            return Engine.missingComponent?.Invoke(this, type);
         }
 
         public bool TryGetComponent<T>(out T component)
@@ -210,16 +216,16 @@ namespace UnityEngine
             return result.ToArray();
         }
 
+        // L'objet de depart est toujours fouille ; sous lui, une branche desactivee est sautee.
         internal void CollectInChildren<T>(List<T> into, bool includeInactive)
         {
-            if (!includeInactive && !activeInHierarchy)
-            {
-                return;
-            }
             CollectComponents(into);
             foreach (Transform child in m_Transform.m_Children.ToArray())
             {
-                child.m_GameObject.CollectInChildren(into, includeInactive);
+                if (includeInactive || child.m_GameObject.m_ActiveSelf)
+                {
+                    child.m_GameObject.CollectInChildren(into, includeInactive);
+                }
             }
         }
 

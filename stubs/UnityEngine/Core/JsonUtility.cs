@@ -193,6 +193,26 @@ namespace UnityEngine
                 object value;
                 if (node.TryGetValue(f.Name, out raw) && raw != null && TryConvert(raw, f.FieldType, out value)) f.SetValue(target, value);
             }
+            NoNulls(target, 0);
+        }
+
+        // Comme le serialiseur de Unity : ni chaine, ni tableau, ni objet serialisable ne reste null.
+        private static void NoNulls(object target, int depth)
+        {
+            foreach (FieldInfo f in GetFields(target.GetType()))
+            {
+                if (f.GetValue(target) != null) continue;
+                Kind kind = Classify(f.FieldType);
+                if (kind == Kind.String) f.SetValue(target, "");
+                else if (kind == Kind.Array) f.SetValue(target, System.Array.CreateInstance(f.FieldType.GetElementType(), 0));
+                else if (kind == Kind.List) f.SetValue(target, Create(f.FieldType));
+                else if (kind == Kind.Object && depth < MaxDepth && !f.FieldType.IsValueType)
+                {
+                    object nested = Create(f.FieldType);
+                    NoNulls(nested, depth + 1);
+                    f.SetValue(target, nested);
+                }
+            }
         }
 
         private static bool TryConvert(object raw, Type type, out object result)

@@ -11,9 +11,9 @@ namespace UnityEngine
     {
         private static readonly Dictionary<(Type, string), MethodInfo> s_Cache = new Dictionary<(Type, string), MethodInfo>();
 
+        // Appele sur le fil principal seulement.
         internal static MethodInfo Find(Type type, string name)
         {
-            lock (s_Cache)
             {
                 if (s_Cache.TryGetValue((type, name), out MethodInfo cached))
                 {
@@ -131,6 +131,7 @@ namespace UnityEngine
         internal static AsyncOperation s_PendingOperation;
         internal static bool s_QuitRequested;
         private static float s_FixedAccumulator;
+        private static bool s_Sweep;
 
         internal static void Register(GameObject go)
         {
@@ -322,7 +323,7 @@ namespace UnityEngine
             }
             go.m_Transform.m_Destroyed = true;
             go.m_Destroyed = true;
-            s_GameObjects.Remove(go);
+            s_Sweep = true;
         }
 
         private static void DestroyComponent(Component c)
@@ -339,7 +340,7 @@ namespace UnityEngine
                 {
                     Messages.Invoke(mb, "OnDestroy");
                 }
-                s_Behaviours.Remove(mb);
+                s_Sweep = true;
             }
             c.m_Destroyed = true;
         }
@@ -359,6 +360,13 @@ namespace UnityEngine
                 Object obj = s_DestroyQueue[0];
                 s_DestroyQueue.RemoveAt(0);
                 DestroyNow(obj);
+            }
+            // Les objets detruits sont retires des listes une fois par image.
+            if (s_Sweep)
+            {
+                s_Sweep = false;
+                s_GameObjects.RemoveAll(go => go.m_Destroyed);
+                s_Behaviours.RemoveAll(mb => mb.m_Destroyed);
             }
         }
 

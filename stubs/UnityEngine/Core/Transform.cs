@@ -170,7 +170,8 @@ namespace UnityEngine
         {
             if (index < 0 || index >= m_Children.Count)
             {
-                throw new UnityException("Transform child out of bounds");
+                Transform made = index >= 0 ? Engine.missingChild?.Invoke(this, index) : null;
+                return made != null ? made : throw new UnityException("Transform child out of bounds");
             }
             return m_Children[index];
         }

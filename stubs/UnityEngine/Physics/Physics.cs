@@ -7,6 +7,13 @@ namespace UnityEngine
 {
     public class Collider : Component
     {
+        internal static readonly List<Collider> s_All = new List<Collider>();
+
+        public Collider()
+        {
+            s_All.Add(this);
+        }
+
         public bool enabled { get; set; } = true;
         public bool isTrigger { get; set; }
 
@@ -274,9 +281,13 @@ namespace UnityEngine
         public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
         {
             List<RaycastHit> hits = new List<RaycastHit>();
-            foreach (Object o in Runtime.FindObjects(typeof(Collider), false))
+            Collider.s_All.RemoveAll(c => c.m_Destroyed);
+            foreach (Collider c in Collider.s_All.ToArray())
             {
-                Collider c = (Collider)o;
+                if (c.m_GameObject == null || !c.m_GameObject.activeInHierarchy)
+                {
+                    continue;
+                }
                 if (c.enabled && (layerMask & (1 << c.gameObject.layer)) != 0 && c.Raycast(ray, out RaycastHit hit, maxDistance))
                 {
                     hits.Add(hit);
@@ -317,14 +328,21 @@ namespace UnityEngine
         public Vector3 centerOfMass { get; set; }
         public RigidbodyConstraints constraints { get; set; }
 
+        private static readonly List<Rigidbody> s_All = new List<Rigidbody>();
+
+        public Rigidbody()
+        {
+            s_All.Add(this);
+        }
+
         static Rigidbody()
         {
             Engine.FixedStep += () =>
             {
-                foreach (Object o in Runtime.FindObjects(typeof(Rigidbody), false))
+                s_All.RemoveAll(b => b.m_Destroyed);
+                foreach (Rigidbody body in s_All.ToArray())
                 {
-                    Rigidbody body = (Rigidbody)o;
-                    if (!body.isKinematic && body.velocity != Vector3.zero)
+                    if (body.m_GameObject != null && body.m_GameObject.activeInHierarchy && !body.isKinematic && body.velocity != Vector3.zero)
                     {
                         Vector3 v = body.velocity;
                         RigidbodyConstraints c = body.constraints;

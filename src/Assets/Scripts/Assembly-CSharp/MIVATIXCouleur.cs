@@ -80,7 +80,7 @@ public class MIVATIXCouleur : MIVATIXParent
         Camera.main.GetComponent<OrbitControls>().m_LockedFloor = null;
         if (InputController.instance.currentView != InputController.InputMode.ORBIT)
         {
-            InputController.instance.ChangeInputMode(InputController.InputMode.ORBIT);
+            InputController.instance.ChangeInputMode(InputController.InputMode.ORBIT, false);
         }
 
         Bounds bound = new Bounds();

@@ -82,7 +82,7 @@ public class MIVATIXCloison : MIVATIXParent
             UpdateMIVATIXIcon();
             ObjectManager.instance.ToggleObject(true, true, false);
 
-            if (InputController.instance.currentView != (View)View.Top)
+            if (InputController.instance.currentView != InputController.InputMode.ORBIT)
             {
                 InputController.instance.ChangeCameraForSelection(() => {
                     CloisonManager.instance.ChangeAllCloisonState(ColorState.BeforeSelect);

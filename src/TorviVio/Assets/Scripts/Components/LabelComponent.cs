@@ -173,8 +173,8 @@ public class LabelComponent : MonoBehaviour
 
         if (Camera.main != null) this.transform.LookAt(Camera.main.transform);
 
-        if (InputController.instance.m_InputMode == InputMode.DESKTOP ||
-            InputController.instance.currentView == CameraView.GROUND)
+        if (LoadingManager.instance.m_IsDesktop ||
+            InputController.instance.currentView == InputController.InputMode.FPS)
         {
             if (m_Label.type == 3) this.transform.localScale = new Vector3(5, 5, 5);
             else this.transform.localScale = new Vector3(3, 3, 3);

@@ -592,7 +592,7 @@ public class MIVATIXSalleDeBain : MIVATIXParent
         }
 
         StartCoroutine(UpdateMIVATIXState((int)TypeMIVATIX.Sdb,
-            ClientManager.instance.m_Client.m_MIVATIXOverviewList[ClientManager.instance.m_DisplayedAppartement].mivatix_id));
+            ClientManager.instance.m_Client.m_MIVATIXOverviewList[ClientManager.instance.m_DisplayedAppartement].mivatix_id, 0));
     }
 
     public void AddSalledebainModification(LabelComponent label, int type)
@@ -663,7 +663,7 @@ public class MIVATIXSalleDeBain : MIVATIXParent
         }
 
         StartCoroutine(UpdateMIVATIXState((int)TypeMIVATIX.Sdb,
-            ClientManager.instance.m_Client.m_MIVATIXOverviewList[ClientManager.instance.m_DisplayedAppartement].mivatix_id));
+            ClientManager.instance.m_Client.m_MIVATIXOverviewList[ClientManager.instance.m_DisplayedAppartement].mivatix_id, 0));
     }
 
     public void DeleteSalledebainModification(FurnitureBehaviour furniture, int type)

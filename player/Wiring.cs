@@ -1,0 +1,272 @@
+// The inspector's part in the player: what Unity's scene files would hold for the project's components. Scene objects
+// are found by type; every other unassigned asset or UI reference gets a blank placeholder named after its field.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using Object = UnityEngine.Object;
+
+namespace DivePlayer
+{
+    public static class Wiring
+    {
+        // Taille des tableaux d'objets laisses vides dans l'inspecteur (les index que le code lit restent sous 12).
+        private const int ArraySize = 16;
+        private static readonly Assembly s_Project = typeof(LoadFile).Assembly;
+        private static readonly List<Component> s_SceneObjects = new List<Component>();
+        private static Transform s_Prefabs;
+        private static Transform s_Placeholders;
+        private static readonly HashSet<GameObject> s_Blank = new HashSet<GameObject>();
+        private static readonly Dictionary<string, Object> s_Named = new Dictionary<string, Object>();
+        internal static Func<string, Type, GameObject> prefabMaker;
+
+        // Les objets de remplacement portent les composants que le code leur demande.
+        static Wiring()
+        {
+            Engine.missingComponent = (go, type) =>
+            {
+                if (!s_Blank.Contains(go) || type.IsAbstract || !typeof(Component).IsAssignableFrom(type) || s_Found.Any(f => f.IsAssignableFrom(type)))
+                {
+                    return null;
+                }
+                Component c = go.AddComponent(type);
+                Complete(c, go.transform);
+                if (c is MonoBehaviour mb && type.Assembly == s_Project)
+                {
+                    Fill(mb, 1);
+                }
+                return c;
+            };
+            Engine.missingChild = (t, index) =>
+            {
+                if (!s_Blank.Contains(t.gameObject))
+                {
+                    return null;
+                }
+                while (t.childCount <= index)
+                {
+                    s_Blank.Add(Ui("Child" + t.childCount, t));
+                }
+                return t.GetChild(index);
+            };
+        }
+
+        // Les scripts que le code place ou cherche lui-meme sur les objets 3D ne recoivent pas d'objet de remplacement.
+        private static readonly Type[] s_Found =
+        {
+            typeof(FurnitureBehaviour), typeof(MovementBehaviour), typeof(GroupBehaviour), typeof(CloisonParent), typeof(CloisonPart),
+            typeof(LabelComponent), typeof(MeshUpdater), typeof(SnapToWall), typeof(UserDataBehaviour), typeof(MIVATIXParent)
+        };
+
+        public static void BeginScene(bool persistent)
+        {
+            s_SceneObjects.Clear();
+            s_Named.Clear();
+            s_Blank.RemoveWhere(go => !go);
+            GameObject placeholders = new GameObject("Placeholders");
+            if (persistent)
+            {
+                Object.DontDestroyOnLoad(placeholders);
+            }
+            s_Placeholders = placeholders.transform;
+            GameObject root = new GameObject("Prefabs");
+            root.SetActive(false);
+            s_Prefabs = root.transform;
+        }
+
+        // Un objet de la scene, que les champs de son type designent.
+        public static T Add<T>(GameObject go) where T : Component
+        {
+            T c = go.GetComponent<T>() ?? go.AddComponent<T>();
+            s_SceneObjects.Add(c);
+            return c;
+        }
+
+        public static GameObject Ui(string name, Transform parent, params Type[] components)
+        {
+            GameObject go = new GameObject(name, typeof(RectTransform));
+            go.transform.SetParent(parent, false);
+            foreach (Type t in components)
+            {
+                Component c = go.AddComponent(t);
+                Complete(c, go.transform);
+            }
+            return go;
+        }
+
+        public static Transform prefabRoot
+        {
+            get { return s_Prefabs; }
+        }
+
+        public static GameObject Prefab(string name, params Type[] components)
+        {
+            GameObject go = Ui(name, s_Prefabs, components);
+            return go;
+        }
+
+        // Les sous-parties qu'un composant d'interface attend.
+        private static void Complete(Component c, Transform t)
+        {
+            if (c is Selectable && c.GetComponent<Image>() == null)
+            {
+                c.gameObject.AddComponent<Image>();
+            }
+            switch (c)
+            {
+                case Renderer renderer:
+                    renderer.sharedMaterial = new Material(Shader.Find("Standard"));
+                    break;
+                case TMP_InputField input:
+                    input.textComponent = Ui("Text", t, typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
+                    break;
+                case InputField input:
+                    input.textComponent = Ui("Text", t, typeof(Text)).GetComponent<Text>();
+                    break;
+                case ScrollRect scroll:
+                    scroll.content = (RectTransform)Ui("Content", t).transform;
+                    break;
+            }
+        }
+
+        // Remplit les champs serialises encore vides de tous les scripts du projet sous root.
+        public static void Fill(GameObject root)
+        {
+            foreach (MonoBehaviour mb in root.GetComponentsInChildren<MonoBehaviour>(true))
+            {
+                if (mb.GetType().Assembly == s_Project)
+                {
+                    Fill(mb, 0);
+                }
+            }
+        }
+
+        private static void Fill(MonoBehaviour mb, int depth)
+        {
+            for (Type t = mb.GetType(); t != null && t.Assembly == s_Project; t = t.BaseType)
+            {
+                foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (f.IsInitOnly || f.IsNotSerialized || !(f.IsPublic || f.IsDefined(typeof(SerializeField), false)))
+                    {
+                        continue;
+                    }
+                    object value = f.GetValue(mb);
+                    if (value is Object o ? o : value != null)
+                    {
+                        continue;
+                    }
+                    object made = Make(f.FieldType, f.Name, mb.transform, depth);
+                    if (made != null)
+                    {
+                        f.SetValue(mb, made);
+                    }
+                }
+            }
+            // Le reste comme le serialiseur de Unity le charge : chaines vides, tableaux vides, objets serialisables crees.
+            JsonUtility.FromJsonOverwrite("{}", mb);
+        }
+
+        private static object Make(Type type, string name, Transform owner, int depth)
+        {
+            if (typeof(Object).IsAssignableFrom(type))
+            {
+                return Asset(type, name, owner, depth);
+            }
+            if (type.IsArray && typeof(Object).IsAssignableFrom(type.GetElementType()) && depth == 0)
+            {
+                Array array = Array.CreateInstance(type.GetElementType(), ArraySize);
+                for (int i = 0; i < ArraySize; i++)
+                {
+                    array.SetValue(Asset(type.GetElementType(), name + i, owner, depth), i);
+                }
+                return array;
+            }
+            return null;
+        }
+
+        // Les gestionnaires de la scene qui nomment un objet du meme nom (m_Calendar, calendar) designent le meme objet.
+        private static Object Asset(Type type, string name, Transform owner, int depth)
+        {
+            string key = (name.StartsWith("m_") ? name.Substring(2) : name).ToLowerInvariant() + "/" + type.Name;
+            bool shared = depth == 0 && s_SceneObjects.Any(c => c && c.transform == owner);
+            if (shared && s_Named.TryGetValue(key, out Object known) && known)
+            {
+                return known;
+            }
+            Object made = Made(type, name, owner, depth);
+            if (shared && made != null)
+            {
+                s_Named[key] = made;
+            }
+            return made;
+        }
+
+        private static Object Made(Type type, string name, Transform owner, int depth)
+        {
+            foreach (Component c in s_SceneObjects)
+            {
+                if (c && type.IsInstanceOfType(c))
+                {
+                    return c;
+                }
+            }
+            if (type == typeof(GameObject) && name.Contains("Prefab") && prefabMaker != null)
+            {
+                return prefabMaker(name, null);
+            }
+            Component same = typeof(Component).IsAssignableFrom(type) && !typeof(Transform).IsAssignableFrom(type) ? owner.GetComponent(type) : null;
+            if (same != null)
+            {
+                return same;
+            }
+            // Dans l'interface l'objet de remplacement est un enfant du proprietaire ; ailleurs il est range a part.
+            bool ui = owner is RectTransform;
+            if (type == typeof(GameObject) || type == typeof(Transform) || type == typeof(RectTransform))
+            {
+                GameObject blank = Ui(name, ui ? owner : s_Placeholders);
+                s_Blank.Add(blank);
+                return type == typeof(GameObject) ? (Object)blank : blank.transform;
+            }
+            if (type == typeof(Sprite))
+            {
+                Texture2D tex = new Texture2D(1, 1);
+                Sprite sprite = Sprite.Create(tex, new Rect(0, 0, 1, 1), new Vector2(0.5f, 0.5f));
+                sprite.name = name;
+                return sprite;
+            }
+            if (type == typeof(Texture) || type == typeof(Texture2D))
+            {
+                return new Texture2D(1, 1) { name = name };
+            }
+            if (type == typeof(Material))
+            {
+                return new Material(Shader.Find("Standard")) { name = name };
+            }
+            if (type == typeof(Shader))
+            {
+                return Shader.Find(name);
+            }
+            if (type == typeof(Mesh))
+            {
+                return new Mesh { name = name };
+            }
+                        if (typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && depth < 2 && !s_Found.Any(f => f.IsAssignableFrom(type)))
+            {
+                GameObject go = Ui(name, ui ? owner : s_Placeholders, type);
+                s_Blank.Add(go);
+                Component c = go.GetComponent(type);
+                if (c is MonoBehaviour mb && type.Assembly == s_Project)
+                {
+                    Fill(mb, depth + 1);
+                }
+                return c;
+            }
+            return null;
+        }
+    }
+}

@@ -1,0 +1,87 @@
+using System;
+using System.IO;
+using System.Linq;
+using DivePlayer;
+using DiveServer;
+using Microsoft.AspNetCore.Builder;
+using UnityEngine;
+using Xunit;
+
+// Le serveur de remplacement (sur un port libre, avec une copie des donnees d'exemple) et le lecteur, pour un test.
+public sealed class Session : IDisposable
+{
+    private readonly string m_Dir = Path.Combine(Path.GetTempPath(), "dive-test-" + Guid.NewGuid().ToString("N"));
+    private readonly WebApplication m_Server;
+    public readonly PlayerHost Player;
+
+    public Session()
+    {
+        string root = AppContext.BaseDirectory;
+        while (!File.Exists(Path.Combine(root, "DIVE.slnx")))
+        {
+            root = Path.GetDirectoryName(root);
+        }
+        Copy(Path.Combine(root, "stubs", "server", "data"), Path.Combine(m_Dir, "server"));
+        Directory.CreateDirectory(Path.Combine(m_Dir, "player"));
+        m_Server = ServerApp.Create(new[] { "--urls", "http://127.0.0.1:0", "--data", Path.Combine(m_Dir, "server") });
+        m_Server.StartAsync().Wait();
+        Engine.Reset();
+        Player = new PlayerHost(m_Server.Urls.First(), Path.Combine(m_Dir, "player"));
+        Player.Start();
+    }
+
+    private static void Copy(string from, string to)
+    {
+        Directory.CreateDirectory(to);
+        foreach (string file in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
+        {
+            string target = Path.Combine(to, Path.GetRelativePath(from, file));
+            Directory.CreateDirectory(Path.GetDirectoryName(target));
+            File.Copy(file, target);
+        }
+    }
+
+    public string Run(params string[] commands)
+    {
+        string output = string.Concat(commands.Select(Player.Execute));
+        Assert.DoesNotContain("error:", output);
+        return output;
+    }
+
+    // Fait tourner les images jusqu'a ce que la condition soit vraie.
+    public void Until(Func<bool> condition, double seconds = 30)
+    {
+        DateTime end = DateTime.Now.AddSeconds(seconds);
+        while (!condition())
+        {
+            Assert.True(DateTime.Now < end, "timed out");
+            Player.Frame();
+        }
+    }
+
+    // Connexion du client d'exemple jusqu'a l'appartement charge, meubles et etiquettes compris.
+    public void Login()
+    {
+        Run("wait 1", "type Canvas/HomeManager/m_Login acheteur", "type Canvas/HomeManager/m_Password Dive2026", "call HomeManager.TryConnect");
+        Until(() => CanvasManager.instance != null && ObjectManager.instance.m_ObjectsInfo.Count > 0
+            && !CanvasManager.instance.m_LoadingBarScript.gameObject.activeSelf);
+    }
+
+    public string Log
+    {
+        get { return File.ReadAllText(Path.Combine(m_Dir, "player", "Player.log")); }
+    }
+
+    public void Dispose()
+    {
+        m_Server.StopAsync().Wait();
+        Engine.Reset();
+        try
+        {
+            Directory.Delete(m_Dir, true);
+        }
+        catch (IOException)
+        {
+        }
+    }
+}

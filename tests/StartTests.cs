@@ -1,0 +1,22 @@
+using Xunit;
+
+public class StartTests
+{
+    // Le client d'exemple se connecte : la scene de l'appartement s'ouvre sur son premier appartement, meubles et
+    // etiquettes charges.
+    [Fact]
+    public void SampleClientLogsInToTheLoadedApartment()
+    {
+        using (Session session = new Session())
+        {
+            session.Login();
+            string screen = session.Run("show Canvas");
+
+            Assert.Contains("m_ClientName \"Jeanne Martin\"", screen);
+            Assert.Contains("m_DisplayAppartName \"A01\"", screen);
+            Assert.Contains("Text \"A02\"", screen);
+            Assert.Contains("Porte_SEJO_CHPA", session.Run("show Canvas/m_ObjNull"));
+            Assert.Contains("Sol Séjour", session.Run("show Canvas/m_LabelSol"));
+        }
+    }
+}
