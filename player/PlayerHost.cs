@@ -95,7 +95,11 @@ namespace DivePlayer
                 case "show":
                     return Show(args.Count > 0 ? args[0] : null);
                 case "click":
-                    Component clickable = (Component)Get<Button>(Find(args[0])) ?? Get<Toggle>(Find(args[0]));
+                    Selectable clickable = (Selectable)Get<Button>(Find(args[0])) ?? Get<Toggle>(Find(args[0]));
+                    if (clickable == null || !clickable.gameObject.activeInHierarchy || !clickable.interactable)
+                    {
+                        return "error: " + args[0] + " cannot be clicked\n";
+                    }
                     if (clickable is Button button) button.Press(); else ((Toggle)clickable).Press();
                     break;
                 case "type":

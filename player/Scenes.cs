@@ -117,6 +117,14 @@ namespace DivePlayer
         {
             GameObject prefab = PrefabFor(field);
             Wiring.Fill(prefab);
+            // Le bouton d'une ligne de choix appelle son OnSelect, lie dans le prefab.
+            Button button = prefab.GetComponent<Button>();
+            MonoBehaviour row = (MonoBehaviour)prefab.GetComponent<MaterialIteration>() ?? (MonoBehaviour)prefab.GetComponent<FaienceIteration>()
+                ?? prefab.GetComponent<ObjectListIteration>();
+            if (button != null && row != null)
+            {
+                button.onClick.AddPersistentListener(row, "OnSelect");
+            }
             return prefab;
         }
 

@@ -55,6 +55,9 @@ namespace DivePlayer
             };
         }
 
+        // Les champs que l'inspecteur laisse vides : le code les remplit en jouant.
+        private static readonly HashSet<string> s_Unassigned = new HashSet<string> { "m_SelectedGO" };
+
         // Les scripts que le code place ou cherche lui-meme sur les objets 3D ne recoivent pas d'objet de remplacement.
         private static readonly Type[] s_Found =
         {
@@ -151,7 +154,7 @@ namespace DivePlayer
             {
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (f.IsInitOnly || f.IsNotSerialized || !(f.IsPublic || f.IsDefined(typeof(SerializeField), false)))
+                    if (f.IsInitOnly || f.IsNotSerialized || !(f.IsPublic || f.IsDefined(typeof(SerializeField), false)) || s_Unassigned.Contains(f.Name))
                     {
                         continue;
                     }

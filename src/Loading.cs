@@ -369,7 +369,7 @@ public class LoadFile : MonoBehaviour
             CanvasManager.instance.m_LoadingPopupScript.gameObject.SetActive(false);
             CanvasManager.instance.m_LoadingBarScript.gameObject.SetActive(false);
             for (int i = 0; i < 12; i++)
-                MIVATIXManager.instance.SetReadyMIVATIX((TypeMIVATIX)i);
+                MIVATIXManager.instance.SetReadyMIVATIX((TypeMIVATIX)i, true);
             CanvasManager.instance.m_Render.GetComponent<Button>().interactable = true;
             for (int i = 0; i < ObjectManager.instance.m_ObjectsInfo.Count; i++)
             {

@@ -67,6 +67,21 @@ public sealed class Session : IDisposable
             && !CanvasManager.instance.m_LoadingBarScript.gameObject.activeSelf);
     }
 
+    public string DataFile(string relative)
+    {
+        return Path.Combine(m_Dir, "server", relative);
+    }
+
+    public static string PathOf(GameObject go)
+    {
+        string path = go.name;
+        for (Transform t = go.transform.parent; t != null; t = t.parent)
+        {
+            path = t.name + "/" + path;
+        }
+        return "\"" + path + "\"";
+    }
+
     public string Log
     {
         get { return File.ReadAllText(Path.Combine(m_Dir, "player", "Player.log")); }

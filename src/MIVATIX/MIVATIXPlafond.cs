@@ -11,7 +11,7 @@ public class MIVATIXPlafond : MIVATIXParent
     public override void Start()
     {
         m_TypeMIVATIX = TypeMIVATIX.Plaf;
-        m_MIVATIXType = "plafond";
+        m_MIVATIXType = "fauxplafond";
         MIVATIXManager.instance.m_MIVATIXList[(int)m_TypeMIVATIX] = this;
     }
 

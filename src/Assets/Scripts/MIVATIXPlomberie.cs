@@ -424,7 +424,7 @@ public class MIVATIXPlomberie : MIVATIXParent
             }
         }
 
-        StartCoroutine(UpdateMIVATIXState(1,
+        StartCoroutine(UpdateMIVATIXState(7,
             ClientManager.instance.m_Client.m_MIVATIXOverviewList[ClientManager.instance.m_DisplayedAppartement].mivatix_id, 0));
     }
 
@@ -558,7 +558,7 @@ public class MIVATIXPlomberie : MIVATIXParent
         m_TotalPrice = newPrice;
 
         StartCoroutine(
-            UpdateMIVATIXPrice(1, 
+            UpdateMIVATIXPrice(7, 
                 ClientManager.instance.m_Client.m_MIVATIXOverviewList[ClientManager.instance.m_DisplayedAppartement].mivatix_id,
                 m_TotalPrice));
 

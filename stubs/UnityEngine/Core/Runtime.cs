@@ -164,7 +164,10 @@ namespace UnityEngine
                     }
                 }
             }
-            return result.ToArray();
+            // Un tableau du type demande, comme (GameObject[])FindObjectsOfType(typeof(GameObject)) l'attend.
+            Object[] typed = (Object[])Array.CreateInstance(type, result.Count);
+            result.CopyTo(typed);
+            return typed;
         }
 
         internal static void RegisterBehaviour(MonoBehaviour mb)

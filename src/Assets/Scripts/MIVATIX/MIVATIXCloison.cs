@@ -496,7 +496,7 @@ public class MIVATIXCloison : MIVATIXParent
         modification.unit_price = (int)assembly.unit;
         
         StartCoroutine(UpdateModification(modification));
-        StartCoroutine(UpdateMIVATIXState(9, ClientManager.instance.m_Client.m_MIVATIXOverviewList[ClientManager.instance.m_DisplayedAppartement].mivatix_id, 0));
+        StartCoroutine(UpdateMIVATIXState(8, ClientManager.instance.m_Client.m_MIVATIXOverviewList[ClientManager.instance.m_DisplayedAppartement].mivatix_id, 0));
 
     }
 

@@ -548,7 +548,7 @@ public class MIVATIXPorte : MIVATIXParent
         {
             DeleteModification(furniture, type);
         }
-        StartCoroutine(UpdateMIVATIXState(9, ClientManager.instance.m_Client.m_MIVATIXOverviewList[ClientManager.instance.m_DisplayedAppartement].mivatix_id, 0));
+        StartCoroutine(UpdateMIVATIXState(6, ClientManager.instance.m_Client.m_MIVATIXOverviewList[ClientManager.instance.m_DisplayedAppartement].mivatix_id, 0));
     }
 
     public void DeleteModification(FurnitureBehaviour furniture, TypeModification type)
@@ -702,7 +702,7 @@ public class MIVATIXPorte : MIVATIXParent
 
         m_TotalPrice = totalPrice;
 
-        StartCoroutine(UpdateMIVATIXPrice(9, ClientManager.instance.m_Client.m_MIVATIXOverviewList[ClientManager.instance.m_DisplayedAppartement].mivatix_id, m_TotalPrice));
+        StartCoroutine(UpdateMIVATIXPrice(6, ClientManager.instance.m_Client.m_MIVATIXOverviewList[ClientManager.instance.m_DisplayedAppartement].mivatix_id, m_TotalPrice));
 
         UpdateDisplayedPrice();
 
