@@ -106,10 +106,68 @@ namespace DivePlayer
                 manager.m_LoadingOrder.Add(TypeMIVATIX.Options);
 
                 Wiring.Add<ObjectManager>(Root("ObjectManager", staging));
-                Wiring.Add<CloisonManager>(Root("CloisonManager", staging));
+                Partitions(Wiring.Add<CloisonManager>(Root("CloisonManager", staging)), canvas.GetComponent<CanvasManager>(), staging);
                 Wiring.Add<LightManager>(Root("LightManager", staging));
                 Wiring.Add<InputController>(Root("InputController", staging));
             });
+        }
+
+        // Les outils des cloisons : couleurs d'etat, cotes, poignees de deplacement et choix de type.
+        private static void Partitions(CloisonManager cloisons, CanvasManager canvas, Transform staging)
+        {
+            cloisons.m_CloisonColorState.AddRange(new[] { Color.white, Color.cyan, Color.green, Color.yellow, Color.red });
+            for (int i = 0; i < 4; i++)
+            {
+                cloisons.m_Cotations.Add(new CloisonManager.Cotations
+                {
+                    line = Root("Cotation" + i, staging, typeof(LineRenderer)).GetComponent<LineRenderer>(),
+                    text3D = Root("CotationText" + i, staging, typeof(TextMeshPro)).GetComponent<TextMeshPro>()
+                });
+            }
+
+            GameObject handlers = Root("MovementHandlers", staging, typeof(CloisonMovementHandlers));
+            handlers.SetActive(false);
+            CloisonMovementHandlers movement = handlers.GetComponent<CloisonMovementHandlers>();
+            movement.m_Left = Handle<HandlerCloison>("Left", handlers.transform, MovementDirection.Left);
+            movement.m_Left.transform.localEulerAngles = new Vector3(0, 180, 0);
+            movement.m_Left.transform.localPosition = new Vector3(-0.6f, 0.3f, 0);
+            movement.m_Right = Handle<HandlerCloison>("Right", handlers.transform, MovementDirection.Right);
+            movement.m_Right.transform.localPosition = new Vector3(0.6f, 0.3f, 0);
+            movement.m_Center = Handle<HandlerPorte>("Center", handlers.transform, MovementDirection.Static);
+            movement.m_SensParent = Root("Sens", handlers.transform);
+            movement.m_GSens = Handle<GizmoSens>("GizmoSens", movement.m_SensParent.transform, MovementDirection.Static);
+            movement.m_GTirant = Handle<GizmoTirant>("GizmoTirant", movement.m_SensParent.transform, MovementDirection.Static);
+            movement.m_GSens.transform.localPosition = new Vector3(0, 0.3f, 0);
+            movement.m_GTirant.transform.localPosition = new Vector3(0, 1.2f, 0);
+            cloisons.m_MovementHandlers = movement;
+
+            canvas.m_PossibleChangeCheckCloison = new System.Collections.Generic.List<CloisonOptionButton>();
+            for (int i = 0; i <= (int)CloisonType.Delete; i++)
+            {
+                CloisonOptionButton option = Wiring.Ui("CloisonOption" + i, canvas.transform, typeof(CloisonOptionButton)).GetComponent<CloisonOptionButton>();
+                option.m_ButtonLinkedType = (CloisonType)i;
+                canvas.m_PossibleChangeCheckCloison.Add(option);
+            }
+            canvas.m_OpenModifierPanelCloison = new System.Collections.Generic.List<CanvasManager.OpenPanelCloisonAssociation>();
+            foreach (int count in new[] { 2, 3, 1 })
+            {
+                CanvasManager.OpenPanelCloisonAssociation section = new CanvasManager.OpenPanelCloisonAssociation();
+                section.m_OpenModifierTitle = Wiring.Ui("CloisonSection" + count, canvas.transform, typeof(OpenPanelCloison)).GetComponent<OpenPanelCloison>();
+                section.m_AssociatedButton = canvas.m_PossibleChangeCheckCloison.GetRange(0, count);
+                canvas.m_OpenModifierPanelCloison.Add(section);
+            }
+        }
+
+        private static T Handle<T>(string name, Transform parent, MovementDirection direction) where T : Handler
+        {
+            GameObject go = new GameObject(name, typeof(MeshFilter), typeof(MeshRenderer), typeof(BoxCollider), typeof(T));
+            go.transform.SetParent(parent, false);
+            go.transform.localScale = Vector3.one * 0.4f;
+            go.layer = 10;
+            Blank(go);
+            T handle = go.GetComponent<T>();
+            handle.m_Direction = direction;
+            return handle;
         }
 
         // Les prefabs que le code instancie, avec les composants qu'il attend sur leurs copies.
@@ -140,9 +198,12 @@ namespace DivePlayer
                     GameObject label = Prefab3D(field, typeof(LabelComponent), typeof(SphereCollider));
                     Child3D("Icon", label.transform, typeof(MeshFilter), typeof(MeshRenderer));
                     return label;
+                case "m_JoueUpPrefab":
+                    GameObject joue = Prefab3D(field, typeof(MeshFilter), typeof(MeshRenderer), typeof(BoxCollider));
+                    Child3D("Joue", joue.transform, typeof(MeshFilter), typeof(MeshRenderer));
+                    return joue;
                 case "m_VerrierePrefab":
                 case "m_JoueSidePrefab":
-                case "m_JoueUpPrefab":
                 case "m_CubePrefab":
                 case "m_VertexPrefab":
                     return Prefab3D(field, typeof(MeshFilter), typeof(MeshRenderer), typeof(BoxCollider));

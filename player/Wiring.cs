@@ -20,7 +20,6 @@ namespace DivePlayer
         private static readonly List<Component> s_SceneObjects = new List<Component>();
         private static Transform s_Prefabs;
         private static Transform s_Placeholders;
-        private static readonly HashSet<GameObject> s_Blank = new HashSet<GameObject>();
         private static readonly Dictionary<string, Object> s_Named = new Dictionary<string, Object>();
         internal static Func<string, Type, GameObject> prefabMaker;
 
@@ -29,7 +28,7 @@ namespace DivePlayer
         {
             Engine.missingComponent = (go, type) =>
             {
-                if (!s_Blank.Contains(go) || type.IsAbstract || !typeof(Component).IsAssignableFrom(type) || s_Found.Any(f => f.IsAssignableFrom(type)))
+                if (type.IsAbstract || !typeof(Component).IsAssignableFrom(type) || s_Found.Any(f => f.IsAssignableFrom(type)))
                 {
                     return null;
                 }
@@ -43,13 +42,9 @@ namespace DivePlayer
             };
             Engine.missingChild = (t, index) =>
             {
-                if (!s_Blank.Contains(t.gameObject))
-                {
-                    return null;
-                }
                 while (t.childCount <= index)
                 {
-                    s_Blank.Add(Ui("Child" + t.childCount, t));
+                    Engine.MarkPlaceholder(Ui("Child" + t.childCount, t));
                 }
                 return t.GetChild(index);
             };
@@ -69,7 +64,6 @@ namespace DivePlayer
         {
             s_SceneObjects.Clear();
             s_Named.Clear();
-            s_Blank.RemoveWhere(go => !go);
             GameObject placeholders = new GameObject("Placeholders");
             if (persistent)
             {
@@ -163,7 +157,7 @@ namespace DivePlayer
                     {
                         continue;
                     }
-                    object made = Make(f.FieldType, f.Name, mb.transform, depth);
+                    object made = Make(f.FieldType, f.Name, mb, depth);
                     if (made != null)
                     {
                         f.SetValue(mb, made);
@@ -174,18 +168,18 @@ namespace DivePlayer
             JsonUtility.FromJsonOverwrite("{}", mb);
         }
 
-        private static object Make(Type type, string name, Transform owner, int depth)
+        private static object Make(Type type, string name, MonoBehaviour ownerScript, int depth)
         {
             if (typeof(Object).IsAssignableFrom(type))
             {
-                return Asset(type, name, owner, depth);
+                return Asset(type, name, ownerScript.transform, depth, ownerScript.GetType());
             }
             if (type.IsArray && typeof(Object).IsAssignableFrom(type.GetElementType()) && depth == 0)
             {
                 Array array = Array.CreateInstance(type.GetElementType(), ArraySize);
                 for (int i = 0; i < ArraySize; i++)
                 {
-                    array.SetValue(Asset(type.GetElementType(), name + i, owner, depth), i);
+                    array.SetValue(Asset(type.GetElementType(), name + i, ownerScript.transform, depth, ownerScript.GetType()), i);
                 }
                 return array;
             }
@@ -193,7 +187,7 @@ namespace DivePlayer
         }
 
         // Les gestionnaires de la scene qui nomment un objet du meme nom (m_Calendar, calendar) designent le meme objet.
-        private static Object Asset(Type type, string name, Transform owner, int depth)
+        private static Object Asset(Type type, string name, Transform owner, int depth, Type ownerType = null)
         {
             string key = (name.StartsWith("m_") ? name.Substring(2) : name).ToLowerInvariant() + "/" + type.Name;
             bool shared = depth == 0 && s_SceneObjects.Any(c => c && c.transform == owner);
@@ -201,7 +195,7 @@ namespace DivePlayer
             {
                 return known;
             }
-            Object made = Made(type, name, owner, depth);
+            Object made = Made(type, name, owner, depth, ownerType);
             if (shared && made != null)
             {
                 s_Named[key] = made;
@@ -209,7 +203,7 @@ namespace DivePlayer
             return made;
         }
 
-        private static Object Made(Type type, string name, Transform owner, int depth)
+        private static Object Made(Type type, string name, Transform owner, int depth, Type ownerType)
         {
             foreach (Component c in s_SceneObjects)
             {
@@ -222,8 +216,9 @@ namespace DivePlayer
             {
                 return prefabMaker(name, null);
             }
+            // Un champ d'un autre type que son proprietaire designe d'abord le composant voisin sur le meme objet.
             Component same = typeof(Component).IsAssignableFrom(type) && !typeof(Transform).IsAssignableFrom(type) ? owner.GetComponent(type) : null;
-            if (same != null)
+            if (same != null && (ownerType == null || !same.GetType().IsAssignableFrom(ownerType)))
             {
                 return same;
             }
@@ -232,7 +227,7 @@ namespace DivePlayer
             if (type == typeof(GameObject) || type == typeof(Transform) || type == typeof(RectTransform))
             {
                 GameObject blank = Ui(name, ui ? owner : s_Placeholders);
-                s_Blank.Add(blank);
+                Engine.MarkPlaceholder(blank);
                 return type == typeof(GameObject) ? (Object)blank : blank.transform;
             }
             if (type == typeof(Sprite))
@@ -261,7 +256,7 @@ namespace DivePlayer
                         if (typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && depth < 2 && !s_Found.Any(f => f.IsAssignableFrom(type)))
             {
                 GameObject go = Ui(name, ui ? owner : s_Placeholders, type);
-                s_Blank.Add(go);
+                Engine.MarkPlaceholder(go);
                 Component c = go.GetComponent(type);
                 if (c is MonoBehaviour mb && type.Assembly == s_Project)
                 {

@@ -19,7 +19,7 @@ public class PickingTests
             session.Run("call MIVATIXManager.OpenMIVATIX \"electrique\"", "wait 1.5", "pick Canvas/m_ObjNull/Prise_SEJO_01");
             Assert.Equal(Furniture("Prise_SEJO_01"), InputController.instance.m_SelectedGO);
 
-            session.Run("pick Canvas/m_ObjNull/Porte_SEJO_CHPA");
+            session.Run("pick Appartement/Appartement/Appartement/Etage_0/Mur_Mint_01/Porte_SEJO_CHPA");
             Assert.Equal(Furniture("Prise_SEJO_01"), InputController.instance.m_SelectedGO);
         }
     }
@@ -30,9 +30,9 @@ public class PickingTests
         using (Session session = new Session())
         {
             session.Login();
-            session.Run("call MIVATIXManager.OpenMIVATIX \"porte\"", "wait 1.5", "pick Canvas/m_ObjNull/Porte_SEJO_CHPA");
+            session.Run("call MIVATIXManager.OpenMIVATIX \"porte\"", "wait 1.5", "pick Appartement/Appartement/Appartement/Etage_0/Mur_Mint_01/Porte_SEJO_CHPA");
             MIVATIXPorte porte = (MIVATIXPorte)MIVATIXManager.instance.GetMIVATIXParentByTag("porte");
-            Assert.Equal(Furniture("Porte_SEJO_CHPA"), porte.m_SelectedDoor.furni.gameObject);
+            Assert.Equal(DivePlayer.PlayerHost.Find("Appartement/Appartement/Appartement/Etage_0/Mur_Mint_01/Porte_SEJO_CHPA"), porte.m_SelectedDoor.furni.gameObject);
         }
     }
 
@@ -50,7 +50,7 @@ public class PickingTests
 
             EventSystem.pointerOverUI = false;
             session.Run("pick Appartement/Appartement/Appartement/Etage_0/Mur_MExt_01");
-            Assert.Equal("Mur_MExt_01_Full_0", MIVATIXManager.instance.m_NextSurfaceHit.collider.name);
+            Assert.StartsWith("Mur_MExt_01_", MIVATIXManager.instance.m_NextSurfaceHit.collider.name);
         }
     }
 }

@@ -44,7 +44,7 @@ public sealed class Session : IDisposable
     public string Run(params string[] commands)
     {
         string output = string.Concat(commands.Select(Player.Execute));
-        Assert.DoesNotContain("error:", output);
+        Assert.False(output.Contains("error:"), output + Log);
         return output;
     }
 

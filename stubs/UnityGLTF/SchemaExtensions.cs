@@ -1,4 +1,4 @@
-// Stand-in for UnityGLTF.Extensions.SchemaExtensions: conversions between glTF's right-handed space and Unity's left-handed one.
+// Stand-in for UnityGLTF.Extensions.SchemaExtensions: conversions between glTF's right-handed space and Unity's left-handed one (X mirrored, as UnityGLTF does).
 using UnityEngine;
 using NQuaternion = System.Numerics.Quaternion;
 using NVector2 = System.Numerics.Vector2;
@@ -11,7 +11,7 @@ namespace UnityGLTF.Extensions
     {
         public static Vector3 ToUnityVector3Convert(this NVector3 v)
         {
-            return new Vector3(v.X, v.Y, -v.Z);
+            return new Vector3(-v.X, v.Y, v.Z);
         }
 
         public static Vector3 ToUnityVector3Raw(this NVector3 v)
@@ -21,7 +21,7 @@ namespace UnityGLTF.Extensions
 
         public static Quaternion ToUnityQuaternionConvert(this NQuaternion q)
         {
-            return new Quaternion(-q.X, -q.Y, q.Z, q.W);
+            return new Quaternion(q.X, -q.Y, -q.Z, q.W);
         }
 
         public static Vector2 ToUnityVector2FlipV(this NVector2 v)
@@ -36,7 +36,7 @@ namespace UnityGLTF.Extensions
 
         public static NVector3 ToGltfVector3Convert(this Vector3 v)
         {
-            return new NVector3(v.x, v.y, -v.z);
+            return new NVector3(-v.x, v.y, v.z);
         }
 
         public static NVector3 ToGltfVector3Raw(this Vector3 v)
@@ -46,7 +46,7 @@ namespace UnityGLTF.Extensions
 
         public static NQuaternion ToGltfQuaternionConvert(this Quaternion q)
         {
-            return new NQuaternion(-q.x, -q.y, q.z, q.w);
+            return new NQuaternion(q.x, -q.y, -q.z, q.w);
         }
 
         public static NVector2 ToGltfVector2FlipV(this Vector2 v)

@@ -66,6 +66,7 @@ namespace UnityEngine
             go.tag = source.tag;
             go.layer = source.layer;
             go.isStatic = source.isStatic;
+            go.m_Placeholder = source.m_Placeholder;
             map[source] = go;
             map[srcT] = t;
             CopyFields(srcT, t, srcT.GetType(), map, 0);
@@ -182,7 +183,8 @@ namespace UnityEngine
             {
                 return value;
             }
-            object clone = Activator.CreateInstance(type, true);
+            object clone = type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+                ? Activator.CreateInstance(type, true) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type);
             foreach (FieldInfo f in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
             {
                 if (type.Assembly == s_EngineAssembly || IsSerialized(f))

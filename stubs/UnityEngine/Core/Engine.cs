@@ -47,12 +47,15 @@ namespace UnityEngine
             return new UriBuilder(uri) { Scheme = target.Scheme, Host = target.Host, Port = target.Port }.Uri;
         }
 
-        // Cote hote : ce qu'un GetComponent qui ne trouve rien rend (les objets de remplacement de la scene recoivent le
-        // composant demande, comme l'objet de la scene d'origine le portait).
+        // Cote hote : un objet de remplacement de la scene (et ses copies) prend les composants et les enfants que le code
+        // lui demande, comme l'objet de la scene d'origine les portait : ce que rendent alors GetComponent et GetChild.
         public static Func<GameObject, Type, Component> missingComponent;
-
-        // Cote hote : l'enfant qu'un GetChild hors des enfants existants rend, de meme.
         public static Func<Transform, int, Transform> missingChild;
+
+        public static void MarkPlaceholder(GameObject go)
+        {
+            go.m_Placeholder = true;
+        }
 
         public static void RegisterScene(int buildIndex, string name, Action build)
         {

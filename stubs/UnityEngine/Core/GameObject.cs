@@ -12,6 +12,7 @@ namespace UnityEngine
         internal Transform m_Transform;
         internal bool m_ActiveSelf = true;
         internal bool m_DontDestroyOnLoad;
+        internal bool m_Placeholder;
         private string m_Tag = "Untagged";
 
         public int layer { get; set; }
@@ -154,7 +155,7 @@ namespace UnityEngine
                     return found;
                 }
             }
-            return Engine.missingComponent != null && Engine.missingComponent(this, typeof(T)) is T made ? made : default(T);
+            return m_Placeholder && Engine.missingComponent?.Invoke(this, typeof(T)) is T made ? made : default(T);
         }
 
         public Component GetComponent(Type type)
@@ -166,7 +167,7 @@ namespace UnityEngine
                     return c;
                 }
             }
-            return Engine.missingComponent?.Invoke(this, type);
+            return m_Placeholder ? Engine.missingComponent?.Invoke(this, type) : null;
         }
 
         public bool TryGetComponent<T>(out T component)

@@ -170,7 +170,7 @@ namespace UnityEngine
         {
             if (index < 0 || index >= m_Children.Count)
             {
-                Transform made = index >= 0 ? Engine.missingChild?.Invoke(this, index) : null;
+                Transform made = index >= 0 && m_GameObject.m_Placeholder ? Engine.missingChild?.Invoke(this, index) : null;
                 return made != null ? made : throw new UnityException("Transform child out of bounds");
             }
             return m_Children[index];

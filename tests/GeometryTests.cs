@@ -1,0 +1,52 @@
+using System.Globalization;
+using UnityEngine;
+using Xunit;
+
+// La geometrie de l'appartement d'exemple : surfaces calculees sur les triangles, cloison deplacee a la poignee.
+public class GeometryTests
+{
+    private const string Etage = "Appartement/Appartement/Appartement/Etage_0/";
+
+    private static float Surface(string floor)
+    {
+        return DivePlayer.PlayerHost.Find(Etage + floor).GetComponent<MeshUpdater>().m_Surface;
+    }
+
+    private static string Mouse(Vector3 world, string how)
+    {
+        Vector3 screen = Camera.main.WorldToScreenPoint(world);
+        return string.Format(CultureInfo.InvariantCulture, "mouse {0} {1} {2}", screen.x, screen.y, how);
+    }
+
+    [Fact]
+    public void SurfacesAreTheAreasOfTheTriangles()
+    {
+        using (Session session = new Session())
+        {
+            session.Login();
+            Assert.Equal(15.1f, Surface("Sol_SEJO_01"), 2);
+            Assert.Equal(10.8f, Surface("Sol_CHPA_01"), 2);
+            Assert.Equal(8.189f, DivePlayer.PlayerHost.Find("Canvas/m_LabelPeinture/Murs Séjour").GetComponent<LabelComponent>().m_Label.surface, 2);
+        }
+    }
+
+    // La poignee droite tiree : la cloison avance, la piece devant elle perd ce que gagne celle de derriere.
+    [Fact]
+    public void PartitionDraggedByItsHandlerResizesTheRoomsBesideIt()
+    {
+        using (Session session = new Session())
+        {
+            session.Login();
+            session.Run("call MIVATIXManager.OpenMIVATIX \"cloison\"", "wait 1.5", "pick " + Etage + "Mur_Mint_01", "call CloisonManager.OnSelectDeplacer");
+            Transform mint = DivePlayer.PlayerHost.Find(Etage + "Mur_Mint_01").transform;
+            Vector3 start = mint.position;
+            Transform handle = DivePlayer.PlayerHost.Find("MovementHandlers/Right").transform;
+            session.Run(Mouse(handle.position, "down"), Mouse(handle.position + handle.right, "move"), "wait 1", Mouse(handle.position + handle.right, "up"), "wait 2");
+
+            float moved = Vector3.Dot(mint.position - start, handle.right);
+            Assert.True(moved > 0.05f, moved.ToString());
+            Assert.Equal(15.1f - moved * 4f, Surface("Sol_SEJO_01"), 1);
+            Assert.Equal(10.8f + moved * 4f, Surface("Sol_CHPA_01"), 1);
+        }
+    }
+}
