@@ -1,4 +1,5 @@
 using System.Globalization;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -30,9 +31,11 @@ public class GeometryTests
         }
     }
 
-    // La poignee droite tiree : la cloison avance, la piece devant elle perd ce que gagne celle de derriere.
+    // La poignee droite tiree : la cloison avance, la piece devant elle perd ce que gagne celle de derriere ; valide, le
+    // deplacement est enregistre au metre lineaire (famille 8 a l'etape 0 : (40 + 20) x 1,1 x 1,2 x 4,01 m) et le total
+    // va au dossier des cloisons.
     [Fact]
-    public void PartitionDraggedByItsHandlerResizesTheRoomsBesideIt()
+    public void PartitionDraggedByItsHandlerResizesTheRoomsAndIsSavedPriced()
     {
         using (Session session = new Session())
         {
@@ -47,6 +50,15 @@ public class GeometryTests
             Assert.True(moved > 0.05f, moved.ToString());
             Assert.Equal(15.1f - moved * 4f, Surface("Sol_SEJO_01"), 1);
             Assert.Equal(10.8f + moved * 4f, Surface("Sol_CHPA_01"), 1);
+
+            session.Run("call CloisonManager.OnValidateDeplacer");
+            MIVATIXCloison cloison = (MIVATIXCloison)MIVATIXManager.instance.GetMIVATIXParentByTag("cloison");
+            session.Until(() => cloison.m_ModificationList.Any(m => m.modification_type == (int)TypeModification.Move && m.id != 0));
+            ModificationCloison move = cloison.m_ModificationList.Single(m => m.modification_type == (int)TypeModification.Move);
+            Assert.Equal(mint.position.x, move.pos_x);
+            Assert.Equal(79.2f * 4.01f, move.modif_price, 2);
+            session.Until(() => session.Dossier()["cloison"]["price"].GetValue<double>() > 0);
+            Assert.Equal(cloison.m_ModificationList.Sum(m => m.modif_price), session.Dossier()["cloison"]["price"].GetValue<double>(), 2);
         }
     }
 }

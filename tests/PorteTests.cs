@@ -1,6 +1,3 @@
-using System.IO;
-using System.Linq;
-using System.Text.Json.Nodes;
 using Xunit;
 
 public class PorteTests
@@ -21,14 +18,9 @@ public class PorteTests
             Assert.Equal((int)TypeModification.Orientation, porte.m_ModificationList[0].modification_type);
             Assert.Equal((int)PorteOrientation.SensInverse, porte.m_ModificationList[0].opening_direction);
 
-            session.Until(() => Dossier(session)["porte"]["price"].GetValue<double>() > 0);
-            Assert.Equal(79.2, Dossier(session)["porte"]["price"].GetValue<double>(), 3);
-            Assert.Equal(0, Dossier(session)["plafond"]["price"].GetValue<double>());
+            session.Until(() => session.Dossier()["porte"]["price"].GetValue<double>() > 0);
+            Assert.Equal(79.2, session.Dossier()["porte"]["price"].GetValue<double>(), 3);
+            Assert.Equal(0, session.Dossier()["plafond"]["price"].GetValue<double>());
         }
-    }
-
-    private static JsonNode Dossier(Session session)
-    {
-        return JsonNode.Parse(File.ReadAllText(session.DataFile("db/mivatix.json"))).AsArray().First(d => (int)d["id"] == 1);
     }
 }

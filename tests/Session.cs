@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text.Json.Nodes;
 using DivePlayer;
 using DiveServer;
 using Microsoft.AspNetCore.Builder;
@@ -72,14 +73,10 @@ public sealed class Session : IDisposable
         return Path.Combine(m_Dir, "server", relative);
     }
 
-    public static string PathOf(GameObject go)
+    // Le dossier MIVATIX du premier appartement du client d'exemple, tel que le serveur l'a enregistre.
+    public JsonNode Dossier()
     {
-        string path = go.name;
-        for (Transform t = go.transform.parent; t != null; t = t.parent)
-        {
-            path = t.name + "/" + path;
-        }
-        return "\"" + path + "\"";
+        return JsonNode.Parse(File.ReadAllText(DataFile("db/mivatix.json"))).AsArray().First(d => (int)d["id"] == 1);
     }
 
     public string Log

@@ -69,7 +69,9 @@ namespace DiveServer
         public void Save(string table)
         {
             IEnumerable<string> lines = All(table).Select(r => r.ToJsonString(FileOptions));
-            File.WriteAllText(Path.Combine(m_Folder, table + ".json"), "[\n" + string.Join(",\n", lines) + "\n]\n");
+            string file = Path.Combine(m_Folder, table + ".json");
+            File.WriteAllText(file + ".tmp", "[\n" + string.Join(",\n", lines) + "\n]\n");
+            File.Move(file + ".tmp", file, true);
         }
 
         public static string Text(JsonNode node)
