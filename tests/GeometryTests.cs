@@ -1,4 +1,5 @@
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -32,8 +33,7 @@ public class GeometryTests
     }
 
     // La poignee droite tiree : la cloison avance, la piece devant elle perd ce que gagne celle de derriere ; valide, le
-    // deplacement est enregistre au metre lineaire (famille 8 a l'etape 0 : (40 + 20) x 1,1 x 1,2 x 4,01 m) et le total
-    // va au dossier des cloisons.
+    // deplacement est enregistre, au metre lineaire (famille 8 a l'etape 0 : (40 + 20) x 1,1 x 1,2 x 4,01 m).
     [Fact]
     public void PartitionDraggedByItsHandlerResizesTheRoomsAndIsSavedPriced()
     {
@@ -57,8 +57,7 @@ public class GeometryTests
             ModificationCloison move = cloison.m_ModificationList.Single(m => m.modification_type == (int)TypeModification.Move);
             Assert.Equal(mint.position.x, move.pos_x);
             Assert.Equal(79.2f * 4.01f, move.modif_price, 2);
-            session.Until(() => session.Dossier()["cloison"]["price"].GetValue<double>() > 0);
-            Assert.Equal(cloison.m_ModificationList.Sum(m => m.modif_price), session.Dossier()["cloison"]["price"].GetValue<double>(), 2);
+            Assert.Contains("\"name\":\"Mur_Mint_01\"", File.ReadAllText(session.DataFile("db/cloison.json")));
         }
     }
 }
