@@ -105,8 +105,7 @@ namespace DivePlayer
                 case "type":
                     GameObject field = Find(args[0]);
                     string text = string.Join(" ", args.Skip(1));
-                    if (Get<TMP_InputField>(field) != null) Get<TMP_InputField>(field).SetTextFromUser(text);
-                    else Get<InputField>(field).SetTextFromUser(text);
+                    Get<TextEntry>(field).SetTextFromUser(text);
                     break;
                 case "toggle":
                     Get<Toggle>(Find(args[0])).isOn = args[1] == "on";
@@ -278,8 +277,7 @@ namespace DivePlayer
             StringBuilder sb = new StringBuilder();
             TMP_Text tmp = Get<TMP_Text>(go);
             Text text = Get<Text>(go);
-            if (Get<TMP_InputField>(go) is TMP_InputField input) sb.Append(" [input \"").Append(input.text).Append("\"]");
-            else if (Get<InputField>(go) is InputField field) sb.Append(" [input \"").Append(field.text).Append("\"]");
+            if (Get<TextEntry>(go) is TextEntry input) sb.Append(" [input \"").Append(input.text).Append("\"]");
             else if (tmp != null && !string.IsNullOrEmpty(tmp.text)) sb.Append(" \"").Append(tmp.text.Replace("\n", "\\n")).Append('"');
             else if (text != null && !string.IsNullOrEmpty(text.text)) sb.Append(" \"").Append(text.text.Replace("\n", "\\n")).Append('"');
             if (Get<Button>(go) is Button button) sb.Append(button.interactable ? " [button]" : " [button disabled]");

@@ -160,18 +160,16 @@ namespace DivePlayer
 
         private static T Handle<T>(string name, Transform parent, MovementDirection direction) where T : Handler
         {
-            GameObject go = new GameObject(name, typeof(MeshFilter), typeof(MeshRenderer), typeof(BoxCollider), typeof(T));
-            go.transform.SetParent(parent, false);
+            GameObject go = Child3D(name, parent, typeof(MeshFilter), typeof(MeshRenderer), typeof(BoxCollider), typeof(T));
             go.transform.localScale = Vector3.one * 0.4f;
             go.layer = 10;
-            Blank(go);
             T handle = go.GetComponent<T>();
             handle.m_Direction = direction;
             return handle;
         }
 
         // Les prefabs que le code instancie, avec les composants qu'il attend sur leurs copies.
-        private static GameObject MakePrefab(string field, Type owner)
+        private static GameObject MakePrefab(string field)
         {
             GameObject prefab = PrefabFor(field);
             Wiring.Fill(prefab);
@@ -259,17 +257,15 @@ namespace DivePlayer
 
         private static GameObject Prefab3D(string name, params Type[] components)
         {
-            GameObject go = new GameObject(name, components);
-            go.transform.SetParent(Wiring.prefabRoot, false);
-            Blank(go);
-            return go;
+            return Child3D(name, Wiring.prefabRoot, components);
         }
 
-        private static void Child3D(string name, Transform parent, params Type[] components)
+        private static GameObject Child3D(string name, Transform parent, params Type[] components)
         {
             GameObject go = new GameObject(name, components);
             go.transform.SetParent(parent, false);
             Blank(go);
+            return go;
         }
 
         // Un rendu porte un materiau blanc, comme dans un prefab de Unity.

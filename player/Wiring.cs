@@ -21,25 +21,12 @@ namespace DivePlayer
         private static Transform s_Prefabs;
         private static Transform s_Placeholders;
         private static readonly Dictionary<string, Object> s_Named = new Dictionary<string, Object>();
-        internal static Func<string, Type, GameObject> prefabMaker;
+        internal static Func<string, GameObject> prefabMaker;
 
         // Les objets de remplacement portent les composants que le code leur demande.
         static Wiring()
         {
-            Engine.missingComponent = (go, type) =>
-            {
-                if (type.IsAbstract || !typeof(Component).IsAssignableFrom(type) || s_Found.Any(f => f.IsAssignableFrom(type)))
-                {
-                    return null;
-                }
-                Component c = go.AddComponent(type);
-                Complete(c, go.transform);
-                if (c is MonoBehaviour mb && type.Assembly == s_Project)
-                {
-                    Fill(mb, 1);
-                }
-                return c;
-            };
+            Engine.missingComponent = (go, type) => Placeable(type) ? Attach(go, type, 1) : null;
             Engine.missingChild = (t, index) =>
             {
                 while (t.childCount <= index)
@@ -59,6 +46,22 @@ namespace DivePlayer
             typeof(FurnitureBehaviour), typeof(MovementBehaviour), typeof(GroupBehaviour), typeof(CloisonParent), typeof(CloisonPart),
             typeof(LabelComponent), typeof(MeshUpdater), typeof(SnapToWall), typeof(UserDataBehaviour), typeof(MIVATIXParent)
         };
+
+        private static bool Placeable(Type type)
+        {
+            return typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && !s_Found.Any(f => f.IsAssignableFrom(type));
+        }
+
+        private static Component Attach(GameObject go, Type type, int depth)
+        {
+            Component c = go.AddComponent(type);
+            Complete(c, go.transform);
+            if (c is MonoBehaviour mb && type.Assembly == s_Project)
+            {
+                Fill(mb, depth);
+            }
+            return c;
+        }
 
         public static void BeginScene(bool persistent)
         {
@@ -102,8 +105,7 @@ namespace DivePlayer
 
         public static GameObject Prefab(string name, params Type[] components)
         {
-            GameObject go = Ui(name, s_Prefabs, components);
-            return go;
+            return Ui(name, s_Prefabs, components);
         }
 
         // Les sous-parties qu'un composant d'interface attend.
@@ -172,14 +174,14 @@ namespace DivePlayer
         {
             if (typeof(Object).IsAssignableFrom(type))
             {
-                return Asset(type, name, ownerScript.transform, depth, ownerScript.GetType());
+                return Asset(type, name, ownerScript, depth);
             }
             if (type.IsArray && typeof(Object).IsAssignableFrom(type.GetElementType()) && depth == 0)
             {
                 Array array = Array.CreateInstance(type.GetElementType(), ArraySize);
                 for (int i = 0; i < ArraySize; i++)
                 {
-                    array.SetValue(Asset(type.GetElementType(), name + i, ownerScript.transform, depth, ownerScript.GetType()), i);
+                    array.SetValue(Asset(type.GetElementType(), name + i, ownerScript, depth), i);
                 }
                 return array;
             }
@@ -187,15 +189,15 @@ namespace DivePlayer
         }
 
         // Les gestionnaires de la scene qui nomment un objet du meme nom (m_Calendar, calendar) designent le meme objet.
-        private static Object Asset(Type type, string name, Transform owner, int depth, Type ownerType = null)
+        private static Object Asset(Type type, string name, MonoBehaviour ownerScript, int depth)
         {
             string key = (name.StartsWith("m_") ? name.Substring(2) : name).ToLowerInvariant() + "/" + type.Name;
-            bool shared = depth == 0 && s_SceneObjects.Any(c => c && c.transform == owner);
+            bool shared = depth == 0 && s_SceneObjects.Any(c => c && c.transform == ownerScript.transform);
             if (shared && s_Named.TryGetValue(key, out Object known) && known)
             {
                 return known;
             }
-            Object made = Made(type, name, owner, depth, ownerType);
+            Object made = Made(type, name, ownerScript, depth);
             if (shared && made != null)
             {
                 s_Named[key] = made;
@@ -203,8 +205,9 @@ namespace DivePlayer
             return made;
         }
 
-        private static Object Made(Type type, string name, Transform owner, int depth, Type ownerType)
+        private static Object Made(Type type, string name, MonoBehaviour ownerScript, int depth)
         {
+            Transform owner = ownerScript.transform;
             foreach (Component c in s_SceneObjects)
             {
                 if (c && type.IsInstanceOfType(c))
@@ -214,11 +217,11 @@ namespace DivePlayer
             }
             if (type == typeof(GameObject) && name.Contains("Prefab") && prefabMaker != null)
             {
-                return prefabMaker(name, null);
+                return prefabMaker(name);
             }
             // Un champ d'un autre type que son proprietaire designe d'abord le composant voisin sur le meme objet.
             Component same = typeof(Component).IsAssignableFrom(type) && !typeof(Transform).IsAssignableFrom(type) ? owner.GetComponent(type) : null;
-            if (same != null && (ownerType == null || !same.GetType().IsAssignableFrom(ownerType)))
+            if (same != null && !same.GetType().IsAssignableFrom(ownerScript.GetType()))
             {
                 return same;
             }
@@ -253,16 +256,11 @@ namespace DivePlayer
             {
                 return new Mesh { name = name };
             }
-                        if (typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && depth < 2 && !s_Found.Any(f => f.IsAssignableFrom(type)))
+            if (depth < 2 && Placeable(type))
             {
-                GameObject go = Ui(name, ui ? owner : s_Placeholders, type);
+                GameObject go = Ui(name, ui ? owner : s_Placeholders);
                 Engine.MarkPlaceholder(go);
-                Component c = go.GetComponent(type);
-                if (c is MonoBehaviour mb && type.Assembly == s_Project)
-                {
-                    Fill(mb, depth + 1);
-                }
-                return c;
+                return Attach(go, type, depth + 1);
             }
             return null;
         }

@@ -1,12 +1,10 @@
 // Stand-in for TMPro.TMP_InputField: text mirrored into its label (masked for passwords), onValueChanged/onEndEdit, and the host entry SetTextFromUser.
-using System;
 using UnityEngine;
-using UnityEngine.Events;
 using UnityEngine.UI;
 
 namespace TMPro
 {
-    public class TMP_InputField : Selectable
+    public class TMP_InputField : TextEntry
     {
         public enum ContentType
         {
@@ -14,28 +12,12 @@ namespace TMPro
             Password = 7
         }
 
-        [Serializable]
-        public class SubmitEvent : UnityEvent<string>
-        {
-        }
-
-        [Serializable]
-        public class OnChangeEvent : UnityEvent<string>
-        {
-        }
-
         [SerializeField]
         private TMP_Text m_TextComponent;
-        [SerializeField]
-        private string m_Text = "";
         [SerializeField]
         private ContentType m_ContentType;
         [SerializeField]
         private char m_AsteriskChar = '*';
-        [SerializeField]
-        private OnChangeEvent m_OnValueChanged = new OnChangeEvent();
-        [SerializeField]
-        private SubmitEvent m_OnEndEdit = new SubmitEvent();
 
         public TMP_Text textComponent
         {
@@ -45,12 +27,6 @@ namespace TMPro
                 m_TextComponent = value;
                 UpdateLabel();
             }
-        }
-
-        public string text
-        {
-            get { return m_Text; }
-            set { SetText(value, true); }
         }
 
         public ContentType contentType
@@ -66,60 +42,11 @@ namespace TMPro
             }
         }
 
-        public OnChangeEvent onValueChanged
-        {
-            get { return m_OnValueChanged; }
-            set { m_OnValueChanged = value; }
-        }
-
-        public SubmitEvent onEndEdit
-        {
-            get { return m_OnEndEdit; }
-            set { m_OnEndEdit = value; }
-        }
-
-        public void SetTextWithoutNotify(string input)
-        {
-            SetText(input, false);
-        }
-
-        public void SetTextFromUser(string input)
-        {
-            if (!AcceptsUserInput())
-            {
-                return;
-            }
-            try
-            {
-                SetText(input, true);
-                m_OnEndEdit.Invoke(m_Text);
-            }
-            catch (Exception e)
-            {
-                Debug.LogException(e);
-            }
-        }
-
-        private void SetText(string value, bool sendCallback)
-        {
-            value = value ?? "";
-            if (m_Text == value)
-            {
-                return;
-            }
-            m_Text = value;
-            UpdateLabel();
-            if (sendCallback)
-            {
-                m_OnValueChanged.Invoke(m_Text);
-            }
-        }
-
-        private void UpdateLabel()
+        protected override void UpdateLabel()
         {
             if (m_TextComponent != null)
             {
-                m_TextComponent.text = m_ContentType == ContentType.Password ? new string(m_AsteriskChar, m_Text.Length) : m_Text;
+                m_TextComponent.text = m_ContentType == ContentType.Password ? new string(m_AsteriskChar, text.Length) : text;
             }
         }
     }

@@ -198,14 +198,10 @@ public class InputController : MonoBehaviour
     public void ToggleSelectionMode(bool force, bool enable = false)
     {
         m_SelectionMode = force ? enable : !m_SelectionMode;
-        if (m_SelectionMode)
-        {
-            m_SelectionAppartementMode = false;
-            m_SelectionLinkMode = false;
-            return;
-        }
         m_SelectionAppartementMode = false;
         m_SelectionLinkMode = false;
+        if (m_SelectionMode)
+            return;
         m_TechnicalOnly = false;
         OnUnselectObject();
         OnUnselectObjectPlomberie();
@@ -410,7 +406,6 @@ public class InputController : MonoBehaviour
         plomberie.DeletePlomberieModification(furni, (int)TypeModification.Add);
         CanvasManager.instance.m_PlomberieSupprimerPopup.SetActive(false);
         ObjectManager.instance.DeleteObjectFromList(furni.gameObject);
-        OnUnselectObject();
         OnUnselectObjectPlomberie();
         Destroy(furni.gameObject);
     }

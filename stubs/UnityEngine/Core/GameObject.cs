@@ -142,6 +142,7 @@ namespace UnityEngine
             Component c = (Component)Activator.CreateInstance(componentType, true);
             c.m_GameObject = this;
             m_Components.Add(c);
+            (c as BoxCollider)?.FitMesh();
             Runtime.ComponentAdded(c);
             return c;
         }

@@ -77,6 +77,19 @@ namespace UnityEngine
         public Vector3 center { get; set; }
         public Vector3 size { get; set; } = Vector3.one;
 
+        // Comme dans Unity, une boite ajoutee a un objet qui porte un mesh en prend les bornes.
+        internal void FitMesh()
+        {
+            foreach (Component c in m_GameObject.m_Components)
+            {
+                if (c is MeshFilter filter && filter.sharedMesh != null)
+                {
+                    center = filter.sharedMesh.bounds.center;
+                    size = filter.sharedMesh.bounds.size;
+                }
+            }
+        }
+
         internal override Bounds LocalBounds()
         {
             return new Bounds(center, size);

@@ -47,7 +47,6 @@ public class MeshUpdater : MonoBehaviour
     private List<Vector3> m_LastPolygon;
     private int m_LastZFighting = -1;
     private bool m_MeshChanged;
-    private BoxCollider m_FittedBox;
 
     private void Awake()
     {
@@ -113,11 +112,6 @@ public class MeshUpdater : MonoBehaviour
             m_MeshChanged = false;
             RefreshCollider();
         }
-
-        // Comme Unity, une boite ajoutee prend la taille du mesh
-        BoxCollider box = GetComponent<BoxCollider>();
-        if (box != null && box != m_FittedBox)
-            FitBox(box);
     }
 
     private void OnDestroy()
@@ -760,7 +754,6 @@ public class MeshUpdater : MonoBehaviour
             return;
         box.center = mesh.bounds.center;
         box.size = mesh.bounds.size;
-        m_FittedBox = box;
     }
 
     #endregion
