@@ -8,6 +8,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using TMPro;
 using UnityEngine;
@@ -124,9 +125,15 @@ namespace DivePlayer
                     Input.SetMousePosition(new Vector2(float.Parse(args[0], Inv), float.Parse(args[1], Inv)));
                     if (args[2] != "move") Press(KeyCode.Mouse0, args[2]);
                     break;
+                case "wheel":
+                    Input.AddScroll(float.Parse(args[0], Inv));
+                    break;
                 case "pick":
                     Pick(Find(args[0]));
                     break;
+                case "dialog":
+                    SFB.StandaloneFileBrowser.chosenPath = string.Join(" ", args);
+                    return "";
                 case "call":
                     return Call(args);
                 default:
@@ -228,17 +235,19 @@ namespace DivePlayer
             return Object.FindObjectsOfType<Transform>(true).Where(t => t.parent == null).Select(t => t.gameObject);
         }
 
-        // Un objet de la scene par son chemin de noms separes par '/', les objets actifs d'abord.
+        // Un objet de la scene par son chemin de noms separes par '/', les objets actifs d'abord ; nom[n] : le n-ieme (depuis 0)
+        // des enfants de ce nom.
         public static GameObject Find(string path)
         {
             string[] names = path.Trim('/').Split('/');
             foreach (GameObject root in Roots().OrderBy(g => g.activeInHierarchy ? 0 : 1))
             {
-                if (root.name != names[0])
+                Transform t = root.name == names[0] ? root.transform : null;
+                for (int i = 1; i < names.Length && t != null; i++)
                 {
-                    continue;
+                    Match m = Regex.Match(names[i], @"^(.*)\[(\d+)\]$");
+                    t = m.Success ? t.Cast<Transform>().Where(c => c.name == m.Groups[1].Value).ElementAtOrDefault(int.Parse(m.Groups[2].Value, Inv)) : t.Find(names[i]);
                 }
-                Transform t = names.Length == 1 ? root.transform : root.transform.Find(string.Join("/", names.Skip(1)));
                 if (t != null)
                 {
                     return t.gameObject;
@@ -277,7 +286,11 @@ namespace DivePlayer
             StringBuilder sb = new StringBuilder();
             TMP_Text tmp = Get<TMP_Text>(go);
             Text text = Get<Text>(go);
-            if (Get<TextEntry>(go) is TextEntry input) sb.Append(" [input \"").Append(input.text).Append("\"]");
+            if (Get<TextEntry>(go) is TextEntry input)
+            {
+                bool hidden = input is TMP_InputField field && field.contentType == TMP_InputField.ContentType.Password;
+                sb.Append(" [input \"").Append(hidden ? new string('*', input.text.Length) : input.text).Append("\"]");
+            }
             else if (tmp != null && !string.IsNullOrEmpty(tmp.text)) sb.Append(" \"").Append(tmp.text.Replace("\n", "\\n")).Append('"');
             else if (text != null && !string.IsNullOrEmpty(text.text)) sb.Append(" \"").Append(text.text.Replace("\n", "\\n")).Append('"');
             if (Get<Button>(go) is Button button) sb.Append(button.interactable ? " [button]" : " [button disabled]");
@@ -287,7 +300,7 @@ namespace DivePlayer
             {
                 sb.Append(" [select ").Append(dropdown.value).Append(": ").Append(dropdown.options[Mathf.Clamp(dropdown.value, 0, dropdown.options.Count - 1)].text).Append(']');
             }
-            if (!(go.transform is RectTransform) && (Get<Renderer>(go) != null || Get<Collider>(go) != null))
+            if (!(go.transform is RectTransform) && (Get<Renderer>(go) != null || Get<Collider>(go) != null || Get<Camera>(go) != null))
             {
                 Vector3 p = go.transform.position;
                 sb.Append(" @(").Append(p.x.ToString("0.##", Inv)).Append(", ").Append(p.y.ToString("0.##", Inv)).Append(", ").Append(p.z.ToString("0.##", Inv)).Append(')');

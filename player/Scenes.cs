@@ -67,7 +67,80 @@ namespace DivePlayer
                 GameObject canvas = Canvas(staging);
                 HomeManager home = Wiring.Add<HomeManager>(Wiring.Ui("HomeManager", canvas.transform));
                 home.m_ForTablet = false;
+                Transform h = home.transform;
+
+                // Les fenetres de l'accueil, cachees jusqu'a ce que le code les ouvre, avec leurs champs et leurs boutons.
+                home.m_ConnexionPopUp = Wiring.Ui("m_ConnexionPopUp", h);
+                Transform login = home.m_ConnexionPopUp.transform;
+                home.m_Login = Ui<TMP_InputField>("m_Login", login);
+                home.m_Password = Ui<TMP_InputField>("m_Password", login);
+                home.m_Password.contentType = TMP_InputField.ContentType.Password;
+                home.m_LoginError = Ui<TextMeshProUGUI>("m_LoginError", login);
+                home.m_LoginError.gameObject.SetActive(false);
+                Bind("Oeil", login, home, "TogglePasswordVisibility");
+                Bind("Connexion", login, home, "TryConnect");
+                Bind("CRM", login, home, "OpenCRMPage");
+                Bind("ViderCache", login, home, "ResetCache");
+
+                home.m_PasswordValidationPopUp = Popup("m_PasswordValidationPopUp", h);
+                Transform validation = home.m_PasswordValidationPopUp.transform;
+                home.m_PasswordNew = Ui<TMP_InputField>("m_PasswordNew", validation);
+                home.m_PasswordValidate = Ui<TMP_InputField>("m_PasswordValidate", validation);
+                home.m_PasswordNew.contentType = home.m_PasswordValidate.contentType = TMP_InputField.ContentType.Password;
+                Bind("Valider", validation, home, "ValidatePassword");
+
+                home.m_ResetPasswordPopup = Popup("m_ResetPasswordPopup", h);
+                Bind("MotDePasseOublie", login, home, "OpenObject", home.m_ResetPasswordPopup);
+                Transform reset = home.m_ResetPasswordPopup.transform;
+                home.m_ResetPassMail = Ui<TMP_InputField>("m_ResetPassMail", reset);
+                home.m_ResetPassLogin = Ui<TMP_InputField>("m_ResetPassLogin", reset);
+                home.m_ResetError = Ui<TextMeshProUGUI>("m_ResetError", reset);
+                home.m_ResetError.gameObject.SetActive(false);
+                Bind("Envoyer", reset, home, "ResetPassword");
+
+                home.m_ConnexionCRMPopUp = Popup("m_ConnexionCRMPopUp", h);
+                Transform crm = home.m_ConnexionCRMPopUp.transform;
+                home.m_PromoteursDropDown = Ui<TMP_Dropdown>("m_PromoteursDropDown", crm);
+                home.m_ProgramsDropDown = Ui<TMP_Dropdown>("m_ProgramsDropDown", crm);
+                Bind("Connexion", crm, home, "ConnectToUrl");
+
+                home.m_PopupCGVDIVE = Popup("m_PopupCGVDIVE", h);
+                home.m_TextCGVDIVE = Ui<TextMeshProUGUI>("m_TextCGVDIVE", home.m_PopupCGVDIVE.transform);
+                Bind("Accepter", home.m_PopupCGVDIVE.transform, home, "ValidateCGVDIVE");
+                home.m_PopupCGVPromoteur = Popup("m_PopupCGVPromoteur", h);
+                home.m_TextCGVPromoteur = Ui<TextMeshProUGUI>("m_TextCGVPromoteur", home.m_PopupCGVPromoteur.transform);
+                Bind("Accepter", home.m_PopupCGVPromoteur.transform, home, "ValidateCGVPromoteur");
+                home.m_CGVUpdatedPopup = Popup("m_CGVUpdatedPopup", h);
+                Bind("Fermer", home.m_CGVUpdatedPopup.transform, home, "CloseObject", home.m_CGVUpdatedPopup);
+
+                home.m_NoAppartPopUp = Popup("m_NoAppartPopUp", h);
+                home.m_NewVersionPopup = Popup("m_NewVersionPopup", h);
+                Bind("Telecharger", home.m_NewVersionPopup.transform, home, "DLNewVersion");
+                home.m_OnDownload = Popup("m_OnDownload", h);
+                home.m_RoundLoadingDL = Ui<Image>("m_RoundLoadingDL", home.m_OnDownload.transform);
+                home.m_PercentTextDL = Ui<TextMeshProUGUI>("m_PercentTextDL", home.m_OnDownload.transform);
+                home.m_ValidatePopUp = Popup("m_ValidatePopUp", h);
+                home.m_RoundLoading = Ui<Image>("m_RoundLoading", home.m_ValidatePopUp.transform);
+                home.m_PercentText = Ui<TextMeshProUGUI>("m_PercentText", home.m_ValidatePopUp.transform);
             });
+        }
+
+        private static GameObject Popup(string name, Transform parent)
+        {
+            GameObject popup = Wiring.Ui(name, parent);
+            popup.SetActive(false);
+            return popup;
+        }
+
+        private static T Ui<T>(string name, Transform parent) where T : Component
+        {
+            return Wiring.Ui(name, parent, typeof(T)).GetComponent<T>();
+        }
+
+        // Un bouton lie dans la scene a une methode d'un script.
+        private static void Bind(string name, Transform parent, MonoBehaviour target, string method, params object[] args)
+        {
+            Ui<Button>(name, parent).onClick.AddPersistentListener(target, method, args);
         }
 
         private static void BuildViewer()

@@ -15,7 +15,8 @@ public sealed class Session : IDisposable
     private readonly WebApplication m_Server;
     public readonly PlayerHost Player;
 
-    public Session()
+    // prepare : ce que le test change dans sa copie des donnees avant le demarrage.
+    public Session(Action<Session> prepare = null)
     {
         string root = AppContext.BaseDirectory;
         while (!File.Exists(Path.Combine(root, "DIVE.slnx")))
@@ -23,6 +24,7 @@ public sealed class Session : IDisposable
             root = Path.GetDirectoryName(root);
         }
         Copy(Path.Combine(root, "stubs", "server", "data"), Path.Combine(m_Dir, "server"));
+        prepare?.Invoke(this);
         Directory.CreateDirectory(Path.Combine(m_Dir, "player"));
         m_Server = ServerApp.Create(new[] { "--urls", "http://127.0.0.1:0", "--data", Path.Combine(m_Dir, "server") });
         m_Server.StartAsync().Wait();
@@ -63,9 +65,17 @@ public sealed class Session : IDisposable
     // Connexion du client d'exemple jusqu'a l'appartement charge, meubles et etiquettes compris.
     public void Login()
     {
-        Run("wait 1", "type Canvas/HomeManager/m_Login acheteur", "type Canvas/HomeManager/m_Password Dive2026", "call HomeManager.TryConnect");
+        Connect("acheteur", "Dive2026");
         Until(() => CanvasManager.instance != null && ObjectManager.instance.m_ObjectsInfo.Count > 0
             && !CanvasManager.instance.m_LoadingBarScript.gameObject.activeSelf);
+    }
+
+    // Login et mot de passe tapes dans la fenetre de connexion, une fois ouverte.
+    public void Connect(string login, string password)
+    {
+        Until(() => PlayerHost.Find("Canvas/HomeManager/m_ConnexionPopUp").activeInHierarchy);
+        Run("type Canvas/HomeManager/m_ConnexionPopUp/m_Login " + login, "type Canvas/HomeManager/m_ConnexionPopUp/m_Password " + password,
+            "click Canvas/HomeManager/m_ConnexionPopUp/Connexion");
     }
 
     public string DataFile(string relative)

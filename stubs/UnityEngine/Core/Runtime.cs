@@ -394,6 +394,11 @@ namespace UnityEngine
                     DestroyNow(go);
                 }
             }
+            // Ce que le code a detruit avant le chargement (objets gardes d'une scene a l'autre compris) l'est avant la scene.
+            foreach (Object obj in s_DestroyQueue.ToArray())
+            {
+                DestroyNow(obj);
+            }
             s_DestroyQueue.Clear();
             s_ActiveScene = index;
             Time.s_TimeSinceLevelLoad = 0f;
