@@ -35,7 +35,7 @@ namespace DivePlayer
 
         public void Start()
         {
-            Engine.LoadScene(0);
+            Engine.LoadScene(Scenes.import != null ? Scenes.ImportScene : 0);
             Frame();
         }
 

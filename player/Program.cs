@@ -1,5 +1,5 @@
 // The start of DIVE: what the Unity Player does for this app. Usage:
-//   dotnet run --project player -- --server http://127.0.0.1:5080 --data <folder> [--script <file>]
+//   dotnet run --project player -- --server http://127.0.0.1:5080 --data <folder> [--script <file>] [--import <p>/<i>/<b>/<a>]
 using System;
 using System.Collections.Concurrent;
 using System.IO;
@@ -19,6 +19,7 @@ namespace DivePlayer
                     case "--server": server = args[i + 1]; break;
                     case "--data": data = args[i + 1]; break;
                     case "--script": script = args[i + 1]; break;
+                    case "--import": Scenes.import = args[i + 1]; break;
                 }
             }
             if (server == null || data == null)

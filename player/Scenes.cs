@@ -13,6 +13,10 @@ namespace DivePlayer
     public static class Scenes
     {
         public const string ModelFile = "model_appartement.gltf";
+        public const int ImportScene = 3;
+
+        // Les ids programme/ilot/batiment/appartement de l'option --import : la visionneuse ImportAppartement remplace l'accueil.
+        public static string import;
 
         public static void Register()
         {
@@ -22,6 +26,7 @@ namespace DivePlayer
             Engine.RegisterScene(0, "Home", BuildHome);
             Engine.RegisterScene(1, "Appartement", BuildViewer);
             Engine.RegisterScene(2, "AppartementVariant", BuildViewer);
+            Engine.RegisterScene(ImportScene, "ImportAppartement", BuildImport);
         }
 
         // Les objets sont crees sous une racine inactive puis detaches : leurs champs sont remplis avant leur Awake.
@@ -82,6 +87,7 @@ namespace DivePlayer
 
                 GameObject canvas = Canvas(staging);
                 Wiring.Add<CanvasManager>(canvas);
+                Footer(canvas.GetComponent<CanvasManager>());
                 Wiring.Add<GuiManager>(Wiring.Ui("GuiManager", canvas.transform));
 
                 GameObject loader = Root("Appartement", staging, typeof(GLTFComponent));
@@ -110,6 +116,49 @@ namespace DivePlayer
                 Wiring.Add<LightManager>(Root("LightManager", staging));
                 Wiring.Add<InputController>(Root("InputController", staging));
             });
+        }
+
+        // La visionneuse seule : le modele, ses meubles et ses etiquettes, une camera orbitale et une lumiere ponctuelle.
+        private static void BuildImport()
+        {
+            Build(false, staging =>
+            {
+                Wiring.Add<LoadingManager>(Root("LoadingManager", staging));
+                Wiring.Add<MaterialManager>(Root("MaterialManager", staging));
+                GameObject cam = Root("Main Camera", staging, typeof(Camera));
+                cam.tag = "MainCamera";
+                Wiring.Add<Camera>(cam);
+                Wiring.Add<OrbitControls>(cam);
+                Wiring.Add<Light>(Root("Point Light", staging, typeof(Light)));
+                // Les gestionnaires que les etiquettes appellent
+                Wiring.Add<CanvasManager>(Canvas(staging));
+                Wiring.Add<MIVATIXManager>(Root("MIVATIXManager", staging));
+                Wiring.Add<ObjectManager>(Root("ObjectManager", staging));
+                Wiring.Add<CloisonManager>(Root("CloisonManager", staging));
+                Wiring.Add<InputController>(Root("InputController", staging));
+                // Pas de chargeur de l'appartement du client dans cette scene : ce que l'interface en nomme reste inactif.
+                Wiring.Add<LoadFile>(Root("LoadFile", staging)).enabled = false;
+
+                ImportAppartement viewer = Wiring.Add<ImportAppartement>(Root("Appartement", staging, typeof(GLTFComponent)));
+                int[] ids = Array.ConvertAll(import.Split('/'), int.Parse);
+                viewer.idProgram = ids[0];
+                viewer.idIlot = ids[1];
+                viewer.idBuilding = ids[2];
+                viewer.idAppartement = ids[3];
+                viewer.m_ObjNull = Root("ObjNull", staging);
+                viewer.m_LabelNull = Root("LabelNull", staging);
+            });
+        }
+
+        // Le pied de page : ses boutons (vue orbitale, visite, 360) dans une barre que le code masque en 360.
+        private static void Footer(CanvasManager canvas)
+        {
+            Transform bar = Wiring.Ui("Buttons", Wiring.Ui("Footer", canvas.transform).transform).transform;
+            canvas.m_FooterButton = new GameObject[3];
+            for (int i = 0; i < canvas.m_FooterButton.Length; i++)
+            {
+                canvas.m_FooterButton[i] = Wiring.Ui("m_FooterButton" + i, bar, typeof(Button));
+            }
         }
 
         // Les outils des cloisons : couleurs d'etat, cotes, poignees de deplacement et choix de type.

@@ -38,6 +38,25 @@ namespace DiveServer
             types.Mappings[".gltf"] = "model/gltf+json";
             types.Mappings[".glb"] = "model/gltf-binary";
             types.Mappings[".mat"] = "application/json";
+            // Un modele demande par le nom de son objet (ImportAppartement) est celui de l'objet : library/models/<id>.glb
+            app.Use((context, next) =>
+            {
+                string path = context.Request.Path.Value ?? "";
+                if (path.StartsWith("/library/models/", StringComparison.Ordinal) && path.EndsWith(".glb", StringComparison.Ordinal)
+                    && !File.Exists(Path.Combine(www, path.TrimStart('/'))))
+                {
+                    JsonObject named;
+                    lock (store)
+                    {
+                        named = store.First("object", "name", Path.GetFileNameWithoutExtension(path));
+                    }
+                    if (named != null)
+                    {
+                        context.Request.Path = "/library/models/" + Store.Int(named["id"]) + ".glb";
+                    }
+                }
+                return next();
+            });
             app.UseStaticFiles(new StaticFileOptions
             {
                 FileProvider = new PhysicalFileProvider(www),

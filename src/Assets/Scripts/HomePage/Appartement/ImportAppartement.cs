@@ -305,7 +305,7 @@ public class ImportAppartement : MonoBehaviour
                 LabelComponent labelComp = labelGO.GetComponent<LabelComponent>();
                 labelGO.transform.position = m_AllLabel[i].GetPosition();
                 labelComp.m_Appartement = this.gameObject;
-                labelComp.InitLabel(m_AllLabel[i]);
+                StartCoroutine(labelComp.InitLabel(m_AllLabel[i]));
             }
         }
     }
