@@ -36,7 +36,7 @@ namespace DivePlayer
 
         public void Start()
         {
-            Engine.LoadScene(0);
+            Engine.LoadScene(Scenes.import != null ? Scenes.ImportScene : 0);
             Frame();
         }
 
