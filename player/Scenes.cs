@@ -81,11 +81,12 @@ namespace DivePlayer
                 Wiring.Add<OrbitControls>(cam);
 
                 GameObject canvas = Canvas(staging);
-                Wiring.Add<CanvasManager>(canvas);
+                CanvasManager canvasManager = Wiring.Add<CanvasManager>(canvas);
                 Wiring.Add<GuiManager>(Wiring.Ui("GuiManager", canvas.transform));
 
                 GameObject loader = Root("Appartement", staging, typeof(GLTFComponent));
-                Wiring.Add<LoadFile>(loader).m_FileName = ModelFile;
+                LoadFile loadFile = Wiring.Add<LoadFile>(loader);
+                loadFile.m_FileName = ModelFile;
 
                 MIVATIXManager manager = Wiring.Add<MIVATIXManager>(Root("MIVATIXManager", staging));
                 manager.mivatixEnable = new bool[] { true, true, true, true, true, true, true, true, true, true, true, true };
@@ -95,21 +96,74 @@ namespace DivePlayer
                     typeof(MIVATIXPlinthe), typeof(MIVATIXCuisine), typeof(MIVATIXPorte), typeof(MIVATIXPlomberie),
                     typeof(MIVATIXCloison), typeof(MIVATIXPlafond), typeof(MIVATIXCouleur), typeof(MIVATIXMenuiserie)
                 };
+                // Chaque categorie s'inscrit a son index dans son Start : l'inspecteur laisse les places vides.
                 for (int i = 0; i < categories.Length; i++)
                 {
-                    manager.m_MIVATIXList.Add((MIVATIXParent)Root(categories[i].Name, manager.transform, categories[i]).GetComponent(categories[i]));
+                    Root(categories[i].Name, manager.transform, categories[i]);
+                    manager.m_MIVATIXList.Add(null);
                     manager.m_LoadingOrder.Add((TypeMIVATIX)i);
                 }
-                MIVATIXOptions options = Root("MIVATIXOptions", manager.transform, typeof(MIVATIXOptions)).GetComponent<MIVATIXOptions>();
-                manager.m_MIVATIXList.Add(options);
-                manager.m_MIVATIXList.Add(options);
+                // Les options (modifications libres) tiennent aussi la place Custom, que les boucles sans test de vide parcourent.
+                manager.m_MIVATIXList.Add(Root("MIVATIXOptions", manager.transform, typeof(MIVATIXOptions)).GetComponent<MIVATIXOptions>());
+                manager.m_MIVATIXList.Add(null);
                 manager.m_LoadingOrder.Add(TypeMIVATIX.Options);
 
                 Wiring.Add<ObjectManager>(Root("ObjectManager", staging));
                 Partitions(Wiring.Add<CloisonManager>(Root("CloisonManager", staging)), canvas.GetComponent<CanvasManager>(), staging);
-                Wiring.Add<LightManager>(Root("LightManager", staging));
+                LightManager lights = Wiring.Add<LightManager>(Root("LightManager", staging));
                 Wiring.Add<InputController>(Root("InputController", staging));
+                Viewer(canvasManager, loadFile, lights, cam.transform);
             });
+        }
+
+        // Un objet de l'interface que CanvasManager designe par le champ name.
+        private static GameObject Field(CanvasManager canvas, string name, Transform parent)
+        {
+            GameObject go = Wiring.Ui(name, parent);
+            Engine.MarkPlaceholder(go);
+            typeof(CanvasManager).GetField(name).SetValue(canvas, go);
+            return go;
+        }
+
+        // Les etiquettes sous m_LabelNull, les listes avec les enfants fixes qu'elles gardent, les infobulles des categories,
+        // les saisons et la lampe frontale.
+        private static void Viewer(CanvasManager canvas, LoadFile loader, LightManager lights, Transform cam)
+        {
+            Transform labels = Field(canvas, "m_LabelNull", canvas.transform).transform;
+            foreach (string name in new[] { "m_LabelSol", "m_LabelPeinture", "m_LabelPlinthe", "m_LabelElectrique", "m_LabelSalleDeBain",
+                "m_LabelBaignoireDouche", "m_LabelInfo", "m_Label360", "m_LabelFaience", "m_LabelCamera", "m_LabelAutre" })
+            {
+                Field(canvas, name, labels);
+            }
+            Wiring.Ui("Title", Field(canvas, "m_FloorPopup", canvas.transform).transform, typeof(TextMeshProUGUI));
+
+            ContentListModification project = Wiring.Ui("m_ModificationScroll", canvas.transform, typeof(ContentListModification)).GetComponent<ContentListModification>();
+            project.m_Content = Wiring.Ui("m_Content", project.transform);
+            project.m_TitleIcon = Wiring.Ui("m_TitleIcon", project.m_Content.transform, typeof(Image)).GetComponent<Image>();
+            project.m_TitleText = Wiring.Ui("m_TitleText", project.m_Content.transform, typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
+            canvas.m_ModificationScroll = project;
+
+            foreach (string name in new[] { "m_ElectriciteButton", "m_SolButton", "m_PeintureButton", "m_SalleDeauButton", "m_PlintheButton", "m_CuisineButton",
+                "m_PorteButton", "m_PlomberieButton", "m_CloisonButton", "m_FauxPlafondButton", "m_CouleurButton", "m_MenuiserieButton", "m_OptionButton" })
+            {
+                Wiring.Ui("Tooltip", Field(canvas, name, canvas.transform).transform, typeof(AnimTooltip));
+            }
+
+            GameObject popup = Field(canvas, "m_LightPopup", canvas.transform);
+            popup.SetActive(false);
+            foreach (string key in new[] { "spring", "summer", "autumn", "winter" })
+            {
+                SeasonBehaviour season = Wiring.Ui(key, popup.transform, typeof(Button), typeof(SeasonBehaviour)).GetComponent<SeasonBehaviour>();
+                season.key = key;
+                season.GetComponent<Button>().onClick.AddPersistentListener(lights, "ChangeSeason", key);
+                lights.m_CheckSeason.Add(season);
+            }
+            GameObject head = Root("HeadLight", cam, typeof(Light));
+            lights.m_HeadLight = head.GetComponent<Light>();
+            loader.m_HeadLight = head;
+            Toggle toggle = Wiring.Ui("HeadLightToggle", popup.transform, typeof(Toggle)).GetComponent<Toggle>();
+            toggle.isOn = true;
+            toggle.onValueChanged.AddPersistentListener(loader, "ToggleHeadLight", toggle.gameObject);
         }
 
         // Les outils des cloisons : couleurs d'etat, cotes, poignees de deplacement et choix de type.
@@ -176,7 +230,8 @@ namespace DivePlayer
             // Le bouton d'une ligne de choix appelle son OnSelect, lie dans le prefab.
             Button button = prefab.GetComponent<Button>();
             MonoBehaviour row = (MonoBehaviour)prefab.GetComponent<MaterialIteration>() ?? (MonoBehaviour)prefab.GetComponent<FaienceIteration>()
-                ?? prefab.GetComponent<ObjectListIteration>();
+                ?? (MonoBehaviour)prefab.GetComponent<ObjectListIteration>() ?? (MonoBehaviour)prefab.GetComponent<PorteTypeButton>()
+                ?? prefab.GetComponent<PorteModelButton>();
             if (button != null && row != null)
             {
                 button.onClick.AddPersistentListener(row, "OnSelect");
@@ -236,10 +291,11 @@ namespace DivePlayer
                 case "m_OptionPrefab":
                     return Wiring.Prefab(field, typeof(OptionElement));
                 case "m_MPPrefab":
-                    GameObject project = Wiring.Prefab(field, typeof(Image), typeof(Button), typeof(MyProjectElement));
-                    Wiring.Ui("Icon", project.transform, typeof(Image));
+                    GameObject project = Wiring.Prefab(field, typeof(Image), typeof(Button), typeof(MyProjectElement), typeof(ApplyGUI));
+                    // L'icone et le nom de la categorie, que ApplyGUI remplit.
+                    project.GetComponent<ApplyGUI>().m_Icons = new[] { Wiring.Ui("Icon", project.transform, typeof(Image)).GetComponent<Image>() };
                     GameObject infos = Wiring.Ui("Infos", project.transform);
-                    Wiring.Ui("Title", infos.transform, typeof(TextMeshProUGUI));
+                    project.GetComponent<ApplyGUI>().m_Texts = new[] { Wiring.Ui("Title", infos.transform, typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>() };
                     Wiring.Ui("State", infos.transform, typeof(Image));
                     return project;
                 case "m_CPrefab":

@@ -28,7 +28,7 @@ public class GeometryTests
             session.Login();
             Assert.Equal(15.1f, Surface("Sol_SEJO_01"), 2);
             Assert.Equal(10.8f, Surface("Sol_CHPA_01"), 2);
-            Assert.Equal(8.189f, DivePlayer.PlayerHost.Find("Canvas/m_LabelPeinture/Murs Séjour").GetComponent<LabelComponent>().m_Label.surface, 2);
+            Assert.Equal(8.189f, DivePlayer.PlayerHost.Find("Canvas/m_LabelNull/m_LabelPeinture/Murs Séjour").GetComponent<LabelComponent>().m_Label.surface, 2);
         }
     }
 

@@ -13,7 +13,7 @@ public class SolTests
         using (Session session = new Session())
         {
             session.Login();
-            session.Run("call MIVATIXManager.OpenMIVATIX \"sol\"", "wait 1.5", "pick \"Canvas/m_LabelSol/Sol Séjour\"");
+            session.Run("call MIVATIXManager.OpenMIVATIX \"sol\"", "wait 1.5", "pick \"Canvas/m_LabelNull/m_LabelSol/Sol Séjour\"");
             MaterialIteration tiles = Object.FindObjectsOfType<MaterialIteration>().First(row => row.m_MaterialName.text == "Carrelage gris");
             tiles.GetComponent<Button>().Press();
             tiles.transform.parent.parent.parent.Find("Buttons/Validate").GetComponent<Button>().Press();

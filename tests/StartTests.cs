@@ -16,7 +16,7 @@ public class StartTests
             Assert.Contains("m_DisplayAppartName \"A01\"", screen);
             Assert.Contains("Text \"A02\"", screen);
             Assert.Contains("Porte_SEJO_CHPA", session.Run("show Appartement/Appartement/Appartement/Etage_0/Mur_Mint_01"));
-            Assert.Contains("Sol Séjour", session.Run("show Canvas/m_LabelSol"));
+            Assert.Contains("Sol Séjour", session.Run("show Canvas/m_LabelNull/m_LabelSol"));
         }
     }
 }

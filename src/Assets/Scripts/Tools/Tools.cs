@@ -26,7 +26,11 @@ namespace elronor
             {
                 GameObject child = go.transform.GetChild(i).gameObject;
                 if (keep == "" || child.name != keep)
+                {
+                    // Detache tout de suite : l'appelant recompte les enfants avant la fin de l'image.
+                    child.transform.SetParent(null, false);
                     UnityEngine.Object.Destroy(child);
+                }
             }
         }
 
