@@ -1,0 +1,123 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.Http;
+using DivePlayer;
+using elronor;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+public class ViewerListTests
+{
+    // Un revetement de sol enregistre lors d'une visite precedente : carrelage gris (28 €/m2) sur les 15,1 m2 du sejour.
+    private static void SavedFloorCovering()
+    {
+        using (HttpClient http = new HttpClient())
+        {
+            FormUrlEncodedContent form = new FormUrlEncodedContent(new Dictionary<string, string>
+            {
+                ["mivatix_id"] = "1", ["label_id"] = "1", ["idMaterial"] = "2", ["modif_price"] = "422.8", ["emplacement"] = "Séjour"
+            });
+            Assert.Equal("1", http.PostAsync(new System.Uri(new System.Uri(Engine.server), "/library/phps/unity/MIVATIX/UpdateSolModification.php"), form).Result.Content.ReadAsStringAsync().Result);
+        }
+    }
+
+    private static string[] Floors()
+    {
+        return CanvasManager.instance.m_FloorPopup.transform.Cast<Transform>().Skip(1).Select(t => t.GetComponentInChildren<TextMeshProUGUI>().text).ToArray();
+    }
+
+    // A02 a deux niveaux : le RDC cache l'etiquette de l'etage ; revenu sur A01 (un niveau), la liste ne garde que son RDC.
+    [Fact]
+    public void ChosenFloorHidesTheOtherFloorsLabelsAndThePopupListsEachFloorOnce()
+    {
+        using (Session session = new Session())
+        {
+            session.Login();
+            Transform apartments = CanvasManager.instance.m_ListAppart.transform;
+            apartments.GetChild(1).GetComponent<Button>().Press();
+            Assert.Equal(new[] { "RDC", "1" }, Floors());
+            session.Until(() => CanvasManager.instance.m_Label360.transform.Find("Vue Etage") is Transform label && label.GetComponent<LabelComponent>().m_IsLoaded);
+
+            session.Run("call CanvasManager.ChangeFloor 0");
+            Assert.Equal(13, PlayerHost.Find("Canvas/m_LabelNull/m_Label360/Vue Etage/Icon").layer);
+            Assert.NotEqual(13, PlayerHost.Find("Canvas/m_LabelNull/m_Label360/Vue Séjour/Icon").layer);
+
+            apartments.GetChild(0).GetComponent<Button>().Press();
+            Assert.Equal(new[] { "RDC" }, Floors());
+        }
+    }
+
+    // "Mon projet" : chaque ligne nomme sa categorie ; la liste d'une categorie ne garde pas les lignes de la precedente.
+    [Fact]
+    public void MyProjectListsOnlyTheChosenCategoryAndRowsNameTheirCategory()
+    {
+        using (Session session = new Session())
+        {
+            SavedFloorCovering();
+            session.Login();
+            Transform rows = MIVATIXManager.instance.m_MPParent;
+            session.Until(() => rows.GetComponentsInChildren<ApplyGUI>().All(gui => gui.isUpdate));
+            Assert.Equal(Enumerable.Range(0, 12).Select(i => GuiManager.GetMivatixName((TypeMIVATIX)i)),
+                rows.GetComponentsInChildren<ApplyGUI>().Select(gui => gui.m_Texts[0].text));
+
+            GameObject content = CanvasManager.instance.m_ModificationScroll.m_Content;
+            session.Run("call CanvasManager.PopulateModificationList Sol");
+            Assert.Equal("Sol Séjour", content.GetComponentInChildren<ModificationPiece>().m_PieceName.text);
+            session.Run("call CanvasManager.PopulateModificationList Mur");
+            Assert.Empty(content.GetComponentsInChildren<ModificationPiece>());
+            Assert.Equal("Revetement vertical", CanvasManager.instance.m_ModificationScroll.m_TitleText.text);
+        }
+    }
+
+    // L'aide ouvre les infobulles des categories.
+    [Fact]
+    public void HelpShowsTheCategoryTooltips()
+    {
+        using (Session session = new Session())
+        {
+            session.Login();
+            session.Run("call CanvasManager.ToogleHelp");
+            Assert.NotEmpty(CanvasManager.instance.m_TooltipList);
+            Assert.All(CanvasManager.instance.m_TooltipList, tooltip => Assert.True(tooltip.m_Background.gameObject.activeSelf));
+        }
+    }
+
+    // La saison choisie est cochee et leve le soleil a sa hauteur ; l'interrupteur eteint la lampe frontale que LightManager regle.
+    [Fact]
+    public void ChosenSeasonIsCheckedAndHeadLightSwitches()
+    {
+        using (Session session = new Session())
+        {
+            session.Login();
+            session.Run("call CanvasManager.ToggleLight", "click Canvas/m_LightPopup/winter");
+            Assert.All(LightManager.instance.m_CheckSeason, season =>
+                Assert.Same(season.key == "winter" ? CanvasManager.instance.m_Checked : CanvasManager.instance.m_Unchecked, season.m_Check.sprite));
+
+            session.Run("toggle Canvas/m_LightPopup/HeadLightToggle off");
+            Assert.False(LightManager.instance.m_HeadLight.gameObject.activeSelf);
+            session.Run("toggle Canvas/m_LightPopup/HeadLightToggle on");
+            Assert.True(LightManager.instance.m_HeadLight.gameObject.activeSelf);
+        }
+    }
+
+    // Au depart, le total d'une categorie est la somme de ses lignes enregistrees, chargees une fois.
+    [Fact]
+    public void EachTotalIsTheSumOfTheSavedRows()
+    {
+        using (Session session = new Session())
+        {
+            SavedFloorCovering();
+            session.Login();
+            MIVATIXSol sol = (MIVATIXSol)MIVATIXManager.instance.GetMIVATIXParentByTag("sol");
+            session.Until(() => sol.isReadyToUse && session.Dossier()["sol"]["price"].GetValue<double>() > 0);
+            session.Player.Wait(1);
+
+            Assert.Single(sol.m_ModificationList);
+            Assert.Equal(422.8f, sol.m_TotalPrice, 2);
+            Assert.Equal(422.8, session.Dossier()["sol"]["price"].GetValue<double>(), 2);
+            Assert.Equal("+422 €", CanvasManager.instance.m_MIVATIXHeaderPrice.text);
+        }
+    }
+}
