@@ -83,6 +83,8 @@ namespace DivePlayer
                 GameObject canvas = Canvas(staging);
                 Wiring.Add<CanvasManager>(canvas);
                 Wiring.Add<GuiManager>(Wiring.Ui("GuiManager", canvas.transform));
+                // Les meubles charges se rangent sous cet objet a l'origine de la scene.
+                Wiring.Named("m_ObjNull", Root("m_ObjNull", staging));
 
                 GameObject loader = Root("Appartement", staging, typeof(GLTFComponent));
                 Wiring.Add<LoadFile>(loader).m_FileName = ModelFile;

@@ -86,6 +86,13 @@ namespace DivePlayer
             return c;
         }
 
+        // Un objet de la scene que les champs de ce nom designent.
+        public static GameObject Named(string field, GameObject go)
+        {
+            s_Named[field.Substring(2).ToLowerInvariant() + "/" + nameof(GameObject)] = go;
+            return go;
+        }
+
         public static GameObject Ui(string name, Transform parent, params Type[] components)
         {
             GameObject go = new GameObject(name, typeof(RectTransform));

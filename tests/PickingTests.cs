@@ -7,7 +7,7 @@ public class PickingTests
 {
     private static GameObject Furniture(string name)
     {
-        return DivePlayer.PlayerHost.Find("Canvas/m_ObjNull/" + name);
+        return DivePlayer.PlayerHost.Find("m_ObjNull/" + name);
     }
 
     [Fact]
@@ -16,7 +16,7 @@ public class PickingTests
         using (Session session = new Session())
         {
             session.Login();
-            session.Run("call MIVATIXManager.OpenMIVATIX \"electrique\"", "wait 1.5", "pick Canvas/m_ObjNull/Prise_SEJO_01");
+            session.Run("call MIVATIXManager.OpenMIVATIX \"electrique\"", "wait 1.5", "pick m_ObjNull/Prise_SEJO_01");
             Assert.Equal(Furniture("Prise_SEJO_01"), InputController.instance.m_SelectedGO);
 
             session.Run("pick Appartement/Appartement/Appartement/Etage_0/Mur_Mint_01/Porte_SEJO_CHPA");
