@@ -83,6 +83,8 @@ namespace DivePlayer
                 GameObject canvas = Canvas(staging);
                 CanvasManager canvasManager = Wiring.Add<CanvasManager>(canvas);
                 Wiring.Add<GuiManager>(Wiring.Ui("GuiManager", canvas.transform));
+                // Les meubles charges se rangent sous cet objet a l'origine de la scene.
+                Wiring.Named("m_ObjNull", Root("m_ObjNull", staging));
 
                 GameObject loader = Root("Appartement", staging, typeof(GLTFComponent));
                 LoadFile loadFile = Wiring.Add<LoadFile>(loader);
@@ -112,30 +114,29 @@ namespace DivePlayer
                 Partitions(Wiring.Add<CloisonManager>(Root("CloisonManager", staging)), canvas.GetComponent<CanvasManager>(), staging);
                 LightManager lights = Wiring.Add<LightManager>(Root("LightManager", staging));
                 Wiring.Add<InputController>(Root("InputController", staging));
-                Viewer(canvasManager, loadFile, lights, cam.transform);
+                Viewer(canvasManager, loadFile, lights, cam.transform, staging);
             });
         }
 
-        // Un objet de l'interface que CanvasManager designe par le champ name.
-        private static GameObject Field(CanvasManager canvas, string name, Transform parent)
+        // Un objet de l'interface que les champs de ce nom designent, qui prend les composants qu'on lui demande.
+        private static GameObject Placeholder(string name, Transform parent)
         {
-            GameObject go = Wiring.Ui(name, parent);
+            GameObject go = Wiring.Named(name, Wiring.Ui(name, parent));
             Engine.MarkPlaceholder(go);
-            typeof(CanvasManager).GetField(name).SetValue(canvas, go);
             return go;
         }
 
-        // Les etiquettes sous m_LabelNull, les listes avec les enfants fixes qu'elles gardent, les infobulles des categories,
-        // les saisons et la lampe frontale.
-        private static void Viewer(CanvasManager canvas, LoadFile loader, LightManager lights, Transform cam)
+        // Les etiquettes par type sous m_LabelNull, les listes avec les enfants fixes qu'elles gardent, les infobulles des
+        // categories, les saisons et la lampe frontale.
+        private static void Viewer(CanvasManager canvas, LoadFile loader, LightManager lights, Transform cam, Transform staging)
         {
-            Transform labels = Field(canvas, "m_LabelNull", canvas.transform).transform;
+            GameObject labels = Wiring.Named("m_LabelNull", Root("m_LabelNull", staging));
             foreach (string name in new[] { "m_LabelSol", "m_LabelPeinture", "m_LabelPlinthe", "m_LabelElectrique", "m_LabelSalleDeBain",
                 "m_LabelBaignoireDouche", "m_LabelInfo", "m_Label360", "m_LabelFaience", "m_LabelCamera", "m_LabelAutre" })
             {
-                Field(canvas, name, labels);
+                Wiring.Named(name, Root(name, labels.transform));
             }
-            Wiring.Ui("Title", Field(canvas, "m_FloorPopup", canvas.transform).transform, typeof(TextMeshProUGUI));
+            Wiring.Ui("Title", Placeholder("m_FloorPopup", canvas.transform).transform, typeof(TextMeshProUGUI));
 
             ContentListModification project = Wiring.Ui("m_ModificationScroll", canvas.transform, typeof(ContentListModification)).GetComponent<ContentListModification>();
             project.m_Content = Wiring.Ui("m_Content", project.transform);
@@ -146,10 +147,10 @@ namespace DivePlayer
             foreach (string name in new[] { "m_ElectriciteButton", "m_SolButton", "m_PeintureButton", "m_SalleDeauButton", "m_PlintheButton", "m_CuisineButton",
                 "m_PorteButton", "m_PlomberieButton", "m_CloisonButton", "m_FauxPlafondButton", "m_CouleurButton", "m_MenuiserieButton", "m_OptionButton" })
             {
-                Wiring.Ui("Tooltip", Field(canvas, name, canvas.transform).transform, typeof(AnimTooltip));
+                Wiring.Ui("Tooltip", Placeholder(name, canvas.transform).transform, typeof(AnimTooltip));
             }
 
-            GameObject popup = Field(canvas, "m_LightPopup", canvas.transform);
+            GameObject popup = Placeholder("m_LightPopup", canvas.transform);
             popup.SetActive(false);
             foreach (string key in new[] { "spring", "summer", "autumn", "winter" })
             {

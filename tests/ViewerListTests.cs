@@ -41,8 +41,8 @@ public class ViewerListTests
             session.Until(() => CanvasManager.instance.m_Label360.transform.Find("Vue Etage") is Transform label && label.GetComponent<LabelComponent>().m_IsLoaded);
 
             session.Run("call CanvasManager.ChangeFloor 0");
-            Assert.Equal(13, PlayerHost.Find("Canvas/m_LabelNull/m_Label360/Vue Etage/Icon").layer);
-            Assert.NotEqual(13, PlayerHost.Find("Canvas/m_LabelNull/m_Label360/Vue Séjour/Icon").layer);
+            Assert.Equal(13, PlayerHost.Find("m_LabelNull/m_Label360/Vue Etage/Icon").layer);
+            Assert.NotEqual(13, PlayerHost.Find("m_LabelNull/m_Label360/Vue Séjour/Icon").layer);
 
             apartments.GetChild(0).GetComponent<Button>().Press();
             Assert.Equal(new[] { "RDC" }, Floors());
