@@ -81,14 +81,13 @@ namespace DivePlayer
                 Wiring.Add<OrbitControls>(cam);
 
                 GameObject canvas = Canvas(staging);
-                CanvasManager canvasManager = Wiring.Add<CanvasManager>(canvas);
+                Wiring.Add<CanvasManager>(canvas);
                 Wiring.Add<GuiManager>(Wiring.Ui("GuiManager", canvas.transform));
                 // Les meubles charges se rangent sous cet objet a l'origine de la scene.
                 Wiring.Named("m_ObjNull", Root("m_ObjNull", staging));
 
                 GameObject loader = Root("Appartement", staging, typeof(GLTFComponent));
-                LoadFile loadFile = Wiring.Add<LoadFile>(loader);
-                loadFile.m_FileName = ModelFile;
+                Wiring.Add<LoadFile>(loader).m_FileName = ModelFile;
 
                 MIVATIXManager manager = Wiring.Add<MIVATIXManager>(Root("MIVATIXManager", staging));
                 manager.mivatixEnable = new bool[] { true, true, true, true, true, true, true, true, true, true, true, true };
@@ -112,9 +111,9 @@ namespace DivePlayer
 
                 Wiring.Add<ObjectManager>(Root("ObjectManager", staging));
                 Partitions(Wiring.Add<CloisonManager>(Root("CloisonManager", staging)), canvas.GetComponent<CanvasManager>(), staging);
-                LightManager lights = Wiring.Add<LightManager>(Root("LightManager", staging));
+                Wiring.Add<LightManager>(Root("LightManager", staging));
                 Wiring.Add<InputController>(Root("InputController", staging));
-                Viewer(canvasManager, loadFile, lights, cam.transform, staging);
+                Viewer(canvas.GetComponent<CanvasManager>(), loader.GetComponent<LoadFile>(), cam.transform, staging);
             });
         }
 
@@ -128,8 +127,9 @@ namespace DivePlayer
 
         // Les etiquettes par type sous m_LabelNull, les listes avec les enfants fixes qu'elles gardent, les infobulles des
         // categories, les saisons et la lampe frontale.
-        private static void Viewer(CanvasManager canvas, LoadFile loader, LightManager lights, Transform cam, Transform staging)
+        private static void Viewer(CanvasManager canvas, LoadFile loader, Transform cam, Transform staging)
         {
+            LightManager lights = staging.Find("LightManager").GetComponent<LightManager>();
             GameObject labels = Wiring.Named("m_LabelNull", Root("m_LabelNull", staging));
             foreach (string name in new[] { "m_LabelSol", "m_LabelPeinture", "m_LabelPlinthe", "m_LabelElectrique", "m_LabelSalleDeBain",
                 "m_LabelBaignoireDouche", "m_LabelInfo", "m_Label360", "m_LabelFaience", "m_LabelCamera", "m_LabelAutre" })
