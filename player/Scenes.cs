@@ -117,56 +117,6 @@ namespace DivePlayer
             });
         }
 
-        // Un objet de l'interface que les champs de ce nom designent, qui prend les composants qu'on lui demande.
-        private static GameObject Placeholder(string name, Transform parent)
-        {
-            GameObject go = Wiring.Named(name, Wiring.Ui(name, parent));
-            Engine.MarkPlaceholder(go);
-            return go;
-        }
-
-        // Les etiquettes par type sous m_LabelNull, les listes avec les enfants fixes qu'elles gardent, les infobulles des
-        // categories, les saisons et la lampe frontale.
-        private static void Viewer(CanvasManager canvas, LoadFile loader, Transform cam, Transform staging)
-        {
-            LightManager lights = staging.Find("LightManager").GetComponent<LightManager>();
-            GameObject labels = Wiring.Named("m_LabelNull", Root("m_LabelNull", staging));
-            foreach (string name in new[] { "m_LabelSol", "m_LabelPeinture", "m_LabelPlinthe", "m_LabelElectrique", "m_LabelSalleDeBain",
-                "m_LabelBaignoireDouche", "m_LabelInfo", "m_Label360", "m_LabelFaience", "m_LabelCamera", "m_LabelAutre" })
-            {
-                Wiring.Named(name, Root(name, labels.transform));
-            }
-            Wiring.Ui("Title", Placeholder("m_FloorPopup", canvas.transform).transform, typeof(TextMeshProUGUI));
-
-            ContentListModification project = Wiring.Ui("m_ModificationScroll", canvas.transform, typeof(ContentListModification)).GetComponent<ContentListModification>();
-            project.m_Content = Wiring.Ui("m_Content", project.transform);
-            project.m_TitleIcon = Wiring.Ui("m_TitleIcon", project.m_Content.transform, typeof(Image)).GetComponent<Image>();
-            project.m_TitleText = Wiring.Ui("m_TitleText", project.m_Content.transform, typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
-            canvas.m_ModificationScroll = project;
-
-            foreach (string name in new[] { "m_ElectriciteButton", "m_SolButton", "m_PeintureButton", "m_SalleDeauButton", "m_PlintheButton", "m_CuisineButton",
-                "m_PorteButton", "m_PlomberieButton", "m_CloisonButton", "m_FauxPlafondButton", "m_CouleurButton", "m_MenuiserieButton", "m_OptionButton" })
-            {
-                Wiring.Ui("Tooltip", Placeholder(name, canvas.transform).transform, typeof(AnimTooltip));
-            }
-
-            GameObject popup = Placeholder("m_LightPopup", canvas.transform);
-            popup.SetActive(false);
-            foreach (string key in new[] { "spring", "summer", "autumn", "winter" })
-            {
-                SeasonBehaviour season = Wiring.Ui(key, popup.transform, typeof(Button), typeof(SeasonBehaviour)).GetComponent<SeasonBehaviour>();
-                season.key = key;
-                season.GetComponent<Button>().onClick.AddPersistentListener(lights, "ChangeSeason", key);
-                lights.m_CheckSeason.Add(season);
-            }
-            GameObject head = Root("HeadLight", cam, typeof(Light));
-            lights.m_HeadLight = head.GetComponent<Light>();
-            loader.m_HeadLight = head;
-            Toggle toggle = Wiring.Ui("HeadLightToggle", popup.transform, typeof(Toggle)).GetComponent<Toggle>();
-            toggle.isOn = true;
-            toggle.onValueChanged.AddPersistentListener(loader, "ToggleHeadLight", toggle.gameObject);
-        }
-
         // Les outils des cloisons : couleurs d'etat, cotes, poignees de deplacement et choix de type.
         private static void Partitions(CloisonManager cloisons, CanvasManager canvas, Transform staging)
         {
@@ -221,6 +171,56 @@ namespace DivePlayer
             T handle = go.GetComponent<T>();
             handle.m_Direction = direction;
             return handle;
+        }
+
+        // Un objet de l'interface que les champs de ce nom designent, qui prend les composants qu'on lui demande.
+        private static GameObject Placeholder(string name, Transform parent)
+        {
+            GameObject go = Wiring.Named(name, Wiring.Ui(name, parent));
+            Engine.MarkPlaceholder(go);
+            return go;
+        }
+
+        // Les etiquettes par type sous m_LabelNull, les listes avec les enfants fixes qu'elles gardent, les infobulles des
+        // categories, les saisons et la lampe frontale.
+        private static void Viewer(CanvasManager canvas, LoadFile loader, Transform cam, Transform staging)
+        {
+            LightManager lights = staging.Find("LightManager").GetComponent<LightManager>();
+            GameObject labels = Wiring.Named("m_LabelNull", Root("m_LabelNull", staging));
+            foreach (string name in new[] { "m_LabelSol", "m_LabelPeinture", "m_LabelPlinthe", "m_LabelElectrique", "m_LabelSalleDeBain",
+                "m_LabelBaignoireDouche", "m_LabelInfo", "m_Label360", "m_LabelFaience", "m_LabelCamera", "m_LabelAutre" })
+            {
+                Wiring.Named(name, Root(name, labels.transform));
+            }
+            Wiring.Ui("Title", Placeholder("m_FloorPopup", canvas.transform).transform, typeof(TextMeshProUGUI));
+
+            ContentListModification project = Wiring.Ui("m_ModificationScroll", canvas.transform, typeof(ContentListModification)).GetComponent<ContentListModification>();
+            project.m_Content = Wiring.Ui("m_Content", project.transform);
+            project.m_TitleIcon = Wiring.Ui("m_TitleIcon", project.m_Content.transform, typeof(Image)).GetComponent<Image>();
+            project.m_TitleText = Wiring.Ui("m_TitleText", project.m_Content.transform, typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
+            canvas.m_ModificationScroll = project;
+
+            foreach (string name in new[] { "m_ElectriciteButton", "m_SolButton", "m_PeintureButton", "m_SalleDeauButton", "m_PlintheButton", "m_CuisineButton",
+                "m_PorteButton", "m_PlomberieButton", "m_CloisonButton", "m_FauxPlafondButton", "m_CouleurButton", "m_MenuiserieButton", "m_OptionButton" })
+            {
+                Wiring.Ui("Tooltip", Placeholder(name, canvas.transform).transform, typeof(AnimTooltip));
+            }
+
+            GameObject popup = Placeholder("m_LightPopup", canvas.transform);
+            popup.SetActive(false);
+            foreach (string key in new[] { "spring", "summer", "autumn", "winter" })
+            {
+                SeasonBehaviour season = Wiring.Ui(key, popup.transform, typeof(Button), typeof(SeasonBehaviour)).GetComponent<SeasonBehaviour>();
+                season.key = key;
+                season.GetComponent<Button>().onClick.AddPersistentListener(lights, "ChangeSeason", key);
+                lights.m_CheckSeason.Add(season);
+            }
+            GameObject head = Root("HeadLight", cam, typeof(Light));
+            lights.m_HeadLight = head.GetComponent<Light>();
+            loader.m_HeadLight = head;
+            Toggle toggle = Wiring.Ui("HeadLightToggle", popup.transform, typeof(Toggle)).GetComponent<Toggle>();
+            toggle.isOn = true;
+            toggle.onValueChanged.AddPersistentListener(loader, "ToggleHeadLight", toggle.gameObject);
         }
 
         // Les prefabs que le code instancie, avec les composants qu'il attend sur leurs copies.
