@@ -45,12 +45,12 @@ public class PickingTests
             session.Login();
             session.Run("call MIVATIXManager.OpenMIVATIX \"electrique\"", "wait 1.5", "call MIVATIXManager.CreateNewObject 237");
             EventSystem.pointerOverUI = true;
-            session.Run("pick Appartement/Appartement/Appartement/Etage_0/Mur_MExt_01");
+            session.Run("pick Appartement/Appartement/Appartement/Etage_0/Mur_MPeinture_01/full0/Mur_MPeinture_01_Wall_Full_right_0");
             Assert.Null(MIVATIXManager.instance.m_NextSurfaceHit.collider);
 
             EventSystem.pointerOverUI = false;
-            session.Run("pick Appartement/Appartement/Appartement/Etage_0/Mur_MExt_01");
-            Assert.StartsWith("Mur_MExt_01_", MIVATIXManager.instance.m_NextSurfaceHit.collider.name);
+            session.Run("pick Appartement/Appartement/Appartement/Etage_0/Mur_MPeinture_01/full0/Mur_MPeinture_01_Wall_Full_right_0");
+            Assert.Equal("Mur_MPeinture_01_Wall_Full_right_0", MIVATIXManager.instance.m_NextSurfaceHit.collider.name);
         }
     }
 }
