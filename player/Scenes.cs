@@ -105,7 +105,7 @@ namespace DivePlayer
                 manager.m_MIVATIXList.Add(options);
                 manager.m_LoadingOrder.Add(TypeMIVATIX.Options);
 
-                Wiring.Add<ObjectManager>(Root("ObjectManager", staging));
+                Wiring.Add<ObjectManager>(Root("ObjectManager", staging)).m_ModelPath = LoadingManager.root + "library/models";
                 Partitions(Wiring.Add<CloisonManager>(Root("CloisonManager", staging)), canvas.GetComponent<CanvasManager>(), staging);
                 Wiring.Add<LightManager>(Root("LightManager", staging));
                 Wiring.Add<InputController>(Root("InputController", staging));

@@ -72,7 +72,7 @@ namespace DiveServer
                 }
                 return "[" + Store.Json(User(client)) + "]";
             };
-            // Le mot de passe est à redéfinir à la prochaine connexion (réponse "2")
+            // Un mot de passe provisoire, envoyé par mail, à redéfinir à la prochaine connexion (réponse "2")
             h["client/ResetPassword.php"] = r =>
             {
                 JsonObject client = Client(r, r.S("login"));
@@ -80,8 +80,18 @@ namespace DiveServer
                 {
                     return "0";
                 }
+                string password = "Dive" + Random.Shared.Next(100000, 1000000).ToString(CultureInfo.InvariantCulture);
+                client["password"] = password;
                 client["password_set"] = 0;
                 r.Db.Save("client");
+                r.Db.Insert("event", new JsonObject
+                {
+                    ["kind"] = "reset_password_mail",
+                    ["created_at"] = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture),
+                    ["client_id"] = Store.Int(client["id"]),
+                    ["mail"] = Store.Text(client["mail"]),
+                    ["password"] = password
+                });
                 return "1";
             };
             h["client/AutomaticConnection.php"] = r =>

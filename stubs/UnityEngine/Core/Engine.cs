@@ -39,7 +39,7 @@ namespace UnityEngine
         internal static Uri Redirect(string url)
         {
             Uri uri = new Uri(url, UriKind.RelativeOrAbsolute);
-            if (!uri.IsAbsoluteUri || uri.IsFile || string.IsNullOrEmpty(server) || (uri.Scheme != "http" && uri.Scheme != "https"))
+            if (!uri.IsAbsoluteUri || uri.IsFile || uri.IsLoopback || string.IsNullOrEmpty(server) || (uri.Scheme != "http" && uri.Scheme != "https"))
             {
                 return uri;
             }

@@ -253,7 +253,8 @@ namespace UnityEngine.Networking
             {
                 return "http:" + url;
             }
-            return url.Contains("://") ? url : "http://" + url;
+            // Comme Unity, une adresse sans schéma se lit par rapport à http://localhost/ (hôte local, hors Engine.server).
+            return url.Contains("://") ? url : new Uri(new Uri("http://localhost/"), url).AbsoluteUri;
         }
     }
 }
