@@ -120,4 +120,31 @@ public class ViewerListTests
             Assert.Equal("+422 €", CanvasManager.instance.m_MIVATIXHeaderPrice.text);
         }
     }
+
+    // Porte : le modele vitre choisi dans la liste remplace la porte et s'enregistre ; le type choisi est coche.
+    [Fact]
+    public void DoorModelAndTypeButtonsSelectWhatTheyShow()
+    {
+        using (Session session = new Session())
+        {
+            session.Login();
+            session.Run("call MIVATIXManager.OpenMIVATIX \"porte\"", "wait 1.5", "pick Appartement/Appartement/Appartement/Etage_0/Mur_Mint_01/Porte_SEJO_CHPA",
+                "call MIVATIXPorte.SelectModificationPorte");
+            PorteModelButton glazed = CanvasManager.instance.m_ListContentModelPorte.transform.GetChild(1).GetComponent<PorteModelButton>();
+            glazed.GetComponent<Button>().Press();
+            Assert.Same(glazed.m_Checked, glazed.m_Checkbox.sprite);
+            session.Until(() => glazed.m_LinkedGameObject.m_ObjectInfo.id == glazed.m_LinkedObject.id);
+
+            session.Run("call MIVATIXPorte.OnValiderAspect");
+            MIVATIXPorte porte = (MIVATIXPorte)MIVATIXManager.instance.GetMIVATIXParentByTag("porte");
+            session.Until(() => porte.m_ModificationList.Count == 1 && porte.m_ModificationList[0].id != 0);
+            Assert.Equal((int)TypeModification.Switch_choice, porte.m_ModificationList[0].modification_type);
+            Assert.Equal(glazed.m_LinkedObject.id, porte.m_ModificationList[0].current_object_id);
+
+            PorteTypeButton[] types = CanvasManager.instance.m_ListContentTypePorte.GetComponentsInChildren<PorteTypeButton>();
+            types[1].GetComponent<Button>().Press();
+            Assert.Same(types[1].m_Checked, types[1].m_Checkbox.sprite);
+            Assert.Same(types[0].m_Uncheck, types[0].m_Checkbox.sprite);
+        }
+    }
 }
