@@ -162,6 +162,8 @@ namespace DivePlayer
                 Wiring.Add<CanvasManager>(canvas);
                 Footer(canvas.GetComponent<CanvasManager>());
                 Wiring.Add<GuiManager>(Wiring.Ui("GuiManager", canvas.transform));
+                // Les meubles charges se rangent sous cet objet a l'origine de la scene.
+                Wiring.Named("m_ObjNull", Root("m_ObjNull", staging));
 
                 GameObject loader = Root("Appartement", staging, typeof(GLTFComponent));
                 Wiring.Add<LoadFile>(loader).m_FileName = ModelFile;
@@ -174,20 +176,23 @@ namespace DivePlayer
                     typeof(MIVATIXPlinthe), typeof(MIVATIXCuisine), typeof(MIVATIXPorte), typeof(MIVATIXPlomberie),
                     typeof(MIVATIXCloison), typeof(MIVATIXPlafond), typeof(MIVATIXCouleur), typeof(MIVATIXMenuiserie)
                 };
+                // Chaque categorie s'inscrit a son index dans son Start : l'inspecteur laisse les places vides.
                 for (int i = 0; i < categories.Length; i++)
                 {
-                    manager.m_MIVATIXList.Add((MIVATIXParent)Root(categories[i].Name, manager.transform, categories[i]).GetComponent(categories[i]));
+                    Root(categories[i].Name, manager.transform, categories[i]);
+                    manager.m_MIVATIXList.Add(null);
                     manager.m_LoadingOrder.Add((TypeMIVATIX)i);
                 }
-                MIVATIXOptions options = Root("MIVATIXOptions", manager.transform, typeof(MIVATIXOptions)).GetComponent<MIVATIXOptions>();
-                manager.m_MIVATIXList.Add(options);
-                manager.m_MIVATIXList.Add(options);
+                // Les options (modifications libres) tiennent aussi la place Custom, que les boucles sans test de vide parcourent.
+                manager.m_MIVATIXList.Add(Root("MIVATIXOptions", manager.transform, typeof(MIVATIXOptions)).GetComponent<MIVATIXOptions>());
+                manager.m_MIVATIXList.Add(null);
                 manager.m_LoadingOrder.Add(TypeMIVATIX.Options);
 
-                Wiring.Add<ObjectManager>(Root("ObjectManager", staging));
+                Wiring.Add<ObjectManager>(Root("ObjectManager", staging)).m_ModelPath = LoadingManager.root + "library/models";
                 Partitions(Wiring.Add<CloisonManager>(Root("CloisonManager", staging)), canvas.GetComponent<CanvasManager>(), staging);
                 Wiring.Add<LightManager>(Root("LightManager", staging));
                 Wiring.Add<InputController>(Root("InputController", staging));
+                Viewer(canvas.GetComponent<CanvasManager>(), loader.GetComponent<LoadFile>(), cam.transform, staging);
             });
         }
 
@@ -290,6 +295,56 @@ namespace DivePlayer
             return handle;
         }
 
+        // Un objet de l'interface que les champs de ce nom designent, qui prend les composants qu'on lui demande.
+        private static GameObject Placeholder(string name, Transform parent)
+        {
+            GameObject go = Wiring.Named(name, Wiring.Ui(name, parent));
+            Engine.MarkPlaceholder(go);
+            return go;
+        }
+
+        // Les etiquettes par type sous m_LabelNull, les listes avec les enfants fixes qu'elles gardent, les infobulles des
+        // categories, les saisons et la lampe frontale.
+        private static void Viewer(CanvasManager canvas, LoadFile loader, Transform cam, Transform staging)
+        {
+            LightManager lights = staging.Find("LightManager").GetComponent<LightManager>();
+            GameObject labels = Wiring.Named("m_LabelNull", Root("m_LabelNull", staging));
+            foreach (string name in new[] { "m_LabelSol", "m_LabelPeinture", "m_LabelPlinthe", "m_LabelElectrique", "m_LabelSalleDeBain",
+                "m_LabelBaignoireDouche", "m_LabelInfo", "m_Label360", "m_LabelFaience", "m_LabelCamera", "m_LabelAutre" })
+            {
+                Wiring.Named(name, Root(name, labels.transform));
+            }
+            Wiring.Ui("Title", Placeholder("m_FloorPopup", canvas.transform).transform, typeof(TextMeshProUGUI));
+
+            ContentListModification project = Wiring.Ui("m_ModificationScroll", canvas.transform, typeof(ContentListModification)).GetComponent<ContentListModification>();
+            project.m_Content = Wiring.Ui("m_Content", project.transform);
+            project.m_TitleIcon = Wiring.Ui("m_TitleIcon", project.m_Content.transform, typeof(Image)).GetComponent<Image>();
+            project.m_TitleText = Wiring.Ui("m_TitleText", project.m_Content.transform, typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
+            canvas.m_ModificationScroll = project;
+
+            foreach (string name in new[] { "m_ElectriciteButton", "m_SolButton", "m_PeintureButton", "m_SalleDeauButton", "m_PlintheButton", "m_CuisineButton",
+                "m_PorteButton", "m_PlomberieButton", "m_CloisonButton", "m_FauxPlafondButton", "m_CouleurButton", "m_MenuiserieButton", "m_OptionButton" })
+            {
+                Wiring.Ui("Tooltip", Placeholder(name, canvas.transform).transform, typeof(AnimTooltip));
+            }
+
+            GameObject popup = Placeholder("m_LightPopup", canvas.transform);
+            popup.SetActive(false);
+            foreach (string key in new[] { "spring", "summer", "autumn", "winter" })
+            {
+                SeasonBehaviour season = Wiring.Ui(key, popup.transform, typeof(Button), typeof(SeasonBehaviour)).GetComponent<SeasonBehaviour>();
+                season.key = key;
+                season.GetComponent<Button>().onClick.AddPersistentListener(lights, "ChangeSeason", key);
+                lights.m_CheckSeason.Add(season);
+            }
+            GameObject head = Root("HeadLight", cam, typeof(Light));
+            lights.m_HeadLight = head.GetComponent<Light>();
+            loader.m_HeadLight = head;
+            Toggle toggle = Wiring.Ui("HeadLightToggle", popup.transform, typeof(Toggle)).GetComponent<Toggle>();
+            toggle.isOn = true;
+            toggle.onValueChanged.AddPersistentListener(loader, "ToggleHeadLight", toggle.gameObject);
+        }
+
         // Les prefabs que le code instancie, avec les composants qu'il attend sur leurs copies.
         private static GameObject MakePrefab(string field)
         {
@@ -298,7 +353,8 @@ namespace DivePlayer
             // Le bouton d'une ligne de choix appelle son OnSelect, lie dans le prefab.
             Button button = prefab.GetComponent<Button>();
             MonoBehaviour row = (MonoBehaviour)prefab.GetComponent<MaterialIteration>() ?? (MonoBehaviour)prefab.GetComponent<FaienceIteration>()
-                ?? prefab.GetComponent<ObjectListIteration>();
+                ?? (MonoBehaviour)prefab.GetComponent<ObjectListIteration>() ?? (MonoBehaviour)prefab.GetComponent<PorteTypeButton>()
+                ?? prefab.GetComponent<PorteModelButton>();
             if (button != null && row != null)
             {
                 button.onClick.AddPersistentListener(row, "OnSelect");
@@ -358,10 +414,11 @@ namespace DivePlayer
                 case "m_OptionPrefab":
                     return Wiring.Prefab(field, typeof(OptionElement));
                 case "m_MPPrefab":
-                    GameObject project = Wiring.Prefab(field, typeof(Image), typeof(Button), typeof(MyProjectElement));
-                    Wiring.Ui("Icon", project.transform, typeof(Image));
+                    GameObject project = Wiring.Prefab(field, typeof(Image), typeof(Button), typeof(MyProjectElement), typeof(ApplyGUI));
+                    // L'icone et le nom de la categorie, que ApplyGUI remplit.
+                    project.GetComponent<ApplyGUI>().m_Icons = new[] { Wiring.Ui("Icon", project.transform, typeof(Image)).GetComponent<Image>() };
                     GameObject infos = Wiring.Ui("Infos", project.transform);
-                    Wiring.Ui("Title", infos.transform, typeof(TextMeshProUGUI));
+                    project.GetComponent<ApplyGUI>().m_Texts = new[] { Wiring.Ui("Title", infos.transform, typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>() };
                     Wiring.Ui("State", infos.transform, typeof(Image));
                     return project;
                 case "m_CPrefab":
