@@ -36,7 +36,7 @@ public class SampleJobTests
         using (Session session = new Session())
         {
             session.Login();
-            session.Run("call MIVATIXManager.OpenMIVATIX \"sol\"", "wait 1.5", "pick \"Canvas/m_LabelAutre/Plancher chauffant\"", "wait 0.5");
+            session.Run("call MIVATIXManager.OpenMIVATIX \"sol\"", "wait 1.5", "pick \"m_LabelNull/m_LabelAutre/Plancher chauffant\"", "wait 0.5");
             Assert.Contains("m_GlobalModifPrice \"2 400 €\"", session.Run("show Canvas/m_GlobalModifPrice"));
 
             session.Run("click Canvas/m_GlobalModifSwitch");
@@ -83,7 +83,7 @@ public class SampleJobTests
         {
             using (Session session = new Session())
             {
-                session.Until(() => Object.FindObjectsOfType<LabelComponent>().Count(l => l.m_IsLoaded) == 6
+                session.Until(() => Object.FindObjectsOfType<LabelComponent>().Length > 0 && Object.FindObjectsOfType<LabelComponent>().All(l => l.m_IsLoaded)
                     && session.Run("show ObjNull").Contains("Prise_0"));
                 LabelComponent floor = Object.FindObjectsOfType<LabelComponent>().First(l => l.m_Label.id == 1);
                 Assert.Equal("Sol_SEJO_01", floor.m_AllSurfaces.Single().name);
