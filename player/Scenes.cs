@@ -83,11 +83,13 @@ namespace DivePlayer
                 GameObject canvas = Canvas(staging);
                 Wiring.Add<CanvasManager>(canvas);
                 Wiring.Add<GuiManager>(Wiring.Ui("GuiManager", canvas.transform));
+                CalendarPage(canvas.GetComponent<CanvasManager>());
 
                 GameObject loader = Root("Appartement", staging, typeof(GLTFComponent));
                 Wiring.Add<LoadFile>(loader).m_FileName = ModelFile;
 
                 MIVATIXManager manager = Wiring.Add<MIVATIXManager>(Root("MIVATIXManager", staging));
+                manager.m_CParent = canvas.GetComponent<CanvasManager>().m_CalendarRight.transform;
                 manager.mivatixEnable = new bool[] { true, true, true, true, true, true, true, true, true, true, true, true };
                 Type[] categories =
                 {
@@ -110,6 +112,23 @@ namespace DivePlayer
                 Wiring.Add<LightManager>(Root("LightManager", staging));
                 Wiring.Add<InputController>(Root("InputController", staging));
             });
+        }
+
+        // La page du calendrier : le mois a gauche (sa grille garde les 7 en-tetes des jours), les echeances a droite.
+        private static void CalendarPage(CanvasManager canvas)
+        {
+            canvas.m_ContentCalendar = Wiring.Ui("m_ContentCalendar", canvas.transform);
+            canvas.m_CalendarLeft = Wiring.Ui("m_CalendarLeft", canvas.m_ContentCalendar.transform);
+            canvas.m_CalendarRight = Wiring.Ui("m_CalendarRight", canvas.m_ContentCalendar.transform);
+            Calendar calendar = Wiring.Add<Calendar>(Wiring.Ui("Calendar", canvas.m_CalendarLeft.transform));
+            calendar.m_MonthDisplay = Wiring.Ui("Month", calendar.transform, typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
+            calendar.m_YearDisplay = Wiring.Ui("Year", calendar.transform, typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
+            calendar.m_WeekendColor = new Color(0.5f, 0.5f, 0.5f, 1f);
+            calendar.m_ParentCalendar = Wiring.Ui("Days", calendar.transform);
+            foreach (string day in new[] { "Lu", "Ma", "Me", "Je", "Ve", "Sa", "Di" })
+            {
+                Wiring.Ui(day, calendar.m_ParentCalendar.transform, typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>().text = day;
+            }
         }
 
         // Les outils des cloisons : couleurs d'etat, cotes, poignees de deplacement et choix de type.
@@ -243,7 +262,11 @@ namespace DivePlayer
                     Wiring.Ui("State", infos.transform, typeof(Image));
                     return project;
                 case "m_CPrefab":
-                    return Wiring.Prefab(field, typeof(CalendarElement));
+                    GameObject row = Wiring.Prefab(field, typeof(Image), typeof(Button), typeof(CalendarElement), typeof(ApplyGUI), typeof(CalendarMivatixItem));
+                    ApplyGUI gui = row.GetComponent<ApplyGUI>();
+                    gui.m_Icons = new[] { Wiring.Ui("Icon", row.transform, typeof(Image)).GetComponent<Image>() };
+                    gui.m_Texts = new[] { Wiring.Ui("Title", row.transform, typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>() };
+                    return row;
                 case "m_ImagePrefab":
                     GameObject image = Wiring.Prefab(field, typeof(Image), typeof(ConfigurationCard));
                     Wiring.Ui("Image", image.transform, typeof(Image));

@@ -19,6 +19,6 @@ public class CalendarMivatixItem : MonoBehaviour
     // Bouton de la ligne : le calendrier va au mois de la date limite
     public void GoToMonth()
     {
-        m_Calendar.GoToMonth(startDateTime, dateTime);
+        m_Calendar.GoToMonth(dateTime);
     }
 }
