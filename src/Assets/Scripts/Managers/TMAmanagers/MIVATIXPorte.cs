@@ -173,7 +173,7 @@ public class MIVATIXPorte : MIVATIXParent
     {
         CloisonManager.instance.m_SelectedCloison = m_SelectedDoor.top.m_CloisonParent;
         CloisonManager.instance.PreparePorteHandlers(HandlersMode.PorteSens);
-        CanvasManager.instance.m_OrientationPortePrix.text = GetModifPrice(null, TypeModification.Delete).ToString() + " €";
+        CanvasManager.instance.m_OrientationPortePrix.text = GetModifPrice(null, TypeModification.Orientation).ToString() + " €";
     }
 
     public void OnValiderOrientation()
