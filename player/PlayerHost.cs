@@ -228,7 +228,8 @@ namespace DivePlayer
             return Object.FindObjectsOfType<Transform>(true).Where(t => t.parent == null).Select(t => t.gameObject);
         }
 
-        // Un objet de la scene par son chemin de noms separes par '/', les objets actifs d'abord.
+        // Un objet de la scene par son chemin de noms separes par '/', les objets actifs d'abord ; "nom#n" designe le n-ieme
+        // (depuis 0) des enfants de ce nom, comme les lignes d'une liste.
         public static GameObject Find(string path)
         {
             string[] names = path.Trim('/').Split('/');
@@ -238,7 +239,13 @@ namespace DivePlayer
                 {
                     continue;
                 }
-                Transform t = names.Length == 1 ? root.transform : root.transform.Find(string.Join("/", names.Skip(1)));
+                Transform t = root.transform;
+                foreach (string name in names.Skip(1))
+                {
+                    int hash = name.LastIndexOf('#');
+                    t = hash < 0 ? t?.Find(name)
+                        : t?.Cast<Transform>().Where(c => c.name == name.Substring(0, hash)).ElementAtOrDefault(int.Parse(name.Substring(hash + 1), Inv));
+                }
                 if (t != null)
                 {
                     return t.gameObject;

@@ -954,7 +954,8 @@ public class MIVATIXElectrique : MIVATIXParent
         {
             if (m_ModificationList[i].modificationType == (int)type)
             {
-                if (furniture != null && furniture.m_AddedObjectModificationElectrique.id != 0 && m_ModificationList[i].id == furniture.m_AddedObjectModificationElectrique.id)
+                if (furniture != null && furniture.m_AddedObjectModificationElectrique.id != 0 && (m_ModificationList[i].id == furniture.m_AddedObjectModificationElectrique.id
+                    || m_ModificationList[i].addedModificationID == furniture.m_AddedObjectModificationElectrique.id))
                     return m_ModificationList[i];
                 if (furniture != null && m_ModificationList[i].furnitureID != 0 && m_ModificationList[i].furnitureID == furniture.m_FurnitureInfo.id)
                     return m_ModificationList[i];
