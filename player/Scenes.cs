@@ -84,6 +84,8 @@ namespace DivePlayer
                 Wiring.Add<CanvasManager>(canvas);
                 Wiring.Add<GuiManager>(Wiring.Ui("GuiManager", canvas.transform));
                 CalendarPage(canvas.GetComponent<CanvasManager>());
+                // Les meubles charges se rangent sous cet objet a l'origine de la scene.
+                Wiring.Named("m_ObjNull", Root("m_ObjNull", staging));
 
                 GameObject loader = Root("Appartement", staging, typeof(GLTFComponent));
                 Wiring.Add<LoadFile>(loader).m_FileName = ModelFile;
