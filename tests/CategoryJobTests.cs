@@ -1,4 +1,6 @@
+using System.IO;
 using System.Linq;
+using System.Text.Json.Nodes;
 using Xunit;
 
 public class CategoryJobTests
@@ -19,5 +21,39 @@ public class CategoryJobTests
             // 7 en-tetes, 2 cases avant le mercredi 1er, 31 jours
             Assert.Equal(40, MIVATIXManager.instance.m_Calendar.m_ParentCalendar.transform.childCount);
         }
+    }
+
+    // J41 : changer le modele d'une prise ajoutee met a jour sa ligne de changement de modele, et Reset la supprime.
+    [Fact]
+    public void AddedSocketModelChangeKeepsOneRowThatResetRemoves()
+    {
+        using (Session session = new Session())
+        {
+            session.Login();
+            AddSocket(session);
+            string list = "Canvas/m_ElectriqueModifierPopup/m_LabelListPrefab(Clone)/";
+            session.Run("pick \"m_ObjNull/Prise 16A/Objet/Objet/Modele/Prise_0\"", "click Canvas/m_ElectriqueGeneralModifier",
+                "click \"" + list + "List/Content/m_ObjectIterationPrefab(Clone)#1\"", "wait 1", "click \"" + list + "Buttons/Validate\"", "wait 1");
+            JsonArray rows = Rows(session, "elec");
+            Assert.Equal(2, rows.Count);
+            Assert.Equal(3, (int)rows.Single(r => (int)r["modificationType"] == (int)TypeModification.Modify)["currentObjectID"]);
+
+            session.Run("click Canvas/m_ElectriqueGeneralModifier", "click \"" + list + "Buttons/Reset\"", "wait 1");
+            Assert.DoesNotContain(Rows(session, "elec"), r => (int)r["modificationType"] == (int)TypeModification.Modify);
+        }
+    }
+
+    // Une prise ajoutee sur le mur peint du sejour, enregistree avec sa ligne de modele.
+    private static void AddSocket(Session session)
+    {
+        session.Run("call MIVATIXManager.OpenMIVATIX \"electrique\"", "wait 1", "call MIVATIXManager.CreateNewObject 1",
+            "pick Appartement/Appartement/Appartement/Etage_0/Mur_MPeinture_01/full0/Mur_MPeinture_01_Wall_Full_left_0");
+        MIVATIXElectrique elec = (MIVATIXElectrique)MIVATIXManager.instance.GetMIVATIXParentByTag("electrique");
+        session.Until(() => elec.m_ModificationList.Count == 2 && elec.m_ModificationList.All(m => m.id != 0));
+    }
+
+    private static JsonArray Rows(Session session, string table)
+    {
+        return JsonNode.Parse(File.ReadAllText(session.DataFile("db/" + table + ".json"))).AsArray();
     }
 }
