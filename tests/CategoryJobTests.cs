@@ -43,6 +43,27 @@ public class CategoryJobTests
         }
     }
 
+    // J40 : la prise du sejour deplacee au curseur reste ou il l'a mise, et sa ligne de deplacement garde sa base et cette position.
+    [Fact]
+    public void SocketMovedBySliderStaysAndItsMoveRowHoldsIt()
+    {
+        using (Session session = new Session())
+        {
+            session.Login();
+            session.Run("call MIVATIXManager.OpenMIVATIX \"electrique\"", "wait 1", "pick m_ObjNull/Prise_SEJO_01/Objet/Objet/Modele/Prise_0", "wait 0.5",
+                "slide Canvas/m_LeftRightSliderElectrique 0.5", "call CanvasManager.UpdatePositionSliderXElectrique", "wait 0.5");
+            FurnitureBehaviour socket = ObjectManager.instance.m_ObjectsInfo.Single(f => f.name == "Prise_SEJO_01");
+            Assert.Equal(-1f, socket.transform.position.x, 2);
+
+            session.Run("click Canvas/m_ValidatePositionButtonElectrique", "wait 1");
+            JsonNode row = Rows(session, "elec").Single();
+            Assert.Equal((int)TypeModification.Move, (int)row["modificationType"]);
+            Assert.Equal(-1.5, (double)row["basePositionX"], 2);
+            Assert.Equal(-1, (double)row["currentPositionX"], 2);
+            Assert.Equal(-1f, socket.transform.position.x, 2);
+        }
+    }
+
     // Une prise ajoutee sur le mur peint du sejour, enregistree avec sa ligne de modele.
     private static void AddSocket(Session session)
     {

@@ -286,6 +286,13 @@ public class InputController : MonoBehaviour
 
         if (IsOpen("electrique") || IsOpen("plomberie"))
         {
+            // L'objet en cours de placement quitte sa cloison : valider ou annuler l'y rattache (m_UpdateLocal, DefineMovableType)
+            MovementBehaviour movement = go.GetComponent<MovementBehaviour>();
+            if (movement != null && movement.m_DirectCloison != null)
+            {
+                movement.m_DirectCloison.m_DependantObject.Remove(movement);
+                movement.m_DirectCloison = null;
+            }
             // SnapToWall regle les curseurs et les boutons valider / annuler de l'objet (OnEnable)
             SnapToWall snap = go.GetComponent<SnapToWall>();
             if (snap == null)
@@ -345,7 +352,11 @@ public class InputController : MonoBehaviour
     void ReleaseSelected()
     {
         if (m_SelectedGO != null && m_SelectedGO.GetComponent<SnapToWall>() != null)
+        {
             m_SelectedGO.GetComponent<SnapToWall>().enabled = false;
+            if (m_SelectedGO.GetComponent<MovementBehaviour>() != null)
+                m_SelectedGO.GetComponent<MovementBehaviour>().m_UpdateLocal = true;
+        }
         m_SelectedGO = null;
     }
 
