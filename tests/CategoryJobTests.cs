@@ -30,7 +30,7 @@ public class CategoryJobTests
         using (Session session = new Session())
         {
             session.Login();
-            AddSocket(session);
+            AddObject(session, 1);
             string list = "Canvas/m_ElectriqueModifierPopup/m_LabelListPrefab(Clone)/";
             session.Run("pick \"m_ObjNull/Prise 16A/Objet/Objet/Modele/Prise_0\"", "click Canvas/m_ElectriqueGeneralModifier",
                 "click \"" + list + "List/Content/m_ObjectIterationPrefab(Clone)#1\"", "wait 1", "click \"" + list + "Buttons/Validate\"", "wait 1");
@@ -64,11 +64,29 @@ public class CategoryJobTests
         }
     }
 
-    // Une prise ajoutee sur le mur peint du sejour, enregistree avec sa ligne de modele.
-    private static void AddSocket(Session session)
+    // J44 : les liens d'un interrupteur ajoute tiennent dans une seule ligne, qui part avec le dernier lien.
+    [Fact]
+    public void AddedSwitchLinksKeepOneRow()
     {
-        session.Run("call MIVATIXManager.OpenMIVATIX \"electrique\"", "wait 1", "call MIVATIXManager.CreateNewObject 1",
-            "pick Appartement/Appartement/Appartement/Etage_0/Mur_MPeinture_01/full0/Mur_MPeinture_01_Wall_Full_left_0");
+        using (Session session = new Session())
+        {
+            session.Login();
+            AddObject(session, 2);
+            string[] link = { "pick m_ObjNull/Plafonnier_SEJO_01/Objet/Objet/Modele/Plafonnier_0", "wait 0.5", "pick m_ObjNull/Prise_SEJO_01/Objet/Objet/Modele/Prise_0", "wait 0.5" };
+            session.Run("pick \"m_ObjNull/Interrupteur simple/Objet/Objet/Modele/Interrupteur_0\"", "wait 0.5", "call CanvasManager.ToggleLinkMenuElectric true");
+            session.Run(link);
+            Assert.Equal("11/2/", (string)Rows(session, "elec").Single(r => (int)r["modificationType"] == (int)TypeModification.LinkLampe)["linkedObject"]);
+
+            session.Run(link);
+            Assert.DoesNotContain(Rows(session, "elec"), r => (int)r["modificationType"] == (int)TypeModification.LinkLampe);
+        }
+    }
+
+    // Un objet electrique ajoute (1 prise, 2 interrupteur) sur le mur peint du sejour, enregistre avec sa ligne de modele.
+    private static void AddObject(Session session, int type)
+    {
+        session.Run("call MIVATIXManager.OpenMIVATIX \"electrique\"", "wait 1", "call MIVATIXManager.CreateNewObject " + type,
+            "pick Appartement/Appartement/Appartement/Etage_0/Mur_MPeinture_01/full0/Mur_MPeinture_01_Wall_Full_right_0");
         MIVATIXElectrique elec = (MIVATIXElectrique)MIVATIXManager.instance.GetMIVATIXParentByTag("electrique");
         session.Until(() => elec.m_ModificationList.Count == 2 && elec.m_ModificationList.All(m => m.id != 0));
     }
