@@ -32,14 +32,16 @@ public class CategoryJobTests
             session.Login();
             AddObject(session, 1);
             string list = "Canvas/m_ElectriqueModifierPopup/m_LabelListPrefab(Clone)/";
+            FurnitureBehaviour socket = ObjectManager.instance.m_ObjectsInfo.Single(f => f.name == "Prise 16A");
             session.Run("pick \"m_ObjNull/Prise 16A/Objet/Objet/Modele/Prise_0\"", "click Canvas/m_ElectriqueGeneralModifier",
-                "click \"" + list + "List/Content/m_ObjectIterationPrefab(Clone)#1\"", "wait 1", "click \"" + list + "Buttons/Validate\"", "wait 1");
-            JsonArray rows = Rows(session, "elec");
-            Assert.Equal(2, rows.Count);
-            Assert.Equal(3, (int)rows.Single(r => (int)r["modificationType"] == (int)TypeModification.Modify)["currentObjectID"]);
+                "click \"" + list + "List/Content/m_ObjectIterationPrefab(Clone)#1\"");
+            session.Until(() => socket.m_ObjectInfo.id == 3);
+            session.Run("click \"" + list + "Buttons/Validate\"");
+            session.Until(() => (int?)Row(session, TypeModification.Modify)?["currentObjectID"] == 3);
+            Assert.Equal(2, Rows(session, "elec").Count);
 
-            session.Run("click Canvas/m_ElectriqueGeneralModifier", "click \"" + list + "Buttons/Reset\"", "wait 1");
-            Assert.DoesNotContain(Rows(session, "elec"), r => (int)r["modificationType"] == (int)TypeModification.Modify);
+            session.Run("click Canvas/m_ElectriqueGeneralModifier", "click \"" + list + "Buttons/Reset\"");
+            session.Until(() => Row(session, TypeModification.Modify) == null);
         }
     }
 
@@ -55,9 +57,9 @@ public class CategoryJobTests
             FurnitureBehaviour socket = ObjectManager.instance.m_ObjectsInfo.Single(f => f.name == "Prise_SEJO_01");
             Assert.Equal(-1f, socket.transform.position.x, 2);
 
-            session.Run("click Canvas/m_ValidatePositionButtonElectrique", "wait 1");
-            JsonNode row = Rows(session, "elec").Single();
-            Assert.Equal((int)TypeModification.Move, (int)row["modificationType"]);
+            session.Run("click Canvas/m_ValidatePositionButtonElectrique");
+            session.Until(() => Row(session, TypeModification.Move) != null);
+            JsonNode row = Row(session, TypeModification.Move);
             Assert.Equal(-1.5, (double)row["basePositionX"], 2);
             Assert.Equal(-1, (double)row["currentPositionX"], 2);
             Assert.Equal(-1f, socket.transform.position.x, 2);
@@ -72,13 +74,16 @@ public class CategoryJobTests
         {
             session.Login();
             AddObject(session, 2);
-            string[] link = { "pick m_ObjNull/Plafonnier_SEJO_01/Objet/Objet/Modele/Plafonnier_0", "wait 0.5", "pick m_ObjNull/Prise_SEJO_01/Objet/Objet/Modele/Prise_0", "wait 0.5" };
-            session.Run("pick \"m_ObjNull/Interrupteur simple/Objet/Objet/Modele/Interrupteur_0\"", "wait 0.5", "call CanvasManager.ToggleLinkMenuElectric true");
-            session.Run(link);
-            Assert.Equal("11/2/", (string)Rows(session, "elec").Single(r => (int)r["modificationType"] == (int)TypeModification.LinkLampe)["linkedObject"]);
+            string ceiling = "pick m_ObjNull/Plafonnier_SEJO_01/Objet/Objet/Modele/Plafonnier_0", socket = "pick m_ObjNull/Prise_SEJO_01/Objet/Objet/Modele/Prise_0";
+            MIVATIXElectrique elec = (MIVATIXElectrique)MIVATIXManager.instance.GetMIVATIXParentByTag("electrique");
+            session.Run("pick \"m_ObjNull/Interrupteur simple/Objet/Objet/Modele/Interrupteur_0\"", "wait 0.5", "call CanvasManager.ToggleLinkMenuElectric true", ceiling);
+            session.Until(() => elec.m_ModificationList.Count == 3 && elec.m_ModificationList.All(m => m.id != 0));
+            session.Run(socket);
+            session.Until(() => Rows(session, "elec").Any(r => (string)r["linkedObject"] == "11/2/"));
+            Assert.Single(Rows(session, "elec"), r => (int)r["modificationType"] == (int)TypeModification.LinkLampe);
 
-            session.Run(link);
-            Assert.DoesNotContain(Rows(session, "elec"), r => (int)r["modificationType"] == (int)TypeModification.LinkLampe);
+            session.Run(ceiling, "wait 0.5", socket);
+            session.Until(() => Row(session, TypeModification.LinkLampe) == null);
         }
     }
 
@@ -94,5 +99,10 @@ public class CategoryJobTests
     private static JsonArray Rows(Session session, string table)
     {
         return JsonNode.Parse(File.ReadAllText(session.DataFile("db/" + table + ".json"))).AsArray();
+    }
+
+    private static JsonNode Row(Session session, TypeModification type)
+    {
+        return Rows(session, "elec").FirstOrDefault(r => (int)r["modificationType"] == (int)type);
     }
 }
