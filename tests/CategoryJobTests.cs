@@ -1,0 +1,108 @@
+using System.IO;
+using System.Linq;
+using System.Text.Json.Nodes;
+using Xunit;
+
+public class CategoryJobTests
+{
+    // J19/J62 : une ligne du calendrier porte le nom de sa categorie et ouvre le mois de sa date limite (31.12.2027),
+    // nom du mois et annee chacun dans son texte, la grille gardant ses 7 en-tetes de jours.
+    [Fact]
+    public void CalendarRowOpensTheMonthOfItsDeadline()
+    {
+        using (Session session = new Session())
+        {
+            session.Login();
+            session.Run("call CanvasManager.SelectFooterButton 1", "wait 0.5", "click Canvas/m_ContentCalendar/m_CalendarRight/m_CPrefab(Clone)", "wait 0.2");
+            string shown = session.Run("show Canvas/m_ContentCalendar");
+            Assert.Contains("Title \"Revetement de sol\"", shown);
+            Assert.Contains("Month \"Decembre\"", shown);
+            Assert.Contains("Year \"2027\"", shown);
+            // 7 en-tetes, 2 cases avant le mercredi 1er, 31 jours
+            Assert.Equal(40, MIVATIXManager.instance.m_Calendar.m_ParentCalendar.transform.childCount);
+        }
+    }
+
+    // J41 : changer le modele d'une prise ajoutee met a jour sa ligne de changement de modele, et Reset la supprime.
+    [Fact]
+    public void AddedSocketModelChangeKeepsOneRowThatResetRemoves()
+    {
+        using (Session session = new Session())
+        {
+            session.Login();
+            AddObject(session, 1);
+            string list = "Canvas/m_ElectriqueModifierPopup/m_LabelListPrefab(Clone)/";
+            FurnitureBehaviour socket = ObjectManager.instance.m_ObjectsInfo.Single(f => f.name == "Prise 16A");
+            session.Run("pick \"m_ObjNull/Prise 16A/Objet/Objet/Modele/Prise_0\"", "click Canvas/m_ElectriqueGeneralModifier",
+                "click \"" + list + "List/Content/m_ObjectIterationPrefab(Clone)[1]\"");
+            session.Until(() => socket.m_ObjectInfo.id == 3);
+            session.Run("click \"" + list + "Buttons/Validate\"");
+            session.Until(() => (int?)Row(session, TypeModification.Modify)?["currentObjectID"] == 3);
+            Assert.Equal(2, Rows(session, "elec").Count);
+
+            session.Run("click Canvas/m_ElectriqueGeneralModifier", "click \"" + list + "Buttons/Reset\"");
+            session.Until(() => Row(session, TypeModification.Modify) == null);
+        }
+    }
+
+    // J40 : la prise du sejour deplacee au curseur reste ou il l'a mise, et sa ligne de deplacement garde sa base et cette position.
+    [Fact]
+    public void SocketMovedBySliderStaysAndItsMoveRowHoldsIt()
+    {
+        using (Session session = new Session())
+        {
+            session.Login();
+            session.Run("call MIVATIXManager.OpenMIVATIX \"electrique\"", "wait 1", "pick m_ObjNull/Prise_SEJO_01/Objet/Objet/Modele/Prise_0", "wait 0.5",
+                "slide Canvas/m_LeftRightSliderElectrique 0.5", "call CanvasManager.UpdatePositionSliderXElectrique", "wait 0.5");
+            FurnitureBehaviour socket = ObjectManager.instance.m_ObjectsInfo.Single(f => f.name == "Prise_SEJO_01");
+            Assert.Equal(-1f, socket.transform.position.x, 2);
+
+            session.Run("click Canvas/m_ValidatePositionButtonElectrique");
+            session.Until(() => Row(session, TypeModification.Move) != null);
+            JsonNode row = Row(session, TypeModification.Move);
+            Assert.Equal(-1.5, (double)row["basePositionX"], 2);
+            Assert.Equal(-1, (double)row["currentPositionX"], 2);
+            Assert.Equal(-1f, socket.transform.position.x, 2);
+        }
+    }
+
+    // J44 : les liens d'un interrupteur ajoute tiennent dans une seule ligne, qui part avec le dernier lien.
+    [Fact]
+    public void AddedSwitchLinksKeepOneRow()
+    {
+        using (Session session = new Session())
+        {
+            session.Login();
+            AddObject(session, 2);
+            string ceiling = "pick m_ObjNull/Plafonnier_SEJO_01/Objet/Objet/Modele/Plafonnier_0", socket = "pick m_ObjNull/Prise_SEJO_01/Objet/Objet/Modele/Prise_0";
+            MIVATIXElectrique elec = (MIVATIXElectrique)MIVATIXManager.instance.GetMIVATIXParentByTag("electrique");
+            session.Run("pick \"m_ObjNull/Interrupteur simple/Objet/Objet/Modele/Interrupteur_0\"", "wait 0.5", "call CanvasManager.ToggleLinkMenuElectric true", ceiling);
+            session.Until(() => elec.m_ModificationList.Count == 3 && elec.m_ModificationList.All(m => m.id != 0));
+            session.Run(socket);
+            session.Until(() => Rows(session, "elec").Any(r => (string)r["linkedObject"] == "11/2/"));
+            Assert.Single(Rows(session, "elec"), r => (int)r["modificationType"] == (int)TypeModification.LinkLampe);
+
+            session.Run(ceiling, "wait 0.5", socket);
+            session.Until(() => Row(session, TypeModification.LinkLampe) == null);
+        }
+    }
+
+    // Un objet electrique ajoute (1 prise, 2 interrupteur) sur le mur peint du sejour, enregistre avec sa ligne de modele.
+    private static void AddObject(Session session, int type)
+    {
+        session.Run("call MIVATIXManager.OpenMIVATIX \"electrique\"", "wait 1", "call MIVATIXManager.CreateNewObject " + type,
+            "pick Appartement/Appartement/Appartement/Etage_0/Mur_MPeinture_01/full0/Mur_MPeinture_01_Wall_Full_right_0");
+        MIVATIXElectrique elec = (MIVATIXElectrique)MIVATIXManager.instance.GetMIVATIXParentByTag("electrique");
+        session.Until(() => elec.m_ModificationList.Count == 2 && elec.m_ModificationList.All(m => m.id != 0));
+    }
+
+    private static JsonArray Rows(Session session, string table)
+    {
+        return JsonNode.Parse(File.ReadAllText(session.DataFile("db/" + table + ".json"))).AsArray();
+    }
+
+    private static JsonNode Row(Session session, TypeModification type)
+    {
+        return Rows(session, "elec").FirstOrDefault(r => (int)r["modificationType"] == (int)type);
+    }
+}
