@@ -226,8 +226,10 @@ namespace DivePlayer
             {
                 return prefabMaker(name);
             }
-            // Un champ d'un autre type que son proprietaire designe d'abord le composant voisin sur le meme objet.
-            Component same = typeof(Component).IsAssignableFrom(type) && !typeof(Transform).IsAssignableFrom(type) ? owner.GetComponent(type) : null;
+            // Un champ d'un autre type que son proprietaire designe d'abord le composant voisin sur le meme objet ; un objet de
+            // remplacement n'y prend que les scripts du projet (les deux boutons d'un carrousel sont deux objets).
+            Component same = typeof(Component).IsAssignableFrom(type) && !typeof(Transform).IsAssignableFrom(type)
+                ? (type.Assembly == s_Project ? owner.GetComponent(type) : owner.GetComponents<Component>().FirstOrDefault(type.IsInstanceOfType)) : null;
             if (same != null && !same.GetType().IsAssignableFrom(ownerScript.GetType()))
             {
                 return same;
