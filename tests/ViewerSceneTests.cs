@@ -1,0 +1,121 @@
+using elronor;
+using System.IO;
+using System.Linq;
+using System.Text.Json.Nodes;
+using UnityEngine;
+using Xunit;
+
+// L'interface de la visite telle que le client la parcourt : carrousels, plans, categories, vues et listes de choix.
+public class ViewerSceneTests
+{
+    private static GameObject Find(string path)
+    {
+        return DivePlayer.PlayerHost.Find(path);
+    }
+
+    // La page du lot montre les images de l'appartement dans son carrousel.
+    [Fact]
+    public void ApartmentCarouselShowsItsImages()
+    {
+        using (Session session = new Session())
+        {
+            session.Login();
+            session.Run("call CanvasManager.SelectFooterButton 0", "wait 0.5");
+            Carousel carousel = CanvasManager.instance.m_CarouselAppartement;
+            Assert.True(carousel.gameObject.activeInHierarchy);
+            Assert.Single(carousel.m_ListImage);
+            Assert.NotNull(carousel.m_ListImage[0].transform.GetChild(0).GetComponent<UnityEngine.UI.Image>().sprite);
+        }
+    }
+
+    // Choisir la variante : son prix va a l'en-tete et son plan s'ouvre en plein ecran.
+    [Fact]
+    public void ChosenVariantIsPricedAndItsPlanOpensFullScreen()
+    {
+        using (Session session = new Session())
+        {
+            session.Login();
+            ConfigurationCard variant = CanvasManager.instance.m_CarouselCloisonnement.GetComponentsInChildren<ConfigurationCard>().First(c => c.m_Configuration.id == 3);
+            Assert.True(variant.gameObject.activeInHierarchy);
+            variant.Check();
+            variant.OpenPlan();
+            session.Until(() => CanvasManager.instance.m_CarouselPlan.m_ListImage.Count == 1);
+            session.Run("wait 0.5");
+
+            Assert.Equal("1500", new string(CanvasManager.instance.m_MIVATIXHeaderPrice.text.Where(char.IsDigit).ToArray()));
+            CanvasGroup fullScreen = CanvasManager.instance.m_FSPlan.transform.parent.GetComponent<CanvasGroup>();
+            Assert.True(fullScreen.gameObject.activeInHierarchy);
+            Assert.Equal(1f, fullScreen.alpha);
+        }
+    }
+
+    // Fermer les cloisons en ouvrant une autre categorie laisse l'interface allumee.
+    [Fact]
+    public void CategoriesOpenOneAfterAnother()
+    {
+        using (Session session = new Session())
+        {
+            session.Login();
+            session.Run("call MIVATIXManager.OpenMIVATIX \"cloison\"", "wait 1", "call MIVATIXManager.OpenMIVATIX \"sol\"", "wait 1");
+            Assert.Equal(TypeMIVATIX.Sol, MIVATIXManager.instance.mivatix_active);
+            Assert.True(CanvasManager.instance.gameObject.activeInHierarchy);
+            Assert.False(CanvasManager.instance.m_SurfaceCanvas.gameObject.activeInHierarchy);
+
+            session.Run("call MIVATIXManager.OpenMIVATIX \"peinture\"", "wait 1");
+            Assert.Equal(TypeMIVATIX.Mur, MIVATIXManager.instance.mivatix_active);
+            Assert.True(CanvasManager.instance.m_MIVATIXHeaderPrice.gameObject.activeInHierarchy);
+        }
+    }
+
+    // Passer a la premiere personne ferme les cloisons mais garde l'interface.
+    [Fact]
+    public void FirstPersonWithPartitionsOpenKeepsTheInterface()
+    {
+        using (Session session = new Session())
+        {
+            session.Login();
+            session.Run("call MIVATIXManager.OpenMIVATIX \"cloison\"", "wait 1", "call LoadFile.ChangeCameraView", "wait 2");
+            Assert.Equal(InputController.InputMode.FPS, InputController.instance.currentView);
+            Assert.False(MIVATIXManager.instance.GetMIVATIXParentByTag("cloison").isActivate);
+            Assert.True(CanvasManager.instance.m_ClientName.gameObject.activeInHierarchy);
+        }
+    }
+
+    // La photo d'un article du catalogue s'ouvre en plein ecran depuis la liste des prises.
+    [Fact]
+    public void CataloguePhotoOpensFullScreen()
+    {
+        using (Session session = new Session())
+        {
+            session.Login();
+            session.Run("call MIVATIXManager.OpenMIVATIX \"electrique\"", "wait 1.5", "pick m_ObjNull/Prise_SEJO_01", "wait 0.5",
+                "click Canvas/m_ElectriqueGeneralModifier", "wait 0.5",
+                "click Canvas/m_ElectriqueModifierPopup/m_LabelTitlePrefab(Clone)",
+                "call Canvas/m_ElectriqueModifierPopup/m_LabelListPrefab(Clone)/List/Content/m_ObjectIterationPrefab(Clone) ObjectListIteration.OpenFullscreenImage");
+            session.Until(() => !CanvasManager.instance.m_ApercuLoadingText.gameObject.activeSelf);
+
+            Assert.True(CanvasManager.instance.m_FSPlan.gameObject.activeInHierarchy);
+            Assert.NotNull(CanvasManager.instance.m_FSPlan.overrideSprite);
+        }
+    }
+
+    // La prise du sejour va sur un mur de la chambre : son deplacement est enregistre avec sa nouvelle base.
+    [Fact]
+    public void SocketMovedToAnotherRoomIsSaved()
+    {
+        using (Session session = new Session())
+        {
+            session.Login();
+            session.Run("call MIVATIXManager.OpenMIVATIX \"electrique\"", "wait 1.5", "pick m_ObjNull/Prise_SEJO_01", "call CanvasManager.ToggleChangePieceElectricPopup true",
+                "pick Appartement/Appartement/Appartement/Etage_0/Mur_MPeinture_03/full0/Mur_MPeinture_03_Wall_Full_left_0");
+            string table = session.DataFile("db/elec.json");
+            session.Until(() => File.Exists(table) && File.ReadAllText(table).Contains("Chambre parentale"));
+
+            JsonNode move = JsonNode.Parse(File.ReadAllText(table)).AsArray().Single();
+            Assert.Equal(2, (int)move["modificationType"]);
+            Assert.InRange((double)move["basePositionX"], -6.67, -6.64);
+            Assert.InRange((double)move["currentPositionX"], -6.67, -6.64);
+            Assert.InRange(Find("m_ObjNull/Prise_SEJO_01").transform.position.x, -6.67, -6.64);
+        }
+    }
+}
