@@ -14,6 +14,7 @@ public class SolTests
         {
             session.Login();
             session.Run("call MIVATIXManager.OpenMIVATIX \"sol\"", "wait 1.5", "pick \"Canvas/m_LabelSol/Sol Séjour\"");
+            Object.FindObjectsOfType<TypeMaterialManager>().First(title => title.m_TypeName.text == "Carrelage").GetComponent<Button>().Press();
             MaterialIteration tiles = Object.FindObjectsOfType<MaterialIteration>().First(row => row.m_MaterialName.text == "Carrelage gris");
             tiles.GetComponent<Button>().Press();
             tiles.transform.parent.parent.parent.Find("Buttons/Validate").GetComponent<Button>().Press();
