@@ -81,10 +81,11 @@ namespace DivePlayer
                 Wiring.Add<OrbitControls>(cam);
 
                 GameObject canvas = Canvas(staging);
-                Panels(Wiring.Add<CanvasManager>(canvas), canvas.transform);
+                Wiring.Add<CanvasManager>(canvas);
                 Wiring.Add<GuiManager>(Wiring.Ui("GuiManager", canvas.transform));
                 // Les meubles charges se rangent sous cet objet a l'origine de la scene.
                 Wiring.Named("m_ObjNull", Root("m_ObjNull", staging));
+                Panels(canvas.GetComponent<CanvasManager>(), canvas.transform);
 
                 GameObject loader = Root("Appartement", staging, typeof(GLTFComponent));
                 Wiring.Add<LoadFile>(loader).m_FileName = ModelFile;
