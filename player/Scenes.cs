@@ -115,33 +115,6 @@ namespace DivePlayer
             });
         }
 
-        // Les panneaux de l'interface que le code ouvre, ferme ou vide par leur place dans la scene.
-        private static void Panels(CanvasManager manager, Transform canvas)
-        {
-            // Les cloisons ont leur propre canvas, que la categorie allume et eteint, avec leur fenetre generale.
-            GameObject surface = Wiring.Ui("m_SurfaceCanvas", canvas, typeof(Canvas));
-            surface.SetActive(false);
-            manager.m_SurfaceCanvas = surface.GetComponent<Canvas>();
-            manager.m_CloisonGeneralPopup = Wiring.Ui("m_CloisonGeneralPopup", surface.transform);
-            // Le plan plein ecran s'ouvre en fondu avec son panneau.
-            GameObject fullScreen = Wiring.Ui("FullScreenPlan", canvas, typeof(CanvasGroup));
-            fullScreen.SetActive(false);
-            manager.m_FSPlan = Wiring.Ui("m_FSPlan", fullScreen.transform, typeof(Image)).GetComponent<Image>();
-            // Les listes de choix gardent leur titre et leur bouton de fermeture.
-            manager.m_ElectriqueModifierPopup = Fixed("m_ElectriqueModifierPopup", canvas, "Title", "Close");
-            manager.m_ModificationChoicePanelPorte = Fixed("m_ModificationChoicePanelPorte", canvas, "Title", "Close");
-        }
-
-        private static GameObject Fixed(string name, Transform parent, params string[] children)
-        {
-            GameObject go = Wiring.Ui(name, parent);
-            foreach (string child in children)
-            {
-                Wiring.Ui(child, go.transform);
-            }
-            return go;
-        }
-
         // Les outils des cloisons : couleurs d'etat, cotes, poignees de deplacement et choix de type.
         private static void Partitions(CloisonManager cloisons, CanvasManager canvas, Transform staging)
         {
@@ -307,6 +280,33 @@ namespace DivePlayer
             {
                 renderer.sharedMaterial = new Material(Shader.Find("Standard"));
             }
+        }
+
+        // Les panneaux de l'interface que le code ouvre, ferme ou vide par leur place dans la scene.
+        private static void Panels(CanvasManager manager, Transform canvas)
+        {
+            // Les cloisons ont leur propre canvas, que la categorie allume et eteint, avec leur fenetre generale.
+            GameObject surface = Wiring.Ui("m_SurfaceCanvas", canvas, typeof(Canvas));
+            surface.SetActive(false);
+            manager.m_SurfaceCanvas = surface.GetComponent<Canvas>();
+            manager.m_CloisonGeneralPopup = Wiring.Ui("m_CloisonGeneralPopup", surface.transform);
+            // Le plan plein ecran s'ouvre en fondu avec son panneau.
+            GameObject fullScreen = Wiring.Ui("FullScreenPlan", canvas, typeof(CanvasGroup));
+            fullScreen.SetActive(false);
+            manager.m_FSPlan = Wiring.Ui("m_FSPlan", fullScreen.transform, typeof(Image)).GetComponent<Image>();
+            // Les listes de choix gardent leur titre et leur bouton de fermeture.
+            manager.m_ElectriqueModifierPopup = Fixed("m_ElectriqueModifierPopup", canvas, "Title", "Close");
+            manager.m_ModificationChoicePanelPorte = Fixed("m_ModificationChoicePanelPorte", canvas, "Title", "Close");
+        }
+
+        private static GameObject Fixed(string name, Transform parent, params string[] children)
+        {
+            GameObject go = Wiring.Ui(name, parent);
+            foreach (string child in children)
+            {
+                Wiring.Ui(child, go.transform);
+            }
+            return go;
         }
     }
 }
