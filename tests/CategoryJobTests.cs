@@ -33,14 +33,14 @@ public class CategoryJobTests
             AddObject(session, 1);
             string list = "Canvas/m_ElectriqueModifierPopup/m_LabelListPrefab(Clone)/";
             FurnitureBehaviour socket = ObjectManager.instance.m_ObjectsInfo.Single(f => f.name == "Prise 16A");
-            session.Run("pick \"m_ObjNull/Prise 16A/Objet/Objet/Modele/Prise_0\"", "click Canvas/m_ElectriqueGeneralModifier",
+            session.Run("pick \"m_ObjNull/Prise 16A/Objet/Objet/Modele/Prise_0\"", "click Canvas/m_ElectriqueGeneralModifier", "click Canvas/m_ElectriqueModifierPopup/m_LabelTitlePrefab(Clone)",
                 "click \"" + list + "List/Content/m_ObjectIterationPrefab(Clone)[1]\"");
             session.Until(() => socket.m_ObjectInfo.id == 3);
             session.Run("click \"" + list + "Buttons/Validate\"");
             session.Until(() => (int?)Row(session, TypeModification.Modify)?["currentObjectID"] == 3);
             Assert.Equal(2, Rows(session, "elec").Count);
 
-            session.Run("click Canvas/m_ElectriqueGeneralModifier", "click \"" + list + "Buttons/Reset\"");
+            session.Run("click Canvas/m_ElectriqueGeneralModifier", "click Canvas/m_ElectriqueModifierPopup/m_LabelTitlePrefab(Clone)", "click \"" + list + "Buttons/Reset\"");
             session.Until(() => Row(session, TypeModification.Modify) == null);
         }
     }
