@@ -7,6 +7,45 @@ using Xunit;
 // Les categories que l'exemple fournit : electricite, volets roulants, salle de bain, menuiserie.
 public class SampleCategoryTests
 {
+    private const string Etage = "Appartement/Appartement/Appartement/Etage_0/";
+
+    // Un interrupteur ajoute sur un mur de la zone electrique, puis le plafonnier du sejour lie a lui.
+    [Fact]
+    public void AddedSwitchIsSavedAndTheCeilingLightLinkedToIt()
+    {
+        using (Session session = new Session())
+        {
+            session.Login();
+            session.Run("call MIVATIXManager.OpenMIVATIX \"electrique\"", "wait 1.5", "call MIVATIXManager.CreateNewObject 2",
+                "pick " + Etage + "Mur_MPeinture_01/full0/Mur_MPeinture_01_Wall_Full_right_0", "wait 3");
+            MIVATIXElectrique elec = (MIVATIXElectrique)MIVATIXManager.instance.GetMIVATIXParentByTag("electrique");
+            session.Until(() => elec.m_ModificationList.Any(m => m.modificationType == (int)TypeModification.Add && m.id != 0));
+            Assert.Equal(11, elec.m_ModificationList.First(m => m.modificationType == (int)TypeModification.Add).currentObjectID);
+
+            session.Run("call CanvasManager.ToggleLinkMenuElectric true", "pick Canvas/m_ObjNull/Plafonnier_SEJO_01");
+            session.Until(() => elec.m_ModificationList.Any(m => m.modificationType == (int)TypeModification.LinkLampe && m.id != 0));
+            Assert.Equal("11/", elec.m_ModificationList.First(m => m.modificationType == (int)TypeModification.LinkLampe).linkedObject);
+        }
+    }
+
+    // Option volet roulant sur la fenetre du sejour : enregistree au prix du programme, la manivelle devient un interrupteur.
+    [Fact]
+    public void ShutterOptionOnAWindowIsSavedAndSwapsTheOperator()
+    {
+        using (Session session = new Session())
+        {
+            session.Login();
+            session.Run("call MIVATIXManager.OpenMIVATIX \"electrique\"", "wait 1.5", "pick \"Canvas/m_LabelElectrique/Fenêtre Séjour\"",
+                "toggle Canvas/m_VoletUniqueToggle on", "click Canvas/m_VoletUniqueValidate", "wait 2");
+            MIVATIXElectrique elec = (MIVATIXElectrique)MIVATIXManager.instance.GetMIVATIXParentByTag("electrique");
+            session.Until(() => elec.m_ModificationList.Any(m => m.modificationType == (int)TypeModification.AddLabelVolet && m.id != 0));
+            ModificationElectrique volet = elec.m_ModificationList.First(m => m.modificationType == (int)TypeModification.AddLabelVolet);
+            Assert.Equal(1, volet.voletEnable);
+            Assert.Equal(150f, volet.modif_price);
+            Assert.Contains("Interrupteur_0", session.Run("show Canvas/m_ObjNull/Manoeuvre_SEJO_01"));
+        }
+    }
+
     // Salle de bain : choisir la piece par son etiquette, puis un autre mitigeur pour le robinet pose.
     [Fact]
     public void BathroomTapModelChangeIsSaved()
@@ -25,6 +64,25 @@ public class SampleCategoryTests
             session.Until(() => sdb.m_ModificationList.Count == 1 && sdb.m_ModificationList[0].id != 0);
             Assert.Contains("\"currentObjectID\":21", File.ReadAllText(session.DataFile("db/sdb.json")));
             Assert.Equal("Salle de bain", sdb.m_ModificationList[0].emplacement);
+        }
+    }
+
+    // Menuiserie : une autre finition pour les facades de la cuisine, enregistree des le choix.
+    [Fact]
+    public void KitchenFrontFinishIsSaved()
+    {
+        using (Session session = new Session())
+        {
+            session.Login();
+            session.Run("call MIVATIXManager.OpenMIVATIX \"menuiserie\"", "wait 2", "pick Canvas/m_ObjNull/Cuisine_SEJO_01",
+                "call MIVATIXMenuiserie.PopulateCuisineFinition \"facade\"");
+            Object.FindObjectsOfType<MaterialIteration>().First(row => row.m_MaterialName.text == "Chêne clair").GetComponent<Button>().Press();
+
+            MIVATIXMenuiserie menuiserie = (MIVATIXMenuiserie)MIVATIXManager.instance.GetMIVATIXParentByTag("menuiserie");
+            session.Until(() => menuiserie.m_ModificationList.Count == 1 && menuiserie.m_ModificationList[0].id != 0);
+            Assert.Equal("facade", menuiserie.m_ModificationList[0].zone);
+            Assert.Equal(12, menuiserie.m_ModificationList[0].material_id);
+            Assert.Contains("\"material_id\":12", File.ReadAllText(session.DataFile("db/menuiserie.json")));
         }
     }
 }
