@@ -67,7 +67,80 @@ namespace DivePlayer
                 GameObject canvas = Canvas(staging);
                 HomeManager home = Wiring.Add<HomeManager>(Wiring.Ui("HomeManager", canvas.transform));
                 home.m_ForTablet = false;
+                Transform h = home.transform;
+
+                // Les fenetres de l'accueil, cachees jusqu'a ce que le code les ouvre, avec leurs champs et leurs boutons.
+                home.m_ConnexionPopUp = Wiring.Ui("m_ConnexionPopUp", h);
+                Transform login = home.m_ConnexionPopUp.transform;
+                home.m_Login = Ui<TMP_InputField>("m_Login", login);
+                home.m_Password = Ui<TMP_InputField>("m_Password", login);
+                home.m_Password.contentType = TMP_InputField.ContentType.Password;
+                home.m_LoginError = Ui<TextMeshProUGUI>("m_LoginError", login);
+                home.m_LoginError.gameObject.SetActive(false);
+                Bind("Oeil", login, home, "TogglePasswordVisibility");
+                Bind("Connexion", login, home, "TryConnect");
+                Bind("CRM", login, home, "OpenCRMPage");
+                Bind("ViderCache", login, home, "ResetCache");
+
+                home.m_PasswordValidationPopUp = Popup("m_PasswordValidationPopUp", h);
+                Transform validation = home.m_PasswordValidationPopUp.transform;
+                home.m_PasswordNew = Ui<TMP_InputField>("m_PasswordNew", validation);
+                home.m_PasswordValidate = Ui<TMP_InputField>("m_PasswordValidate", validation);
+                home.m_PasswordNew.contentType = home.m_PasswordValidate.contentType = TMP_InputField.ContentType.Password;
+                Bind("Valider", validation, home, "ValidatePassword");
+
+                home.m_ResetPasswordPopup = Popup("m_ResetPasswordPopup", h);
+                Bind("MotDePasseOublie", login, home, "OpenObject", home.m_ResetPasswordPopup);
+                Transform reset = home.m_ResetPasswordPopup.transform;
+                home.m_ResetPassMail = Ui<TMP_InputField>("m_ResetPassMail", reset);
+                home.m_ResetPassLogin = Ui<TMP_InputField>("m_ResetPassLogin", reset);
+                home.m_ResetError = Ui<TextMeshProUGUI>("m_ResetError", reset);
+                home.m_ResetError.gameObject.SetActive(false);
+                Bind("Envoyer", reset, home, "ResetPassword");
+
+                home.m_ConnexionCRMPopUp = Popup("m_ConnexionCRMPopUp", h);
+                Transform crm = home.m_ConnexionCRMPopUp.transform;
+                home.m_PromoteursDropDown = Ui<TMP_Dropdown>("m_PromoteursDropDown", crm);
+                home.m_ProgramsDropDown = Ui<TMP_Dropdown>("m_ProgramsDropDown", crm);
+                Bind("Connexion", crm, home, "ConnectToUrl");
+
+                home.m_PopupCGVDIVE = Popup("m_PopupCGVDIVE", h);
+                home.m_TextCGVDIVE = Ui<TextMeshProUGUI>("m_TextCGVDIVE", home.m_PopupCGVDIVE.transform);
+                Bind("Accepter", home.m_PopupCGVDIVE.transform, home, "ValidateCGVDIVE");
+                home.m_PopupCGVPromoteur = Popup("m_PopupCGVPromoteur", h);
+                home.m_TextCGVPromoteur = Ui<TextMeshProUGUI>("m_TextCGVPromoteur", home.m_PopupCGVPromoteur.transform);
+                Bind("Accepter", home.m_PopupCGVPromoteur.transform, home, "ValidateCGVPromoteur");
+                home.m_CGVUpdatedPopup = Popup("m_CGVUpdatedPopup", h);
+                Bind("Fermer", home.m_CGVUpdatedPopup.transform, home, "CloseObject", home.m_CGVUpdatedPopup);
+
+                home.m_NoAppartPopUp = Popup("m_NoAppartPopUp", h);
+                home.m_NewVersionPopup = Popup("m_NewVersionPopup", h);
+                Bind("Telecharger", home.m_NewVersionPopup.transform, home, "DLNewVersion");
+                home.m_OnDownload = Popup("m_OnDownload", h);
+                home.m_RoundLoadingDL = Ui<Image>("m_RoundLoadingDL", home.m_OnDownload.transform);
+                home.m_PercentTextDL = Ui<TextMeshProUGUI>("m_PercentTextDL", home.m_OnDownload.transform);
+                home.m_ValidatePopUp = Popup("m_ValidatePopUp", h);
+                home.m_RoundLoading = Ui<Image>("m_RoundLoading", home.m_ValidatePopUp.transform);
+                home.m_PercentText = Ui<TextMeshProUGUI>("m_PercentText", home.m_ValidatePopUp.transform);
             });
+        }
+
+        private static GameObject Popup(string name, Transform parent)
+        {
+            GameObject popup = Wiring.Ui(name, parent);
+            popup.SetActive(false);
+            return popup;
+        }
+
+        private static T Ui<T>(string name, Transform parent) where T : Component
+        {
+            return Wiring.Ui(name, parent, typeof(T)).GetComponent<T>();
+        }
+
+        // Un bouton lie dans la scene a une methode d'un script.
+        private static void Bind(string name, Transform parent, MonoBehaviour target, string method, params object[] args)
+        {
+            Ui<Button>(name, parent).onClick.AddPersistentListener(target, method, args);
         }
 
         private static void BuildViewer()
@@ -98,20 +171,23 @@ namespace DivePlayer
                     typeof(MIVATIXPlinthe), typeof(MIVATIXCuisine), typeof(MIVATIXPorte), typeof(MIVATIXPlomberie),
                     typeof(MIVATIXCloison), typeof(MIVATIXPlafond), typeof(MIVATIXCouleur), typeof(MIVATIXMenuiserie)
                 };
+                // Chaque categorie s'inscrit a son index dans son Start : l'inspecteur laisse les places vides.
                 for (int i = 0; i < categories.Length; i++)
                 {
-                    manager.m_MIVATIXList.Add((MIVATIXParent)Root(categories[i].Name, manager.transform, categories[i]).GetComponent(categories[i]));
+                    Root(categories[i].Name, manager.transform, categories[i]);
+                    manager.m_MIVATIXList.Add(null);
                     manager.m_LoadingOrder.Add((TypeMIVATIX)i);
                 }
-                MIVATIXOptions options = Root("MIVATIXOptions", manager.transform, typeof(MIVATIXOptions)).GetComponent<MIVATIXOptions>();
-                manager.m_MIVATIXList.Add(options);
-                manager.m_MIVATIXList.Add(options);
+                // Les options (modifications libres) tiennent aussi la place Custom, que les boucles sans test de vide parcourent.
+                manager.m_MIVATIXList.Add(Root("MIVATIXOptions", manager.transform, typeof(MIVATIXOptions)).GetComponent<MIVATIXOptions>());
+                manager.m_MIVATIXList.Add(null);
                 manager.m_LoadingOrder.Add(TypeMIVATIX.Options);
 
                 Wiring.Add<ObjectManager>(Root("ObjectManager", staging)).m_ModelPath = LoadingManager.root + "library/models";
                 Partitions(Wiring.Add<CloisonManager>(Root("CloisonManager", staging)), canvas.GetComponent<CanvasManager>(), staging);
                 Wiring.Add<LightManager>(Root("LightManager", staging));
                 Wiring.Add<InputController>(Root("InputController", staging));
+                Viewer(canvas.GetComponent<CanvasManager>(), loader.GetComponent<LoadFile>(), cam.transform, staging);
             });
         }
 
@@ -171,6 +247,56 @@ namespace DivePlayer
             return handle;
         }
 
+        // Un objet de l'interface que les champs de ce nom designent, qui prend les composants qu'on lui demande.
+        private static GameObject Placeholder(string name, Transform parent)
+        {
+            GameObject go = Wiring.Named(name, Wiring.Ui(name, parent));
+            Engine.MarkPlaceholder(go);
+            return go;
+        }
+
+        // Les etiquettes par type sous m_LabelNull, les listes avec les enfants fixes qu'elles gardent, les infobulles des
+        // categories, les saisons et la lampe frontale.
+        private static void Viewer(CanvasManager canvas, LoadFile loader, Transform cam, Transform staging)
+        {
+            LightManager lights = staging.Find("LightManager").GetComponent<LightManager>();
+            GameObject labels = Wiring.Named("m_LabelNull", Root("m_LabelNull", staging));
+            foreach (string name in new[] { "m_LabelSol", "m_LabelPeinture", "m_LabelPlinthe", "m_LabelElectrique", "m_LabelSalleDeBain",
+                "m_LabelBaignoireDouche", "m_LabelInfo", "m_Label360", "m_LabelFaience", "m_LabelCamera", "m_LabelAutre" })
+            {
+                Wiring.Named(name, Root(name, labels.transform));
+            }
+            Wiring.Ui("Title", Placeholder("m_FloorPopup", canvas.transform).transform, typeof(TextMeshProUGUI));
+
+            ContentListModification project = Wiring.Ui("m_ModificationScroll", canvas.transform, typeof(ContentListModification)).GetComponent<ContentListModification>();
+            project.m_Content = Wiring.Ui("m_Content", project.transform);
+            project.m_TitleIcon = Wiring.Ui("m_TitleIcon", project.m_Content.transform, typeof(Image)).GetComponent<Image>();
+            project.m_TitleText = Wiring.Ui("m_TitleText", project.m_Content.transform, typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
+            canvas.m_ModificationScroll = project;
+
+            foreach (string name in new[] { "m_ElectriciteButton", "m_SolButton", "m_PeintureButton", "m_SalleDeauButton", "m_PlintheButton", "m_CuisineButton",
+                "m_PorteButton", "m_PlomberieButton", "m_CloisonButton", "m_FauxPlafondButton", "m_CouleurButton", "m_MenuiserieButton", "m_OptionButton" })
+            {
+                Wiring.Ui("Tooltip", Placeholder(name, canvas.transform).transform, typeof(AnimTooltip));
+            }
+
+            GameObject popup = Placeholder("m_LightPopup", canvas.transform);
+            popup.SetActive(false);
+            foreach (string key in new[] { "spring", "summer", "autumn", "winter" })
+            {
+                SeasonBehaviour season = Wiring.Ui(key, popup.transform, typeof(Button), typeof(SeasonBehaviour)).GetComponent<SeasonBehaviour>();
+                season.key = key;
+                season.GetComponent<Button>().onClick.AddPersistentListener(lights, "ChangeSeason", key);
+                lights.m_CheckSeason.Add(season);
+            }
+            GameObject head = Root("HeadLight", cam, typeof(Light));
+            lights.m_HeadLight = head.GetComponent<Light>();
+            loader.m_HeadLight = head;
+            Toggle toggle = Wiring.Ui("HeadLightToggle", popup.transform, typeof(Toggle)).GetComponent<Toggle>();
+            toggle.isOn = true;
+            toggle.onValueChanged.AddPersistentListener(loader, "ToggleHeadLight", toggle.gameObject);
+        }
+
         // Les prefabs que le code instancie, avec les composants qu'il attend sur leurs copies.
         private static GameObject MakePrefab(string field)
         {
@@ -179,7 +305,8 @@ namespace DivePlayer
             // Le bouton d'une ligne de choix appelle son OnSelect, lie dans le prefab.
             Button button = prefab.GetComponent<Button>();
             MonoBehaviour row = (MonoBehaviour)prefab.GetComponent<MaterialIteration>() ?? (MonoBehaviour)prefab.GetComponent<FaienceIteration>()
-                ?? prefab.GetComponent<ObjectListIteration>();
+                ?? (MonoBehaviour)prefab.GetComponent<ObjectListIteration>() ?? (MonoBehaviour)prefab.GetComponent<PorteTypeButton>()
+                ?? prefab.GetComponent<PorteModelButton>();
             if (button != null && row != null)
             {
                 button.onClick.AddPersistentListener(row, "OnSelect");
@@ -241,10 +368,11 @@ namespace DivePlayer
                 case "m_OptionPrefab":
                     return Wiring.Prefab(field, typeof(OptionElement));
                 case "m_MPPrefab":
-                    GameObject project = Wiring.Prefab(field, typeof(Image), typeof(Button), typeof(MyProjectElement));
-                    Wiring.Ui("Icon", project.transform, typeof(Image));
+                    GameObject project = Wiring.Prefab(field, typeof(Image), typeof(Button), typeof(MyProjectElement), typeof(ApplyGUI));
+                    // L'icone et le nom de la categorie, que ApplyGUI remplit.
+                    project.GetComponent<ApplyGUI>().m_Icons = new[] { Wiring.Ui("Icon", project.transform, typeof(Image)).GetComponent<Image>() };
                     GameObject infos = Wiring.Ui("Infos", project.transform);
-                    Wiring.Ui("Title", infos.transform, typeof(TextMeshProUGUI));
+                    project.GetComponent<ApplyGUI>().m_Texts = new[] { Wiring.Ui("Title", infos.transform, typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>() };
                     Wiring.Ui("State", infos.transform, typeof(Image));
                     return project;
                 case "m_CPrefab":
