@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine's physics: colliders (box, sphere, mesh by its triangles) hit by Physics.Raycast in world
-// space with layer masks; a Rigidbody keeps its values and moves by its velocity; there is no other simulation.
+// space with layer masks; a Rigidbody keeps its values and moves by its velocity; touching colliders send the collision
+// messages; there is no other simulation.
 using System;
 using System.Collections.Generic;
 
@@ -366,22 +367,102 @@ namespace UnityEngine
                         body.transform.position += step * Time.fixedDeltaTime;
                     }
                 }
+                Contacts.Step();
             };
         }
     }
 
+    // L'autre collider touché, et son Rigidbody s'il en a un (c'est alors lui que nomment gameObject et transform).
     public class Collision
     {
         public Collider collider { get; internal set; }
+        public Rigidbody rigidbody { get; internal set; }
 
         public GameObject gameObject
         {
-            get { return collider != null ? collider.gameObject : null; }
+            get { return rigidbody != null ? rigidbody.gameObject : collider != null ? collider.gameObject : null; }
         }
 
         public Transform transform
         {
-            get { return collider != null ? collider.transform : null; }
+            get { return gameObject != null ? gameObject.transform : null; }
+        }
+    }
+
+    // Après chaque pas, comme Unity : OnCollisionEnter, OnCollisionStay et OnCollisionExit aux scripts d'un collider et de son
+    // Rigidbody quand il commence à toucher un autre collider, le touche ou cesse de le toucher (boîtes englobantes qui se
+    // rencontrent), si l'un des deux porte un Rigidbody dynamique ; un maillage concave n'a pas de contact sur un corps dynamique.
+    internal static class Contacts
+    {
+        private static HashSet<(Collider, Collider)> s_Touching = new HashSet<(Collider, Collider)>();
+
+        private static bool Live(Collider c)
+        {
+            return !c.m_Destroyed && c.enabled && !c.isTrigger && c.m_GameObject != null && c.m_GameObject.activeInHierarchy;
+        }
+
+        private static bool Solid(Collider c, bool dynamic)
+        {
+            return !(c is MeshCollider mesh) || mesh.convex || !dynamic;
+        }
+
+        internal static void Step()
+        {
+            List<Collider> live = Collider.s_All.FindAll(Live);
+            Rigidbody[] bodies = new Rigidbody[live.Count];
+            bool[] dynamic = new bool[live.Count];
+            Bounds[] bounds = new Bounds[live.Count];
+            for (int i = 0; i < live.Count; i++)
+            {
+                bodies[i] = live[i].attachedRigidbody;
+                dynamic[i] = bodies[i] != null && !bodies[i].isKinematic;
+                bounds[i] = live[i].bounds;
+            }
+            HashSet<(Collider, Collider)> touching = new HashSet<(Collider, Collider)>();
+            for (int i = 0; i < live.Count; i++)
+            {
+                for (int j = 0; j < live.Count; j++)
+                {
+                    if (dynamic[i] && (!dynamic[j] || j > i) && bodies[i] != bodies[j] && Solid(live[i], true) && Solid(live[j], dynamic[j])
+                        && bounds[i].Intersects(bounds[j]))
+                    {
+                        touching.Add((live[i], live[j]));
+                    }
+                }
+            }
+            foreach ((Collider a, Collider b) in touching)
+            {
+                string message = s_Touching.Contains((a, b)) || s_Touching.Contains((b, a)) ? "OnCollisionStay" : "OnCollisionEnter";
+                Send(a, b, message);
+                Send(b, a, message);
+            }
+            foreach ((Collider a, Collider b) in s_Touching)
+            {
+                if (!touching.Contains((a, b)) && !touching.Contains((b, a)))
+                {
+                    Send(a, b, "OnCollisionExit");
+                    Send(b, a, "OnCollisionExit");
+                }
+            }
+            s_Touching = touching;
+        }
+
+        // Comme Unity, les scripts désactivés reçoivent aussi ces messages.
+        private static void Send(Collider self, Collider other, string message)
+        {
+            if (!Live(self))
+            {
+                return;
+            }
+            Collision collision = new Collision { collider = other, rigidbody = other.attachedRigidbody };
+            Rigidbody body = self.attachedRigidbody;
+            foreach (GameObject target in body != null && body.gameObject != self.gameObject ? new[] { self.gameObject, body.gameObject } : new[] { self.gameObject })
+            {
+                foreach (MonoBehaviour mb in target.GetComponents<MonoBehaviour>())
+                {
+                    Messages.Invoke(mb, message, collision);
+                }
+            }
         }
     }
 }

@@ -1,0 +1,72 @@
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Text.Json.Nodes;
+using DivePlayer;
+using TMPro;
+using UnityEngine;
+using Xunit;
+
+// Les travaux qui passent par les remplacants : mot de passe oublie, plans envoyes, contacts, adresses des modeles.
+public class StandInJobTests
+{
+    private const string Etage = "Appartement/Appartement/Appartement/Etage_0/";
+
+    private static string Mouse(Vector3 world, string how)
+    {
+        Vector3 screen = Camera.main.WorldToScreenPoint(world);
+        return string.Format(CultureInfo.InvariantCulture, "mouse {0} {1} {2}", screen.x, screen.y, how);
+    }
+
+    // La cloison du sejour tiree de sa poignee droite, puis le deplacement valide.
+    private static void MovePartition(Session session)
+    {
+        session.Run("call MIVATIXManager.OpenMIVATIX \"cloison\"", "wait 1.5", "pick " + Etage + "Mur_Mint_01", "call CloisonManager.OnSelectDeplacer");
+        Transform handle = PlayerHost.Find("MovementHandlers/Right").transform;
+        Vector3 from = handle.position;
+        session.Run(Mouse(from, "down"), Mouse(from + handle.right, "move"), "wait 2", Mouse(from + handle.right, "up"), "wait 1",
+            "call CloisonManager.OnValidateDeplacer");
+    }
+
+    // Mot de passe oublie : le serveur en donne un provisoire, envoye par mail ; s'y connecter ouvre le choix d'un nouveau.
+    [Fact]
+    public void ResetPasswordThenLoginWithTheMailedOneAsksForANewOne()
+    {
+        using (Session session = new Session())
+        {
+            session.Run("wait 1", "type Canvas/HomeManager/m_ResetPassMail acheteur@example.com", "type Canvas/HomeManager/m_ResetPassLogin acheteur",
+                "call HomeManager.ResetPassword");
+            session.Until(() => !PlayerHost.Find("Canvas/HomeManager/m_ResetPasswordPopup").activeSelf);
+            JsonNode client = JsonNode.Parse(File.ReadAllText(session.DataFile("db/client.json")))[0];
+            string password = (string)client["password"];
+            Assert.NotEqual("Dive2026", password);
+            Assert.Contains("\"mail\":\"acheteur@example.com\",\"password\":\"" + password + "\"", File.ReadAllText(session.DataFile("db/event.json")));
+
+            session.Run("type Canvas/HomeManager/m_Login acheteur", "type Canvas/HomeManager/m_Password " + password, "call HomeManager.TryConnect");
+            TMP_Text debug = PlayerHost.Find("Canvas/HomeManager/m_DebugText").GetComponent<TMP_Text>();
+            session.Until(() => debug.text != "Start request login");
+            Assert.Equal("Activate Panel Validation PWD", debug.text);
+            Assert.True(PlayerHost.Find("Canvas/HomeManager/m_PasswordValidationPopUp").activeSelf);
+        }
+    }
+
+    // La demande envoyee apres un deplacement de cloison : les plans SVG, legende comprise, vont a generate_pdf.php qui les garde.
+    [Fact]
+    public void SendingARequestExportsThePlansToTheServer()
+    {
+        using (Session session = new Session())
+        {
+            session.Login();
+            MovePartition(session);
+            MIVATIXCloison cloison = (MIVATIXCloison)MIVATIXManager.instance.GetMIVATIXParentByTag("cloison");
+            session.Until(() => cloison.m_ModificationList.Any(m => m.id != 0));
+            session.Run("call CanvasManager.PopulateModificationList Cloi", "click Canvas/m_SendRequest");
+
+            string plans = session.DataFile("www/library/architecture/p1/i1/b1/a1/plans");
+            session.Until(() => CanvasManager.instance.m_TextPlanGeneration.text.EndsWith("END\n"));
+            string[] svgs = Directory.GetFiles(plans, "*.svg");
+            Assert.Equal(2, svgs.Length);
+            Assert.Contains(svgs, f => File.ReadAllText(f).Contains("<image x=\"64\" y=\"715\" width=\"889\" height=\"87\" href=\"data:image/png;base64,"));
+        }
+    }
+}
