@@ -50,6 +50,25 @@ public class StandInJobTests
         }
     }
 
+    // Une arrivee d'eau ajoutee sur un mur de la zone de plomberie : son modele vient du dossier des modeles, elle est posee
+    // contre ce mur et enregistree.
+    [Fact]
+    public void AddedWaterInletIsPlacedOnTheWallAndSaved()
+    {
+        using (Session session = new Session())
+        {
+            session.Login();
+            session.Run("call MIVATIXManager.OpenMIVATIX \"plomberie\"", "wait 1.5", "call MIVATIXManager.CreateNewObject 8",
+                "pick " + Etage + "Mur_MPeinture_01/full0/Mur_MPeinture_01_Wall_Full_right_0");
+            string saved = session.DataFile("db/plomberie.json");
+            session.Until(() => File.Exists(saved) && File.ReadAllText(saved).Contains("\"baseObjectID\":824"));
+            Vector3 inlet = PlayerHost.Find("Canvas/m_ObjNull/Arrivée d'eau").transform.position;
+            Assert.Equal(-2.01f, inlet.x, 2);
+            Assert.Equal(0.11f, inlet.z, 2);
+            Assert.Contains("\"emplacement\":\"Séjour\"", File.ReadAllText(saved));
+        }
+    }
+
     // La demande envoyee apres un deplacement de cloison : les plans SVG, legende comprise, vont a generate_pdf.php qui les garde.
     [Fact]
     public void SendingARequestExportsThePlansToTheServer()
