@@ -22,7 +22,7 @@ public class SampleCategoryTests
             session.Until(() => elec.m_ModificationList.Any(m => m.modificationType == (int)TypeModification.Add && m.id != 0));
             Assert.Equal(11, elec.m_ModificationList.First(m => m.modificationType == (int)TypeModification.Add).currentObjectID);
 
-            session.Run("call CanvasManager.ToggleLinkMenuElectric true", "pick Canvas/m_ObjNull/Plafonnier_SEJO_01");
+            session.Run("call CanvasManager.ToggleLinkMenuElectric true", "pick m_ObjNull/Plafonnier_SEJO_01");
             session.Until(() => elec.m_ModificationList.Any(m => m.modificationType == (int)TypeModification.LinkLampe && m.id != 0));
             Assert.Equal("11/", elec.m_ModificationList.First(m => m.modificationType == (int)TypeModification.LinkLampe).linkedObject);
         }
@@ -35,14 +35,14 @@ public class SampleCategoryTests
         using (Session session = new Session())
         {
             session.Login();
-            session.Run("call MIVATIXManager.OpenMIVATIX \"electrique\"", "wait 1.5", "pick \"Canvas/m_LabelElectrique/Fenêtre Séjour\"",
+            session.Run("call MIVATIXManager.OpenMIVATIX \"electrique\"", "wait 1.5", "pick \"m_LabelNull/m_LabelElectrique/Fenêtre Séjour\"",
                 "toggle Canvas/m_VoletUniqueToggle on", "click Canvas/m_VoletUniqueValidate", "wait 2");
             MIVATIXElectrique elec = (MIVATIXElectrique)MIVATIXManager.instance.GetMIVATIXParentByTag("electrique");
             session.Until(() => elec.m_ModificationList.Any(m => m.modificationType == (int)TypeModification.AddLabelVolet && m.id != 0));
             ModificationElectrique volet = elec.m_ModificationList.First(m => m.modificationType == (int)TypeModification.AddLabelVolet);
             Assert.Equal(1, volet.voletEnable);
             Assert.Equal(150f, volet.modif_price);
-            Assert.Contains("Interrupteur_0", session.Run("show Canvas/m_ObjNull/Manoeuvre_SEJO_01"));
+            Assert.Contains("Interrupteur_0", session.Run("show m_ObjNull/Manoeuvre_SEJO_01"));
         }
     }
 
@@ -53,8 +53,9 @@ public class SampleCategoryTests
         using (Session session = new Session())
         {
             session.Login();
-            session.Run("call MIVATIXManager.OpenMIVATIX \"salledebain\"", "wait 1.5", "pick \"Canvas/m_LabelSalleDeBain/Salle de bain\"", "wait 1.5",
-                "call MIVATIXSalleDeBain.SetTypeToHighlight 242", "pick Canvas/m_ObjNull/Robinet_SDEB_01");
+            session.Run("call MIVATIXManager.OpenMIVATIX \"salledebain\"", "wait 1.5", "pick \"m_LabelNull/m_LabelSalleDeBain/Salle de bain\"", "wait 1.5",
+                "call MIVATIXSalleDeBain.SetTypeToHighlight 242", "pick m_ObjNull/Robinet_SDEB_01");
+            Object.FindObjectsOfType<TypeMaterialManager>().First(title => title.m_TypeName.text == "Mitigeur").GetComponent<Button>().Press();
             ObjectListIteration black = Object.FindObjectsOfType<ObjectListIteration>().First(row => row.m_LinkedObject.id == 21);
             black.GetComponent<Button>().Press();
             session.Run("wait 1");
@@ -74,7 +75,7 @@ public class SampleCategoryTests
         using (Session session = new Session())
         {
             session.Login();
-            session.Run("call MIVATIXManager.OpenMIVATIX \"menuiserie\"", "wait 2", "pick Canvas/m_ObjNull/Cuisine_SEJO_01",
+            session.Run("call MIVATIXManager.OpenMIVATIX \"menuiserie\"", "wait 2", "pick m_ObjNull/Cuisine_SEJO_01",
                 "call MIVATIXMenuiserie.PopulateCuisineFinition \"facade\"");
             Object.FindObjectsOfType<MaterialIteration>().First(row => row.m_MaterialName.text == "Chêne clair").GetComponent<Button>().Press();
 
