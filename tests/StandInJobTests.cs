@@ -34,7 +34,8 @@ public class StandInJobTests
     {
         using (Session session = new Session())
         {
-            session.Run("wait 1", "type Canvas/HomeManager/m_ResetPassMail acheteur@example.com", "type Canvas/HomeManager/m_ResetPassLogin acheteur",
+            session.Run("wait 1", "click Canvas/HomeManager/m_ConnexionPopUp/MotDePasseOublie",
+                "type Canvas/HomeManager/m_ResetPasswordPopup/m_ResetPassMail acheteur@example.com", "type Canvas/HomeManager/m_ResetPasswordPopup/m_ResetPassLogin acheteur",
                 "call HomeManager.ResetPassword");
             session.Until(() => !PlayerHost.Find("Canvas/HomeManager/m_ResetPasswordPopup").activeSelf);
             JsonNode client = JsonNode.Parse(File.ReadAllText(session.DataFile("db/client.json")))[0];
@@ -42,7 +43,7 @@ public class StandInJobTests
             Assert.NotEqual("Dive2026", password);
             Assert.Contains("\"mail\":\"acheteur@example.com\",\"password\":\"" + password + "\"", File.ReadAllText(session.DataFile("db/event.json")));
 
-            session.Run("type Canvas/HomeManager/m_Login acheteur", "type Canvas/HomeManager/m_Password " + password, "call HomeManager.TryConnect");
+            session.Run("type Canvas/HomeManager/m_ConnexionPopUp/m_Login acheteur", "type Canvas/HomeManager/m_ConnexionPopUp/m_Password " + password, "call HomeManager.TryConnect");
             TMP_Text debug = PlayerHost.Find("Canvas/HomeManager/m_DebugText").GetComponent<TMP_Text>();
             session.Until(() => debug.text != "Start request login");
             Assert.Equal("Activate Panel Validation PWD", debug.text);
@@ -62,7 +63,7 @@ public class StandInJobTests
                 "pick " + Etage + "Mur_MPeinture_01/full0/Mur_MPeinture_01_Wall_Full_right_0");
             string saved = session.DataFile("db/plomberie.json");
             session.Until(() => File.Exists(saved) && File.ReadAllText(saved).Contains("\"baseObjectID\":824"));
-            Vector3 inlet = PlayerHost.Find("Canvas/m_ObjNull/Arrivée d'eau").transform.position;
+            Vector3 inlet = PlayerHost.Find("m_ObjNull/Arrivée d'eau").transform.position;
             Assert.Equal(-2.01f, inlet.x, 2);
             Assert.Equal(0.11f, inlet.z, 2);
             Assert.Contains("\"emplacement\":\"Séjour\"", File.ReadAllText(saved));
