@@ -15,6 +15,7 @@ public class PlintheTests
         {
             session.Login();
             session.Run("call MIVATIXManager.OpenMIVATIX \"plinthe\"", "wait 1.5", "pick \"m_LabelNull/m_LabelPlinthe/Plinthes Séjour\"");
+            Object.FindObjectsOfType<TypeMaterialManager>().First(title => title.m_TypeName.text == "Bois").GetComponent<Button>().Press();
             MaterialIteration oak = Object.FindObjectsOfType<MaterialIteration>().First(row => row.m_MaterialName.text == "Plinthe chêne");
             oak.GetComponent<Button>().Press();
             oak.transform.parent.parent.parent.Find("Buttons/Validate").GetComponent<Button>().Press();

@@ -78,12 +78,13 @@ public class SampleJobTests
     [Fact]
     public void StandaloneViewerLoadsTheApartmentAndItsLabels()
     {
+        // Les etiquettes de choix de la salle de bain rejoignent la categorie salle de bain, absente de cette visionneuse.
         Scenes.import = "1/1/1/1";
         try
         {
             using (Session session = new Session())
             {
-                session.Until(() => Object.FindObjectsOfType<LabelComponent>().Length > 0 && Object.FindObjectsOfType<LabelComponent>().All(l => l.m_IsLoaded)
+                session.Until(() => Object.FindObjectsOfType<LabelComponent>().Length > 0 && Object.FindObjectsOfType<LabelComponent>().All(l => l.m_IsLoaded || l.m_Label.type == (int)LabelType.SelectionSDB)
                     && session.Run("show ObjNull").Contains("Prise_0"));
                 LabelComponent floor = Object.FindObjectsOfType<LabelComponent>().First(l => l.m_Label.id == 1);
                 Assert.Equal("Sol_SEJO_01", floor.m_AllSurfaces.Single().name);
