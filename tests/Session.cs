@@ -67,7 +67,7 @@ public sealed class Session : IDisposable
     {
         Connect("acheteur", "Dive2026");
         Until(() => CanvasManager.instance != null && ObjectManager.instance.m_ObjectsInfo.Count > 0
-            && !CanvasManager.instance.m_LoadingBarScript.gameObject.activeSelf);
+            && !CanvasManager.instance.m_LoadingBarScript.gameObject.activeSelf && MIVATIXManager.instance.m_CloisonIsLoaded);
     }
 
     // Login et mot de passe tapes dans la fenetre de connexion, une fois ouverte.
