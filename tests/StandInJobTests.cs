@@ -34,19 +34,38 @@ public class StandInJobTests
     {
         using (Session session = new Session())
         {
-            session.Run("wait 1", "type Canvas/HomeManager/m_ResetPassMail acheteur@example.com", "type Canvas/HomeManager/m_ResetPassLogin acheteur",
-                "call HomeManager.ResetPassword");
-            session.Until(() => !PlayerHost.Find("Canvas/HomeManager/m_ResetPasswordPopup").activeSelf);
+            const string Home = "Canvas/HomeManager/";
+            session.Until(() => PlayerHost.Find(Home + "m_ConnexionPopUp").activeInHierarchy);
+            session.Run("click " + Home + "m_ConnexionPopUp/MotDePasseOublie", "type " + Home + "m_ResetPasswordPopup/m_ResetPassMail acheteur@example.com",
+                "type " + Home + "m_ResetPasswordPopup/m_ResetPassLogin acheteur", "click " + Home + "m_ResetPasswordPopup/Envoyer");
+            session.Until(() => !PlayerHost.Find(Home + "m_ResetPasswordPopup").activeSelf);
             JsonNode client = JsonNode.Parse(File.ReadAllText(session.DataFile("db/client.json")))[0];
             string password = (string)client["password"];
             Assert.NotEqual("Dive2026", password);
             Assert.Contains("\"mail\":\"acheteur@example.com\",\"password\":\"" + password + "\"", File.ReadAllText(session.DataFile("db/event.json")));
 
-            session.Run("type Canvas/HomeManager/m_Login acheteur", "type Canvas/HomeManager/m_Password " + password, "call HomeManager.TryConnect");
-            TMP_Text debug = PlayerHost.Find("Canvas/HomeManager/m_DebugText").GetComponent<TMP_Text>();
-            session.Until(() => debug.text != "Start request login");
-            Assert.Equal("Activate Panel Validation PWD", debug.text);
-            Assert.True(PlayerHost.Find("Canvas/HomeManager/m_PasswordValidationPopUp").activeSelf);
+            session.Connect("acheteur", password);
+            session.Until(() => PlayerHost.Find(Home + "m_PasswordValidationPopUp").activeSelf);
+            Assert.Equal("Activate Panel Validation PWD", PlayerHost.Find(Home + "m_DebugText").GetComponent<TMP_Text>().text);
+        }
+    }
+
+    // La bibliotheque adossee a la cloison deplacee la suit ; le contact avec la cloison choisie lui vaut sa ligne Move.
+    [Fact]
+    public void FurnitureAgainstAMovedPartitionGetsItsMoveRecord()
+    {
+        using (Session session = new Session())
+        {
+            session.Login();
+            Transform bookcase = PlayerHost.Find("m_ObjNull/Bibliotheque_SEJO_01").transform;
+            float start = bookcase.position.x;
+            MovePartition(session);
+            string saved = session.DataFile("db/couleur.json");
+            session.Until(() => File.Exists(saved) && File.ReadAllText(saved).Contains("\"furniture_id\":23"));
+            JsonNode move = JsonNode.Parse(File.ReadAllText(saved)).AsArray().Single(m => (int)m["furniture_id"] == 23);
+            Assert.Equal((int)TypeModification.Move, (int)move["modification_type"]);
+            Assert.True(bookcase.position.x > start + 0.05f, bookcase.position.x.ToString(CultureInfo.InvariantCulture));
+            Assert.Equal(bookcase.position.x, (float)move["pos_x"], 3);
         }
     }
 
@@ -62,7 +81,7 @@ public class StandInJobTests
                 "pick " + Etage + "Mur_MPeinture_01/full0/Mur_MPeinture_01_Wall_Full_right_0");
             string saved = session.DataFile("db/plomberie.json");
             session.Until(() => File.Exists(saved) && File.ReadAllText(saved).Contains("\"baseObjectID\":824"));
-            Vector3 inlet = PlayerHost.Find("Canvas/m_ObjNull/Arrivée d'eau").transform.position;
+            Vector3 inlet = PlayerHost.Find("m_ObjNull/Arrivée d'eau").transform.position;
             Assert.Equal(-2.01f, inlet.x, 2);
             Assert.Equal(0.11f, inlet.z, 2);
             Assert.Contains("\"emplacement\":\"Séjour\"", File.ReadAllText(saved));
