@@ -68,6 +68,8 @@ public sealed class Session : IDisposable
         Connect("acheteur", "Dive2026");
         Until(() => CanvasManager.instance != null && ObjectManager.instance.m_ObjectsInfo.Count > 0
             && !CanvasManager.instance.m_LoadingBarScript.gameObject.activeSelf && MIVATIXManager.instance.m_CloisonIsLoaded);
+        // Les categories appliquent alors leurs modifications enregistrees.
+        Run("wait 1");
     }
 
     // Login et mot de passe tapes dans la fenetre de connexion, une fois ouverte.
