@@ -29,6 +29,8 @@ namespace UnityEngine
         private HashSet<string> m_Keywords = new HashSet<string>();
         private Dictionary<string, string> m_Tags = new Dictionary<string, string>();
         private int m_RenderQueue = -1;
+        // Le renderer dont ce materiau est la copie propre (Renderer.material)
+        internal Renderer m_Owner;
 
         public Shader shader { get; set; }
 
@@ -61,6 +63,7 @@ namespace UnityEngine
         {
             Material copy = (Material)base.CloneAsset();
             copy.CopyFrom(this);
+            copy.m_Owner = null;
             return copy;
         }
 

@@ -183,7 +183,6 @@ namespace UnityEngine
     public class Renderer : Component
     {
         private Material[] m_Materials = new Material[0];
-        private bool m_Instanced;
         private Bounds? m_Bounds;
 
         public bool enabled { get; set; } = true;
@@ -202,7 +201,6 @@ namespace UnityEngine
             set
             {
                 m_Materials = value == null ? new Material[0] : (Material[])value.Clone();
-                m_Instanced = false;
             }
         }
 
@@ -223,29 +221,26 @@ namespace UnityEngine
             }
         }
 
-        // Comme Unity : le premier accès à material(s) en fait des copies propres à ce renderer.
+        // Comme Unity : material(s) lu donne des copies propres à ce renderer ; un matériau assigné, même par material(s),
+        // n'en est pas une et sera copié à la lecture suivante.
         public Material[] materials
         {
             get
             {
-                if (!m_Instanced)
+                for (int i = 0; i < m_Materials.Length; i++)
                 {
-                    for (int i = 0; i < m_Materials.Length; i++)
+                    if (m_Materials[i] != null && m_Materials[i].m_Owner != this)
                     {
-                        if (m_Materials[i] != null)
-                        {
-                            m_Materials[i] = (Material)m_Materials[i].CloneAsset();
-                            m_Materials[i].name = m_Materials[i].name + " (Instance)";
-                        }
+                        m_Materials[i] = (Material)m_Materials[i].CloneAsset();
+                        m_Materials[i].name = m_Materials[i].name + " (Instance)";
+                        m_Materials[i].m_Owner = this;
                     }
-                    m_Instanced = true;
                 }
                 return (Material[])m_Materials.Clone();
             }
             set
             {
                 m_Materials = value == null ? new Material[0] : (Material[])value.Clone();
-                m_Instanced = true;
             }
         }
 
