@@ -28,6 +28,21 @@ public class SampleCategoryTests
         }
     }
 
+    // Un plafonnier s'ajoute au plafond, visible et cliquable en vue premiere personne.
+    [Fact]
+    public void CeilingLightIsAddedOnTheCeilingInFirstPersonView()
+    {
+        using (Session session = new Session())
+        {
+            session.Login();
+            session.Run("call MIVATIXManager.OpenMIVATIX \"electrique\"", "wait 1", "call LoadFile.ChangeCameraView", "wait 2",
+                "call MIVATIXManager.CreateNewObject 4", "pick " + Etage + "Plafond_SEJO_01", "wait 2");
+            MIVATIXElectrique elec = (MIVATIXElectrique)MIVATIXManager.instance.GetMIVATIXParentByTag("electrique");
+            session.Until(() => elec.m_ModificationList.Any(m => m.modificationType == (int)TypeModification.Add && m.id != 0));
+            Assert.Equal(13, elec.m_ModificationList.First(m => m.modificationType == (int)TypeModification.Add).currentObjectID);
+        }
+    }
+
     // Option volet roulant sur la fenetre du sejour : enregistree au prix du programme, la manivelle devient un interrupteur.
     [Fact]
     public void ShutterOptionOnAWindowIsSavedAndSwapsTheOperator()
