@@ -186,8 +186,12 @@ namespace DivePlayer
                     manager.m_MIVATIXList.Add(null);
                     manager.m_LoadingOrder.Add((TypeMIVATIX)i);
                 }
-                // Les options (modifications libres) tiennent aussi la place Custom, que les boucles sans test de vide parcourent.
-                manager.m_MIVATIXList.Add(Root("MIVATIXOptions", manager.transform, typeof(MIVATIXOptions)).GetComponent<MIVATIXOptions>());
+                // Les modifications globales (etiquettes personnalisables) et les options s'inscrivent de meme.
+                MIVATIXParent global = Root("MIVATIXGlobal", manager.transform, typeof(MIVATIXParent)).GetComponent<MIVATIXParent>();
+                global.m_TypeMIVATIX = TypeMIVATIX.Global;
+                global.m_MIVATIXType = "global";
+                Root("MIVATIXOptions", manager.transform, typeof(MIVATIXOptions));
+                manager.m_MIVATIXList.Add(null);
                 manager.m_MIVATIXList.Add(null);
                 manager.m_LoadingOrder.Add(TypeMIVATIX.Options);
 

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Net.Http;
 using DivePlayer;
@@ -102,11 +103,12 @@ public class ViewerListTests
         }
     }
 
-    // Au depart, le total d'une categorie est la somme de ses lignes enregistrees, chargees une fois.
+    // Au depart, le total d'une categorie est la somme de ses lignes enregistrees, chargees une fois, comme les options choisies.
     [Fact]
     public void EachTotalIsTheSumOfTheSavedRows()
     {
-        using (Session session = new Session())
+        using (Session session = new Session(s => File.WriteAllText(s.DataFile("db/option_choice.json"),
+            "[\n{\"id\":1,\"custom_id\":1,\"user_id\":1,\"promoteur_id\":1,\"program_id\":1,\"appart_id\":1}\n]\n")))
         {
             SavedFloorCovering();
             session.Login();
@@ -118,6 +120,7 @@ public class ViewerListTests
             Assert.Equal(422.8f, sol.m_TotalPrice, 2);
             Assert.Equal(422.8, session.Dossier()["sol"]["price"].GetValue<double>(), 2);
             Assert.Equal("+422 €", CanvasManager.instance.m_MIVATIXHeaderPrice.text);
+            Assert.Single(((MIVATIXOptions)MIVATIXManager.instance.GetMIVATIXParentByTag("option")).m_ModificationList);
         }
     }
 
