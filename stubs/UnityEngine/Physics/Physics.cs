@@ -421,9 +421,13 @@ namespace UnityEngine
             HashSet<(Collider, Collider)> touching = new HashSet<(Collider, Collider)>();
             for (int i = 0; i < live.Count; i++)
             {
+                if (!dynamic[i] || !Solid(live[i], true))
+                {
+                    continue;
+                }
                 for (int j = 0; j < live.Count; j++)
                 {
-                    if (dynamic[i] && (!dynamic[j] || j > i) && bodies[i] != bodies[j] && Solid(live[i], true) && Solid(live[j], dynamic[j])
+                    if ((!dynamic[j] || j > i) && bodies[i] != bodies[j] && Solid(live[j], dynamic[j])
                         && bounds[i].Intersects(bounds[j]))
                     {
                         touching.Add((live[i], live[j]));
