@@ -159,19 +159,19 @@ namespace DivePlayer
                 Wiring.Add<OrbitControls>(cam);
 
                 GameObject canvas = Canvas(staging);
-                Wiring.Add<CanvasManager>(canvas);
-                Footer(canvas.GetComponent<CanvasManager>());
+                CanvasManager canvasManager = Wiring.Add<CanvasManager>(canvas);
+                Footer(canvasManager);
                 Wiring.Add<GuiManager>(Wiring.Ui("GuiManager", canvas.transform));
-                CalendarPage(canvas.GetComponent<CanvasManager>());
+                CalendarPage(canvasManager);
                 // Les meubles charges se rangent sous cet objet a l'origine de la scene.
                 Wiring.Named("m_ObjNull", Root("m_ObjNull", staging));
-                Panels(canvas.GetComponent<CanvasManager>(), canvas.transform);
+                Panels(canvasManager, canvas.transform);
 
                 GameObject loader = Root("Appartement", staging, typeof(GLTFComponent));
                 Wiring.Add<LoadFile>(loader).m_FileName = ModelFile;
 
                 MIVATIXManager manager = Wiring.Add<MIVATIXManager>(Root("MIVATIXManager", staging));
-                manager.m_CParent = canvas.GetComponent<CanvasManager>().m_CalendarRight.transform;
+                manager.m_CParent = canvasManager.m_CalendarRight.transform;
                 manager.mivatixEnable = new bool[] { true, true, true, true, true, true, true, true, true, true, true, true };
                 Type[] categories =
                 {
@@ -196,10 +196,10 @@ namespace DivePlayer
                 manager.m_LoadingOrder.Add(TypeMIVATIX.Options);
 
                 Wiring.Add<ObjectManager>(Root("ObjectManager", staging)).m_ModelPath = LoadingManager.root + "library/models";
-                Partitions(Wiring.Add<CloisonManager>(Root("CloisonManager", staging)), canvas.GetComponent<CanvasManager>(), staging);
-                Wiring.Add<LightManager>(Root("LightManager", staging));
+                Partitions(Wiring.Add<CloisonManager>(Root("CloisonManager", staging)), canvasManager, staging);
+                LightManager lights = Wiring.Add<LightManager>(Root("LightManager", staging));
                 Wiring.Add<InputController>(Root("InputController", staging));
-                Viewer(canvas.GetComponent<CanvasManager>(), loader.GetComponent<LoadFile>(), cam.transform, staging);
+                Viewer(canvasManager, loader.GetComponent<LoadFile>(), lights, cam.transform, staging);
             });
         }
 
@@ -253,13 +253,13 @@ namespace DivePlayer
             canvas.m_CalendarLeft = Wiring.Ui("m_CalendarLeft", canvas.m_ContentCalendar.transform);
             canvas.m_CalendarRight = Wiring.Ui("m_CalendarRight", canvas.m_ContentCalendar.transform);
             Calendar calendar = Wiring.Add<Calendar>(Wiring.Ui("Calendar", canvas.m_CalendarLeft.transform));
-            calendar.m_MonthDisplay = Wiring.Ui("Month", calendar.transform, typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
-            calendar.m_YearDisplay = Wiring.Ui("Year", calendar.transform, typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
+            calendar.m_MonthDisplay = Ui<TextMeshProUGUI>("Month", calendar.transform);
+            calendar.m_YearDisplay = Ui<TextMeshProUGUI>("Year", calendar.transform);
             calendar.m_WeekendColor = new Color(0.5f, 0.5f, 0.5f, 1f);
             calendar.m_ParentCalendar = Wiring.Ui("Days", calendar.transform);
             foreach (string day in new[] { "Lu", "Ma", "Me", "Je", "Ve", "Sa", "Di" })
             {
-                Wiring.Ui(day, calendar.m_ParentCalendar.transform, typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>().text = day;
+                Ui<TextMeshProUGUI>(day, calendar.m_ParentCalendar.transform).text = day;
             }
         }
 
@@ -329,9 +329,8 @@ namespace DivePlayer
 
         // Les etiquettes par type sous m_LabelNull, les listes avec les enfants fixes qu'elles gardent, les infobulles des
         // categories, les saisons et la lampe frontale.
-        private static void Viewer(CanvasManager canvas, LoadFile loader, Transform cam, Transform staging)
+        private static void Viewer(CanvasManager canvas, LoadFile loader, LightManager lights, Transform cam, Transform staging)
         {
-            LightManager lights = staging.Find("LightManager").GetComponent<LightManager>();
             GameObject labels = Wiring.Named("m_LabelNull", Root("m_LabelNull", staging));
             foreach (string name in new[] { "m_LabelSol", "m_LabelPeinture", "m_LabelPlinthe", "m_LabelElectrique", "m_LabelSalleDeBain",
                 "m_LabelBaignoireDouche", "m_LabelInfo", "m_Label360", "m_LabelFaience", "m_LabelCamera", "m_LabelAutre" })
@@ -340,10 +339,10 @@ namespace DivePlayer
             }
             Wiring.Ui("Title", Placeholder("m_FloorPopup", canvas.transform).transform, typeof(TextMeshProUGUI));
 
-            ContentListModification project = Wiring.Ui("m_ModificationScroll", canvas.transform, typeof(ContentListModification)).GetComponent<ContentListModification>();
+            ContentListModification project = Ui<ContentListModification>("m_ModificationScroll", canvas.transform);
             project.m_Content = Wiring.Ui("m_Content", project.transform);
-            project.m_TitleIcon = Wiring.Ui("m_TitleIcon", project.m_Content.transform, typeof(Image)).GetComponent<Image>();
-            project.m_TitleText = Wiring.Ui("m_TitleText", project.m_Content.transform, typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
+            project.m_TitleIcon = Ui<Image>("m_TitleIcon", project.m_Content.transform);
+            project.m_TitleText = Ui<TextMeshProUGUI>("m_TitleText", project.m_Content.transform);
             canvas.m_ModificationScroll = project;
 
             foreach (string name in new[] { "m_ElectriciteButton", "m_SolButton", "m_PeintureButton", "m_SalleDeauButton", "m_PlintheButton", "m_CuisineButton",
@@ -364,7 +363,7 @@ namespace DivePlayer
             GameObject head = Root("HeadLight", cam, typeof(Light));
             lights.m_HeadLight = head.GetComponent<Light>();
             loader.m_HeadLight = head;
-            Toggle toggle = Wiring.Ui("HeadLightToggle", popup.transform, typeof(Toggle)).GetComponent<Toggle>();
+            Toggle toggle = Ui<Toggle>("HeadLightToggle", popup.transform);
             toggle.isOn = true;
             toggle.onValueChanged.AddPersistentListener(loader, "ToggleHeadLight", toggle.gameObject);
         }
@@ -442,16 +441,16 @@ namespace DivePlayer
                 case "m_MPPrefab":
                     GameObject project = Wiring.Prefab(field, typeof(Image), typeof(Button), typeof(MyProjectElement), typeof(ApplyGUI));
                     // L'icone et le nom de la categorie, que ApplyGUI remplit.
-                    project.GetComponent<ApplyGUI>().m_Icons = new[] { Wiring.Ui("Icon", project.transform, typeof(Image)).GetComponent<Image>() };
+                    project.GetComponent<ApplyGUI>().m_Icons = new[] { Ui<Image>("Icon", project.transform) };
                     GameObject infos = Wiring.Ui("Infos", project.transform);
-                    project.GetComponent<ApplyGUI>().m_Texts = new[] { Wiring.Ui("Title", infos.transform, typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>() };
+                    project.GetComponent<ApplyGUI>().m_Texts = new[] { Ui<TextMeshProUGUI>("Title", infos.transform) };
                     Wiring.Ui("State", infos.transform, typeof(Image));
                     return project;
                 case "m_CPrefab":
                     GameObject row = Wiring.Prefab(field, typeof(Image), typeof(Button), typeof(CalendarElement), typeof(ApplyGUI), typeof(CalendarMivatixItem));
                     ApplyGUI gui = row.GetComponent<ApplyGUI>();
-                    gui.m_Icons = new[] { Wiring.Ui("Icon", row.transform, typeof(Image)).GetComponent<Image>() };
-                    gui.m_Texts = new[] { Wiring.Ui("Title", row.transform, typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>() };
+                    gui.m_Icons = new[] { Ui<Image>("Icon", row.transform) };
+                    gui.m_Texts = new[] { Ui<TextMeshProUGUI>("Title", row.transform) };
                     return row;
                 case "m_ImagePrefab":
                     GameObject image = Wiring.Prefab(field, typeof(Image), typeof(ConfigurationCard));
@@ -497,7 +496,7 @@ namespace DivePlayer
             // Le plan plein ecran s'ouvre en fondu avec son panneau.
             GameObject fullScreen = Wiring.Ui("FullScreenPlan", canvas, typeof(CanvasGroup));
             fullScreen.SetActive(false);
-            manager.m_FSPlan = Wiring.Ui("m_FSPlan", fullScreen.transform, typeof(Image)).GetComponent<Image>();
+            manager.m_FSPlan = Ui<Image>("m_FSPlan", fullScreen.transform);
             // Les listes de choix gardent leur titre et leur bouton de fermeture.
             manager.m_ElectriqueModifierPopup = Fixed("m_ElectriqueModifierPopup", canvas, "Title", "Close");
             manager.m_ModificationChoicePanelPorte = Fixed("m_ModificationChoicePanelPorte", canvas, "Title", "Close");
