@@ -45,14 +45,23 @@ public class CategoryJobTests
         }
     }
 
-    // J40 : la prise du sejour deplacee au curseur reste ou il l'a mise, et sa ligne de deplacement garde sa base et cette position.
+    // J40 : un interrupteur ajoute dans la chambre, hors de la sphere de l'etiquette de la fenetre, deplace au curseur, se valide
+    // et sa ligne d'ajout prend la position ; la prise du sejour deplacee reste ou il l'a mise, et sa ligne de deplacement garde sa
+    // base et cette position.
     [Fact]
-    public void SocketMovedBySliderStaysAndItsMoveRowHoldsIt()
+    public void SwitchAndSocketMovedBySliderKeepTheirRows()
     {
         using (Session session = new Session())
         {
             session.Login();
-            session.Run("call MIVATIXManager.OpenMIVATIX \"electrique\"", "wait 1", "pick m_ObjNull/Prise_SEJO_01/Objet/Objet/Modele/Prise_0", "wait 0.5",
+            session.Run("call MIVATIXManager.OpenMIVATIX \"electrique\"", "wait 1", "mouse 400 300 down", "mouse 500 300 move", "mouse 600 300 move",
+                "mouse 600 300 up", "call MIVATIXManager.CreateNewObject 2",
+                "pick Appartement/Appartement/Appartement/Etage_0/Mur_MPeinture_03/full0/Mur_MPeinture_03_Wall_Full_right_0", "wait 3",
+                "pick \"m_ObjNull/Interrupteur simple/Objet/Objet/Modele/Interrupteur_0\"", "wait 0.5", "slide Canvas/m_LeftRightSliderElectrique -0.3",
+                "call CanvasManager.UpdatePositionSliderXElectrique", "wait 0.5", "click Canvas/m_ValidatePositionButtonElectrique");
+            session.Until(() => Row(session, TypeModification.Add) is JsonNode added && (double)added["currentPositionZ"] - (double)added["basePositionZ"] > 0.29);
+
+            session.Run("pick m_ObjNull/Prise_SEJO_01/Objet/Objet/Modele/Prise_0", "wait 0.5",
                 "slide Canvas/m_LeftRightSliderElectrique 0.5", "call CanvasManager.UpdatePositionSliderXElectrique", "wait 0.5");
             FurnitureBehaviour socket = ObjectManager.instance.m_ObjectsInfo.Single(f => f.name == "Prise_SEJO_01");
             Assert.Equal(-1f, socket.transform.position.x, 2);

@@ -33,6 +33,12 @@ namespace UnityEngine
             return new Bounds(Vector3.zero, Vector3.zero);
         }
 
+        // Le point du collider le plus proche de p, dans son espace local (pour un maillage, celui de sa boîte).
+        internal virtual Vector3 LocalClosestPoint(Vector3 p)
+        {
+            return LocalBounds().ClosestPoint(p);
+        }
+
         // Intersection dans l'espace local du collider ; t est le paramètre du rayon local.
         internal virtual bool LocalRaycast(Vector3 origin, Vector3 direction, out float t, out Vector3 normal)
         {
@@ -150,6 +156,11 @@ namespace UnityEngine
         internal override Bounds LocalBounds()
         {
             return new Bounds(center, Vector3.one * radius * 2f);
+        }
+
+        internal override Vector3 LocalClosestPoint(Vector3 p)
+        {
+            return center + Vector3.ClampMagnitude(p - center, radius);
         }
 
         internal override bool LocalRaycast(Vector3 origin, Vector3 direction, out float t, out Vector3 normal)
@@ -391,7 +402,8 @@ namespace UnityEngine
 
     // Après chaque pas, comme Unity : OnCollisionEnter, OnCollisionStay et OnCollisionExit aux scripts d'un collider et de son
     // Rigidbody quand il commence à toucher un autre collider, le touche ou cesse de le toucher (boîtes englobantes qui se
-    // rencontrent), si l'un des deux porte un Rigidbody dynamique ; un maillage concave n'a pas de contact sur un corps dynamique.
+    // rencontrent, une sphère n'atteignant que sa boule), si l'un des deux porte un Rigidbody dynamique ; un maillage concave
+    // n'a pas de contact sur un corps dynamique.
     internal static class Contacts
     {
         private static HashSet<(Collider, Collider)> s_Touching = new HashSet<(Collider, Collider)>();
@@ -428,7 +440,7 @@ namespace UnityEngine
                 for (int j = 0; j < live.Count; j++)
                 {
                     if ((!dynamic[j] || j > i) && bodies[i] != bodies[j] && Solid(live[j], dynamic[j])
-                        && bounds[i].Intersects(bounds[j]))
+                        && bounds[i].Intersects(bounds[j]) && Reach(live[i], live[j]))
                     {
                         touching.Add((live[i], live[j]));
                     }
@@ -449,6 +461,23 @@ namespace UnityEngine
                 }
             }
             s_Touching = touching;
+        }
+
+        // Une sphère ne touche que ce qu'elle atteint : le point de l'autre collider le plus proche de son centre, à moins de
+        // son rayon (mis à la plus grande échelle, comme Unity).
+        private static bool Reach(Collider a, Collider b)
+        {
+            SphereCollider sphere = a as SphereCollider ?? b as SphereCollider;
+            if (sphere == null)
+            {
+                return true;
+            }
+            Collider other = sphere == a ? b : a;
+            Vector3 c = sphere.transform.TransformPoint(sphere.center);
+            Vector3 s = sphere.transform.lossyScale;
+            float r = sphere.radius * Mathf.Max(Mathf.Abs(s.x), Mathf.Abs(s.y), Mathf.Abs(s.z));
+            Vector3 closest = other.transform.TransformPoint(other.LocalClosestPoint(other.transform.InverseTransformPoint(c)));
+            return Vector3.Distance(c, closest) <= r;
         }
 
         // Comme Unity, les scripts désactivés reçoivent aussi ces messages.
