@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using System.Text.Json.Nodes;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -28,7 +29,8 @@ public class SampleCategoryTests
         }
     }
 
-    // Un plafonnier s'ajoute au plafond, visible et cliquable en vue premiere personne.
+    // Un plafonnier s'ajoute au plafond, visible et cliquable en vue premiere personne, a cote de celui du sejour ; deplace au
+    // curseur et valide, sa ligne d'ajout garde la nouvelle position.
     [Fact]
     public void CeilingLightIsAddedOnTheCeilingInFirstPersonView()
     {
@@ -36,10 +38,17 @@ public class SampleCategoryTests
         {
             session.Login();
             session.Run("call MIVATIXManager.OpenMIVATIX \"electrique\"", "wait 1", "call LoadFile.ChangeCameraView", "wait 2",
-                "call MIVATIXManager.CreateNewObject 4", "pick " + Etage + "Plafond_SEJO_01", "wait 2");
+                "call MIVATIXManager.CreateNewObject 4", "mouse 1300 1000 down", "mouse 1300 1000 up", "wait 2");
             MIVATIXElectrique elec = (MIVATIXElectrique)MIVATIXManager.instance.GetMIVATIXParentByTag("electrique");
             session.Until(() => elec.m_ModificationList.Any(m => m.modificationType == (int)TypeModification.Add && m.id != 0));
-            Assert.Equal(13, elec.m_ModificationList.First(m => m.modificationType == (int)TypeModification.Add).currentObjectID);
+            ModificationElectrique added = elec.m_ModificationList.First(m => m.modificationType == (int)TypeModification.Add);
+            Assert.Equal(13, added.currentObjectID);
+
+            session.Run("pick m_ObjNull/Plafonnier/Objet/Objet/Modele/Plafonnier_0", "wait 0.5", "slide Canvas/m_LeftRightSliderElectrique 0.5",
+                "call CanvasManager.UpdatePositionSliderXElectrique", "wait 0.5", "click Canvas/m_ValidatePositionButtonElectrique");
+            session.Until(() => JsonNode.Parse(File.ReadAllText(session.DataFile("db/elec.json"))).AsArray()
+                .Any(row => (int)row["id"] == added.id && Mathf.Abs((float)row["currentPositionX"] - added.basePositionX - 0.5f) < 0.01f));
+            Assert.DoesNotContain("NullReferenceException", session.Log);
         }
     }
 

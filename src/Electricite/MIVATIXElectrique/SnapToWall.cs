@@ -294,7 +294,8 @@ public class SnapToWall : MonoBehaviour
         Ray ray = new Ray(transform.position + transform.forward / 40, -transform.forward);
         if (Physics.Raycast(ray, out hit, 1f, mask))
         {
-            if (m_PlacedSurface.GetComponent<MeshUpdater>() && hit.collider.gameObject.GetComponent<MeshUpdater>())
+            if (m_PlacedSurface.GetComponent<MeshUpdater>() && hit.collider.gameObject.GetComponent<MeshUpdater>()
+                && m_PlacedSurface.GetComponent<MeshUpdater>().m_CloisonPart && hit.collider.gameObject.GetComponent<MeshUpdater>().m_CloisonPart)
             {
                 if (hit.collider.gameObject.GetComponent<MeshUpdater>().m_CloisonPart.m_CloisonParent ==
                     m_PlacedSurface.GetComponent<MeshUpdater>().m_CloisonPart.m_CloisonParent)
