@@ -162,6 +162,7 @@ namespace DivePlayer
                 CanvasManager canvasManager = Wiring.Add<CanvasManager>(canvas);
                 Footer(canvasManager);
                 Wiring.Add<GuiManager>(Wiring.Ui("GuiManager", canvas.transform));
+                LotPages(canvasManager);
                 CalendarPage(canvasManager);
                 // Les meubles charges se rangent sous cet objet a l'origine de la scene.
                 Wiring.Named("m_ObjNull", Root("m_ObjNull", staging));
@@ -244,6 +245,38 @@ namespace DivePlayer
             {
                 canvas.m_FooterButton[i] = Wiring.Ui("m_FooterButton" + i, bar, typeof(Button));
             }
+        }
+
+        // Les pages du lot, leurs carrousels de part et d'autre du centre : l'appartement (ses images a gauche, ses variantes a
+        // droite) et le programme.
+        private static void LotPages(CanvasManager canvas)
+        {
+            Transform appart = Placeholder("m_ContentLotAppart", canvas.transform).transform;
+            canvas.m_CarouselAppartement = CarouselFrame("m_CarouselAppartement", appart, -500);
+            canvas.m_CarouselCloisonnement = CarouselFrame("m_CarouselCloisonnement", appart, 500);
+            canvas.m_CarouselProgram = CarouselFrame("m_CarouselProgram", Placeholder("m_ContentLotProgram", canvas.transform).transform, -500);
+        }
+
+        // Un carrousel et, a cote de lui dans un cadre, ses fleches, son texte d'attente et l'image qui le remplace quand il est
+        // vide : le carrousel vide ses enfants a chaque chargement.
+        private static Carousel CarouselFrame(string name, Transform parent, float x)
+        {
+            Transform frame = Wiring.Ui(name.Substring(2), parent).transform;
+            ((RectTransform)frame).anchoredPosition = new Vector2(x, 0);
+            Carousel carousel = Wiring.Ui(name, frame, typeof(CanvasGroup), typeof(Carousel)).GetComponent<Carousel>();
+            carousel.m_LeftButton = Arrow("m_LeftButton", frame, carousel, -1);
+            carousel.m_RightButton = Arrow("m_RightButton", frame, carousel, 1);
+            carousel.m_Placeholder = Ui<TextMeshProUGUI>("m_Placeholder", frame);
+            carousel.m_OverridedImage = Ui<Image>("m_OverridedImage", frame);
+            return carousel;
+        }
+
+        private static Button Arrow(string name, Transform frame, Carousel carousel, int direction)
+        {
+            Button arrow = Ui<Button>(name, frame);
+            ((RectTransform)arrow.transform).anchoredPosition = new Vector2(direction * 110, 0);
+            arrow.onClick.AddPersistentListener(carousel, "MoveCarousel", direction);
+            return arrow;
         }
 
         // La page du calendrier : le mois a gauche (sa grille garde les 7 en-tetes des jours), les echeances a droite.
@@ -493,10 +526,11 @@ namespace DivePlayer
             surface.SetActive(false);
             manager.m_SurfaceCanvas = surface.GetComponent<Canvas>();
             manager.m_CloisonGeneralPopup = Wiring.Ui("m_CloisonGeneralPopup", surface.transform);
-            // Le plan plein ecran s'ouvre en fondu avec son panneau.
+            // Le plan plein ecran s'ouvre en fondu avec son panneau, qui porte aussi le carrousel des plans.
             GameObject fullScreen = Wiring.Ui("FullScreenPlan", canvas, typeof(CanvasGroup));
             fullScreen.SetActive(false);
             manager.m_FSPlan = Ui<Image>("m_FSPlan", fullScreen.transform);
+            manager.m_CarouselPlan = CarouselFrame("m_CarouselPlan", fullScreen.transform, 0);
             // Les listes de choix gardent leur titre et leur bouton de fermeture.
             manager.m_ElectriqueModifierPopup = Fixed("m_ElectriqueModifierPopup", canvas, "Title", "Close");
             manager.m_ModificationChoicePanelPorte = Fixed("m_ModificationChoicePanelPorte", canvas, "Title", "Close");

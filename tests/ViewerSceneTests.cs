@@ -13,7 +13,8 @@ public class ViewerSceneTests
         return DivePlayer.PlayerHost.Find(path);
     }
 
-    // La page du lot montre les images de l'appartement dans son carrousel.
+    // J15 : la page du lot montre les deux images de l'appartement dans son carrousel ; sa fleche droite amene la seconde a
+    // sa place et fait paraitre la fleche gauche.
     [Fact]
     public void ApartmentCarouselShowsItsImages()
     {
@@ -23,8 +24,15 @@ public class ViewerSceneTests
             session.Run("call CanvasManager.SelectFooterButton 0", "wait 0.5");
             Carousel carousel = CanvasManager.instance.m_CarouselAppartement;
             Assert.True(carousel.gameObject.activeInHierarchy);
-            Assert.Single(carousel.m_ListImage);
-            Assert.NotNull(carousel.m_ListImage[0].transform.GetChild(0).GetComponent<UnityEngine.UI.Image>().sprite);
+            Assert.Equal(2, carousel.m_ListImage.Count);
+            Assert.NotNull(carousel.m_ListImage[1].transform.GetChild(0).GetComponent<UnityEngine.UI.Image>().sprite);
+
+            string frame = "Canvas/m_ContentLotAppart/CarouselAppartement/";
+            Assert.False(Find(frame + "m_LeftButton").activeSelf);
+            session.Run("click " + frame + "m_RightButton", "wait 0.2");
+            Assert.Equal(Vector2.zero, ((RectTransform)carousel.m_ListImage[1].transform).anchoredPosition);
+            Assert.True(Find(frame + "m_LeftButton").activeSelf);
+            Assert.False(Find(frame + "m_RightButton").activeSelf);
         }
     }
 
