@@ -236,14 +236,25 @@ namespace DivePlayer
             });
         }
 
-        // Le pied de page : ses boutons (vue orbitale, visite, 360) dans une barre que le code masque en 360.
+        // Le pied de page en bas de l'ecran, dans une barre que le code masque en 360 : un bouton par page (Accueil, Calendrier,
+        // Configurateur, Mon projet), dont le code colore l'icone et le texte.
         private static void Footer(CanvasManager canvas)
         {
-            Transform bar = Wiring.Ui("Buttons", Wiring.Ui("Footer", canvas.transform).transform).transform;
-            canvas.m_FooterButton = new GameObject[3];
-            for (int i = 0; i < canvas.m_FooterButton.Length; i++)
+            GameObject footer = Wiring.Ui("Footer", canvas.transform);
+            ((RectTransform)footer.transform).anchoredPosition = new Vector2(0, 60 - Screen.height / 2f);
+            Transform bar = Wiring.Ui("Buttons", footer.transform).transform;
+            canvas.m_FooterActivateColor = new Color(0.44f, 0.76f, 0.66f);
+            canvas.m_FooterDesactivateColor = Color.white;
+            string[] pages = { "Accueil", "Calendrier", "Configurateur", "Mon projet" };
+            canvas.m_FooterButton = new GameObject[pages.Length];
+            for (int i = 0; i < pages.Length; i++)
             {
-                canvas.m_FooterButton[i] = Wiring.Ui("m_FooterButton" + i, bar, typeof(Button));
+                Button button = Ui<Button>("m_FooterButton" + i, bar);
+                button.onClick.AddPersistentListener(canvas, "SelectFooterButton", i);
+                ((RectTransform)button.transform).anchoredPosition = new Vector2((i - 1.5f) * 120, 0);
+                Wiring.Ui("Icon", button.transform, typeof(Image));
+                Ui<TextMeshProUGUI>("Text", button.transform).text = pages[i];
+                canvas.m_FooterButton[i] = button.gameObject;
             }
         }
 

@@ -36,6 +36,28 @@ public class ViewerSceneTests
         }
     }
 
+    // J16 : chaque bouton du pied de page ouvre sa page seule, prend la couleur active et envoie la page vue.
+    [Fact]
+    public void FooterButtonsOpenTheirPages()
+    {
+        using (Session session = new Session())
+        {
+            session.Login();
+            CanvasManager canvas = CanvasManager.instance;
+            GameObject[] pages = { canvas.m_ContentLotAppart, canvas.m_ContentCalendar, canvas.m_ContentConfigurator, canvas.m_ContentMyProject };
+            for (int i = pages.Length - 1; i >= 0; i--)
+            {
+                session.Run("click Canvas/Footer/Buttons/m_FooterButton" + i);
+                Assert.Equal(new[] { i }, Enumerable.Range(0, pages.Length).Where(p => pages[p].activeSelf));
+                Assert.All(Enumerable.Range(0, pages.Length), b => Assert.Equal(b == i ? canvas.m_FooterActivateColor : canvas.m_FooterDesactivateColor,
+                    Find("Canvas/Footer/Buttons/m_FooterButton" + b + "/Text").GetComponent<TMPro.TextMeshProUGUI>().color));
+            }
+            string events = session.DataFile("db/event.json");
+            session.Until(() => File.ReadAllText(events).Contains("\"label\":\"Accueil\""));
+            Assert.Contains("\"label\":\"Mon projet\"", File.ReadAllText(events));
+        }
+    }
+
     // Choisir la variante : son prix va a l'en-tete et son plan s'ouvre en plein ecran.
     [Fact]
     public void ChosenVariantIsPricedAndItsPlanOpensFullScreen()
