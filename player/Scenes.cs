@@ -372,7 +372,7 @@ namespace DivePlayer
         }
 
         // Les etiquettes par type sous m_LabelNull, les listes avec les enfants fixes qu'elles gardent, les infobulles des
-        // categories, les saisons et la lampe frontale.
+        // categories, les saisons, l'heure et la lampe frontale.
         private static void Viewer(CanvasManager canvas, LoadFile loader, LightManager lights, Transform cam, Transform staging)
         {
             GameObject labels = Wiring.Named("m_LabelNull", Root("m_LabelNull", staging));
@@ -407,6 +407,8 @@ namespace DivePlayer
             GameObject head = Root("HeadLight", cam, typeof(Light));
             lights.m_HeadLight = head.GetComponent<Light>();
             loader.m_HeadLight = head;
+            lights.m_TimeSlider = Ui<Slider>("m_TimeSlider", popup.transform);
+            lights.m_TimeSlider.onValueChanged.AddPersistentListener(lights, "SlideTime");
             Toggle toggle = Ui<Toggle>("HeadLightToggle", popup.transform);
             toggle.isOn = true;
             toggle.onValueChanged.AddPersistentListener(loader, "ToggleHeadLight", toggle.gameObject);

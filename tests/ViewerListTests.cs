@@ -85,9 +85,10 @@ public class ViewerListTests
         }
     }
 
-    // La saison choisie est cochee et leve le soleil a sa hauteur ; l'interrupteur eteint la lampe frontale que LightManager regle.
+    // La saison choisie est cochee et leve le soleil a sa hauteur ; l'heure glissee de 15 h a 22 h le tourne d'un quart de tour
+    // et l'eteint ; l'interrupteur eteint la lampe frontale que LightManager regle.
     [Fact]
-    public void ChosenSeasonIsCheckedAndHeadLightSwitches()
+    public void ChosenSeasonAndHourLightTheSunAndHeadLightSwitches()
     {
         using (Session session = new Session())
         {
@@ -95,6 +96,14 @@ public class ViewerListTests
             session.Run("call CanvasManager.ToggleLight", "click Canvas/m_LightPopup/winter");
             Assert.All(LightManager.instance.m_CheckSeason, season =>
                 Assert.Same(season.key == "winter" ? CanvasManager.instance.m_Checked : CanvasManager.instance.m_Unchecked, season.m_Check.sprite));
+
+            Light sun = LightManager.instance.m_Sunlight;
+            session.Run("call LightManager.ChangeHour 15");
+            float afternoon = sun.transform.localEulerAngles.y;
+            Assert.Equal(1f, sun.intensity);
+            session.Run("slide Canvas/m_LightPopup/m_TimeSlider 1");
+            Assert.Equal(90f, Mathf.DeltaAngle(afternoon, sun.transform.localEulerAngles.y), 3);
+            Assert.Equal(0f, sun.intensity);
 
             session.Run("toggle Canvas/m_LightPopup/HeadLightToggle off");
             Assert.False(LightManager.instance.m_HeadLight.gameObject.activeSelf);
