@@ -381,9 +381,13 @@ namespace DivePlayer
             {
                 Wiring.Named(name, Root(name, labels.transform));
             }
-            Wiring.Ui("Title", Placeholder("m_FloorPopup", canvas.transform).transform, typeof(TextMeshProUGUI));
+            // Le choix de l'etage au bord droit de l'ecran, la liste des modifications au bord gauche.
+            GameObject floors = Placeholder("m_FloorPopup", canvas.transform);
+            ((RectTransform)floors.transform).anchoredPosition = new Vector2(Screen.width / 2f - 80, 0);
+            Wiring.Ui("Title", floors.transform, typeof(TextMeshProUGUI));
 
             ContentListModification project = Ui<ContentListModification>("m_ModificationScroll", canvas.transform);
+            ((RectTransform)project.transform).anchoredPosition = new Vector2(80 - Screen.width / 2f, 0);
             project.m_Content = Wiring.Ui("m_Content", project.transform);
             project.m_TitleIcon = Ui<Image>("m_TitleIcon", project.m_Content.transform);
             project.m_TitleText = Ui<TextMeshProUGUI>("m_TitleText", project.m_Content.transform);
@@ -419,6 +423,11 @@ namespace DivePlayer
         {
             GameObject prefab = PrefabFor(field);
             Wiring.Fill(prefab);
+            // Un prefab fait pour un champ laisse vide ne retient pas le pointeur, comme les objets de remplacement.
+            foreach (Graphic graphic in prefab.GetComponentsInChildren<Graphic>(true))
+            {
+                graphic.raycastTarget = false;
+            }
             // Le bouton d'une ligne de choix appelle son OnSelect, lie dans le prefab.
             Button button = prefab.GetComponent<Button>();
             MonoBehaviour row = (MonoBehaviour)prefab.GetComponent<MaterialIteration>() ?? (MonoBehaviour)prefab.GetComponent<FaienceIteration>()

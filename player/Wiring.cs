@@ -54,8 +54,15 @@ namespace DivePlayer
 
         private static Component Attach(GameObject go, Type type, int depth)
         {
+            Transform t = go.transform;
+            int parts = t.childCount;
             Component c = go.AddComponent(type);
-            Complete(c, go.transform);
+            Complete(c, t);
+            // Ni un objet de remplacement ni les parties qu'il prend ici ne retiennent le pointeur : ils ne couvrent pas la vue 3D.
+            foreach (Graphic graphic in t.GetComponentsInChildren<Graphic>(true).Where(g => g.transform == t || g.transform.parent == t && g.transform.GetSiblingIndex() >= parts))
+            {
+                graphic.raycastTarget = false;
+            }
             if (c is MonoBehaviour mb && type.Assembly == s_Project)
             {
                 Fill(mb, depth);

@@ -183,18 +183,22 @@ public class HomeTests
         }
     }
 
-    // J22 : la molette, hors de l'interface, eloigne la camera de sa cible.
+    // J22 : au centre de l'ecran, que l'interface laisse a la vue, un glisser du bouton gauche tourne la camera autour de sa
+    // cible et la molette l'en eloigne.
     [Fact]
-    public void WheelZoomsTheView()
+    public void DragAndWheelAtTheScreenCentreOrbitAndZoom()
     {
         using (Session session = new Session())
         {
             session.Login();
             elronor.OrbitControls orbit = Camera.main.GetComponent<elronor.OrbitControls>();
-            float before = Vector3.Distance(orbit.transform.position, orbit.target.position);
-            session.Run("mouse 1500 300 move", "wheel -1", "wait 0.2");
+            Vector3 before = orbit.transform.position - orbit.target.position;
+            session.Run("mouse 960 540 down", "mouse 1060 540 move", "wait 0.3", "mouse 1060 540 up", "wait 0.3");
+            Vector3 after = orbit.transform.position - orbit.target.position;
+            Assert.True(Vector3.Angle(before, after) > 10);
 
-            Assert.True(Vector3.Distance(orbit.transform.position, orbit.target.position) > before);
+            session.Run("mouse 960 540 move", "wheel -1", "wait 0.2");
+            Assert.True(Vector3.Distance(orbit.transform.position, orbit.target.position) > after.magnitude);
         }
     }
 }
