@@ -199,7 +199,7 @@ namespace DivePlayer
                 Wiring.Add<ObjectManager>(Root("ObjectManager", staging)).m_ModelPath = LoadingManager.root + "library/models";
                 Partitions(Wiring.Add<CloisonManager>(Root("CloisonManager", staging)), canvasManager, staging);
                 LightManager lights = Wiring.Add<LightManager>(Root("LightManager", staging));
-                Wiring.Add<InputController>(Root("InputController", staging));
+                FpsCounter(Wiring.Add<InputController>(Root("InputController", staging)), canvas.transform);
                 Viewer(canvasManager, loader.GetComponent<LoadFile>(), lights, cam.transform, staging);
             });
         }
@@ -217,11 +217,12 @@ namespace DivePlayer
                 Wiring.Add<OrbitControls>(cam);
                 Wiring.Add<Light>(Root("Point Light", staging, typeof(Light)));
                 // Les gestionnaires que les etiquettes appellent
-                Wiring.Add<CanvasManager>(Canvas(staging));
+                GameObject canvas = Canvas(staging);
+                Wiring.Add<CanvasManager>(canvas);
                 Wiring.Add<MIVATIXManager>(Root("MIVATIXManager", staging));
                 Wiring.Add<ObjectManager>(Root("ObjectManager", staging));
                 Wiring.Add<CloisonManager>(Root("CloisonManager", staging));
-                Wiring.Add<InputController>(Root("InputController", staging));
+                FpsCounter(Wiring.Add<InputController>(Root("InputController", staging)), canvas.transform);
                 // Pas de chargeur de l'appartement du client dans cette scene : ce que l'interface en nomme reste inactif.
                 Wiring.Add<LoadFile>(Root("LoadFile", staging)).enabled = false;
 
@@ -363,6 +364,14 @@ namespace DivePlayer
             return handle;
         }
 
+        // Le compteur d'images en haut a gauche de l'ecran, que Ctrl+K affiche et masque.
+        private static void FpsCounter(InputController input, Transform canvas)
+        {
+            input.m_FPSCount = Ui<TextMeshProUGUI>("m_FPSCount", canvas);
+            ((RectTransform)input.m_FPSCount.transform).anchoredPosition = new Vector2(80 - Screen.width / 2f, Screen.height / 2f - 30);
+            input.m_FPSCount.gameObject.SetActive(false);
+        }
+
         // Un objet de l'interface que les champs de ce nom designent, qui prend les composants qu'on lui demande.
         private static GameObject Placeholder(string name, Transform parent)
         {
@@ -490,7 +499,10 @@ namespace DivePlayer
                 case "m_PorteTypePrefab":
                     return Wiring.Prefab(field, typeof(Image), typeof(Button), typeof(PorteTypeButton));
                 case "m_PorteModelPrefab":
-                    return Wiring.Prefab(field, typeof(Image), typeof(Button), typeof(PorteModelButton));
+                    GameObject model = Wiring.Prefab(field, typeof(Image), typeof(Button), typeof(PorteModelButton));
+                    // La fiche du modele, que ToggleInformation ouvre et ferme.
+                    model.GetComponent<PorteModelButton>().m_InfoGO = Popup("m_InfoGO", model.transform);
+                    return model;
                 case "m_OptionPrefab":
                     return Wiring.Prefab(field, typeof(OptionElement));
                 case "m_MPPrefab":
@@ -506,6 +518,8 @@ namespace DivePlayer
                     ApplyGUI gui = row.GetComponent<ApplyGUI>();
                     gui.m_Icons = new[] { Ui<Image>("Icon", row.transform) };
                     gui.m_Texts = new[] { Ui<TextMeshProUGUI>("Title", row.transform) };
+                    // La marque d'echeance passee, que le code ne montre pas.
+                    row.GetComponent<CalendarElement>().m_Expired = Popup("m_Expired", row.transform);
                     return row;
                 case "m_ImagePrefab":
                     GameObject image = Wiring.Prefab(field, typeof(Image), typeof(ConfigurationCard));

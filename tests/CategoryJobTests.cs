@@ -16,6 +16,7 @@ public class CategoryJobTests
             session.Run("call CanvasManager.SelectFooterButton 1", "wait 0.5", "click Canvas/m_ContentCalendar/m_CalendarRight/m_CPrefab(Clone)", "wait 0.2");
             string shown = session.Run("show Canvas/m_ContentCalendar");
             Assert.Contains("Title \"Revetement de sol\"", shown);
+            Assert.DoesNotContain("m_Expired", shown);
             Assert.Contains("Month \"Decembre\"", shown);
             Assert.Contains("Year \"2027\"", shown);
             // 7 en-tetes, 2 cases avant le mercredi 1er, 31 jours

@@ -143,6 +143,7 @@ public class ViewerListTests
             session.Run("call MIVATIXManager.OpenMIVATIX \"porte\"", "wait 1.5", "pick Appartement/Appartement/Appartement/Etage_0/Mur_Mint_01/Porte_SEJO_CHPA",
                 "call MIVATIXPorte.SelectModificationPorte");
             PorteModelButton glazed = CanvasManager.instance.m_ListContentModelPorte.transform.GetChild(1).GetComponent<PorteModelButton>();
+            Assert.False(glazed.m_InfoGO.activeSelf);
             glazed.GetComponent<Button>().Press();
             Assert.Same(glazed.m_Checked, glazed.m_Checkbox.sprite);
             session.Until(() => glazed.m_LinkedGameObject.m_ObjectInfo.id == glazed.m_LinkedObject.id);

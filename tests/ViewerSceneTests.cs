@@ -58,6 +58,19 @@ public class ViewerSceneTests
         }
     }
 
+    // J60 : le compteur d'images, cache au depart, s'affiche par Ctrl+K.
+    [Fact]
+    public void CtrlKShowsTheFrameCounter()
+    {
+        using (Session session = new Session())
+        {
+            session.Login();
+            Assert.Equal("", session.Run("show Canvas/m_FPSCount"));
+            session.Run("key LeftControl down", "key K press", "key LeftControl up", "wait 0.1");
+            Assert.EndsWith(" FPS\"\n", session.Run("show Canvas/m_FPSCount"));
+        }
+    }
+
     // Choisir la variante : son prix va a l'en-tete et son plan s'ouvre en plein ecran.
     [Fact]
     public void ChosenVariantIsPricedAndItsPlanOpensFullScreen()
