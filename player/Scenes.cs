@@ -162,6 +162,7 @@ namespace DivePlayer
                 CanvasManager canvasManager = Wiring.Add<CanvasManager>(canvas);
                 Footer(canvasManager);
                 Wiring.Add<GuiManager>(Wiring.Ui("GuiManager", canvas.transform));
+                LotPages(canvasManager);
                 CalendarPage(canvasManager);
                 // Les meubles charges se rangent sous cet objet a l'origine de la scene.
                 Wiring.Named("m_ObjNull", Root("m_ObjNull", staging));
@@ -198,7 +199,7 @@ namespace DivePlayer
                 Wiring.Add<ObjectManager>(Root("ObjectManager", staging)).m_ModelPath = LoadingManager.root + "library/models";
                 Partitions(Wiring.Add<CloisonManager>(Root("CloisonManager", staging)), canvasManager, staging);
                 LightManager lights = Wiring.Add<LightManager>(Root("LightManager", staging));
-                Wiring.Add<InputController>(Root("InputController", staging));
+                FpsCounter(Wiring.Add<InputController>(Root("InputController", staging)), canvas.transform);
                 Viewer(canvasManager, loader.GetComponent<LoadFile>(), lights, cam.transform, staging);
             });
         }
@@ -216,11 +217,12 @@ namespace DivePlayer
                 Wiring.Add<OrbitControls>(cam);
                 Wiring.Add<Light>(Root("Point Light", staging, typeof(Light)));
                 // Les gestionnaires que les etiquettes appellent
-                Wiring.Add<CanvasManager>(Canvas(staging));
+                GameObject canvas = Canvas(staging);
+                Wiring.Add<CanvasManager>(canvas);
                 Wiring.Add<MIVATIXManager>(Root("MIVATIXManager", staging));
                 Wiring.Add<ObjectManager>(Root("ObjectManager", staging));
                 Wiring.Add<CloisonManager>(Root("CloisonManager", staging));
-                Wiring.Add<InputController>(Root("InputController", staging));
+                FpsCounter(Wiring.Add<InputController>(Root("InputController", staging)), canvas.transform);
                 // Pas de chargeur de l'appartement du client dans cette scene : ce que l'interface en nomme reste inactif.
                 Wiring.Add<LoadFile>(Root("LoadFile", staging)).enabled = false;
 
@@ -235,15 +237,58 @@ namespace DivePlayer
             });
         }
 
-        // Le pied de page : ses boutons (vue orbitale, visite, 360) dans une barre que le code masque en 360.
+        // Le pied de page en bas de l'ecran, dans une barre que le code masque en 360 : un bouton par page (Accueil, Calendrier,
+        // Configurateur, Mon projet), dont le code colore l'icone et le texte.
         private static void Footer(CanvasManager canvas)
         {
-            Transform bar = Wiring.Ui("Buttons", Wiring.Ui("Footer", canvas.transform).transform).transform;
-            canvas.m_FooterButton = new GameObject[3];
-            for (int i = 0; i < canvas.m_FooterButton.Length; i++)
+            GameObject footer = Wiring.Ui("Footer", canvas.transform);
+            ((RectTransform)footer.transform).anchoredPosition = new Vector2(0, 60 - Screen.height / 2f);
+            Transform bar = Wiring.Ui("Buttons", footer.transform).transform;
+            canvas.m_FooterActivateColor = new Color(0.44f, 0.76f, 0.66f);
+            canvas.m_FooterDesactivateColor = Color.white;
+            string[] pages = { "Accueil", "Calendrier", "Configurateur", "Mon projet" };
+            canvas.m_FooterButton = new GameObject[pages.Length];
+            for (int i = 0; i < pages.Length; i++)
             {
-                canvas.m_FooterButton[i] = Wiring.Ui("m_FooterButton" + i, bar, typeof(Button));
+                Button button = Ui<Button>("m_FooterButton" + i, bar);
+                button.onClick.AddPersistentListener(canvas, "SelectFooterButton", i);
+                ((RectTransform)button.transform).anchoredPosition = new Vector2((i - 1.5f) * 120, 0);
+                Wiring.Ui("Icon", button.transform, typeof(Image));
+                Ui<TextMeshProUGUI>("Text", button.transform).text = pages[i];
+                canvas.m_FooterButton[i] = button.gameObject;
             }
+        }
+
+        // Les pages du lot, leurs carrousels de part et d'autre du centre : l'appartement (ses images a gauche, ses variantes a
+        // droite) et le programme.
+        private static void LotPages(CanvasManager canvas)
+        {
+            Transform appart = Placeholder("m_ContentLotAppart", canvas.transform).transform;
+            canvas.m_CarouselAppartement = CarouselFrame("m_CarouselAppartement", appart, -500);
+            canvas.m_CarouselCloisonnement = CarouselFrame("m_CarouselCloisonnement", appart, 500);
+            canvas.m_CarouselProgram = CarouselFrame("m_CarouselProgram", Placeholder("m_ContentLotProgram", canvas.transform).transform, -500);
+        }
+
+        // Un carrousel et, a cote de lui dans un cadre, ses fleches, son texte d'attente et l'image qui le remplace quand il est
+        // vide : le carrousel vide ses enfants a chaque chargement.
+        private static Carousel CarouselFrame(string name, Transform parent, float x)
+        {
+            Transform frame = Wiring.Ui(name.Substring(2), parent).transform;
+            ((RectTransform)frame).anchoredPosition = new Vector2(x, 0);
+            Carousel carousel = Wiring.Ui(name, frame, typeof(CanvasGroup), typeof(Carousel)).GetComponent<Carousel>();
+            carousel.m_LeftButton = Arrow("m_LeftButton", frame, carousel, -1);
+            carousel.m_RightButton = Arrow("m_RightButton", frame, carousel, 1);
+            carousel.m_Placeholder = Ui<TextMeshProUGUI>("m_Placeholder", frame);
+            carousel.m_OverridedImage = Ui<Image>("m_OverridedImage", frame);
+            return carousel;
+        }
+
+        private static Button Arrow(string name, Transform frame, Carousel carousel, int direction)
+        {
+            Button arrow = Ui<Button>(name, frame);
+            ((RectTransform)arrow.transform).anchoredPosition = new Vector2(direction * 110, 0);
+            arrow.onClick.AddPersistentListener(carousel, "MoveCarousel", direction);
+            return arrow;
         }
 
         // La page du calendrier : le mois a gauche (sa grille garde les 7 en-tetes des jours), les echeances a droite.
@@ -319,6 +364,14 @@ namespace DivePlayer
             return handle;
         }
 
+        // Le compteur d'images en haut a gauche de l'ecran, que Ctrl+K affiche et masque.
+        private static void FpsCounter(InputController input, Transform canvas)
+        {
+            input.m_FPSCount = Ui<TextMeshProUGUI>("m_FPSCount", canvas);
+            ((RectTransform)input.m_FPSCount.transform).anchoredPosition = new Vector2(80 - Screen.width / 2f, Screen.height / 2f - 30);
+            input.m_FPSCount.gameObject.SetActive(false);
+        }
+
         // Un objet de l'interface que les champs de ce nom designent, qui prend les composants qu'on lui demande.
         private static GameObject Placeholder(string name, Transform parent)
         {
@@ -328,7 +381,7 @@ namespace DivePlayer
         }
 
         // Les etiquettes par type sous m_LabelNull, les listes avec les enfants fixes qu'elles gardent, les infobulles des
-        // categories, les saisons et la lampe frontale.
+        // categories, les saisons, l'heure et la lampe frontale.
         private static void Viewer(CanvasManager canvas, LoadFile loader, LightManager lights, Transform cam, Transform staging)
         {
             GameObject labels = Wiring.Named("m_LabelNull", Root("m_LabelNull", staging));
@@ -337,9 +390,13 @@ namespace DivePlayer
             {
                 Wiring.Named(name, Root(name, labels.transform));
             }
-            Wiring.Ui("Title", Placeholder("m_FloorPopup", canvas.transform).transform, typeof(TextMeshProUGUI));
+            // Le choix de l'etage au bord droit de l'ecran, la liste des modifications au bord gauche.
+            GameObject floors = Placeholder("m_FloorPopup", canvas.transform);
+            ((RectTransform)floors.transform).anchoredPosition = new Vector2(Screen.width / 2f - 80, 0);
+            Wiring.Ui("Title", floors.transform, typeof(TextMeshProUGUI));
 
             ContentListModification project = Ui<ContentListModification>("m_ModificationScroll", canvas.transform);
+            ((RectTransform)project.transform).anchoredPosition = new Vector2(80 - Screen.width / 2f, 0);
             project.m_Content = Wiring.Ui("m_Content", project.transform);
             project.m_TitleIcon = Ui<Image>("m_TitleIcon", project.m_Content.transform);
             project.m_TitleText = Ui<TextMeshProUGUI>("m_TitleText", project.m_Content.transform);
@@ -363,6 +420,8 @@ namespace DivePlayer
             GameObject head = Root("HeadLight", cam, typeof(Light));
             lights.m_HeadLight = head.GetComponent<Light>();
             loader.m_HeadLight = head;
+            lights.m_TimeSlider = Ui<Slider>("m_TimeSlider", popup.transform);
+            lights.m_TimeSlider.onValueChanged.AddPersistentListener(lights, "SlideTime");
             Toggle toggle = Ui<Toggle>("HeadLightToggle", popup.transform);
             toggle.isOn = true;
             toggle.onValueChanged.AddPersistentListener(loader, "ToggleHeadLight", toggle.gameObject);
@@ -373,6 +432,11 @@ namespace DivePlayer
         {
             GameObject prefab = PrefabFor(field);
             Wiring.Fill(prefab);
+            // Un prefab fait pour un champ laisse vide ne retient pas le pointeur, comme les objets de remplacement.
+            foreach (Graphic graphic in prefab.GetComponentsInChildren<Graphic>(true))
+            {
+                graphic.raycastTarget = false;
+            }
             // Le bouton d'une ligne de choix appelle son OnSelect, lie dans le prefab.
             Button button = prefab.GetComponent<Button>();
             MonoBehaviour row = (MonoBehaviour)prefab.GetComponent<MaterialIteration>() ?? (MonoBehaviour)prefab.GetComponent<FaienceIteration>()
@@ -435,7 +499,10 @@ namespace DivePlayer
                 case "m_PorteTypePrefab":
                     return Wiring.Prefab(field, typeof(Image), typeof(Button), typeof(PorteTypeButton));
                 case "m_PorteModelPrefab":
-                    return Wiring.Prefab(field, typeof(Image), typeof(Button), typeof(PorteModelButton));
+                    GameObject model = Wiring.Prefab(field, typeof(Image), typeof(Button), typeof(PorteModelButton));
+                    // La fiche du modele, que ToggleInformation ouvre et ferme.
+                    model.GetComponent<PorteModelButton>().m_InfoGO = Popup("m_InfoGO", model.transform);
+                    return model;
                 case "m_OptionPrefab":
                     return Wiring.Prefab(field, typeof(OptionElement));
                 case "m_MPPrefab":
@@ -451,6 +518,8 @@ namespace DivePlayer
                     ApplyGUI gui = row.GetComponent<ApplyGUI>();
                     gui.m_Icons = new[] { Ui<Image>("Icon", row.transform) };
                     gui.m_Texts = new[] { Ui<TextMeshProUGUI>("Title", row.transform) };
+                    // La marque d'echeance passee, que le code ne montre pas.
+                    row.GetComponent<CalendarElement>().m_Expired = Popup("m_Expired", row.transform);
                     return row;
                 case "m_ImagePrefab":
                     GameObject image = Wiring.Prefab(field, typeof(Image), typeof(ConfigurationCard));
@@ -493,10 +562,11 @@ namespace DivePlayer
             surface.SetActive(false);
             manager.m_SurfaceCanvas = surface.GetComponent<Canvas>();
             manager.m_CloisonGeneralPopup = Wiring.Ui("m_CloisonGeneralPopup", surface.transform);
-            // Le plan plein ecran s'ouvre en fondu avec son panneau.
+            // Le plan plein ecran s'ouvre en fondu avec son panneau, qui porte aussi le carrousel des plans.
             GameObject fullScreen = Wiring.Ui("FullScreenPlan", canvas, typeof(CanvasGroup));
             fullScreen.SetActive(false);
             manager.m_FSPlan = Ui<Image>("m_FSPlan", fullScreen.transform);
+            manager.m_CarouselPlan = CarouselFrame("m_CarouselPlan", fullScreen.transform, 0);
             // Les listes de choix gardent leur titre et leur bouton de fermeture.
             manager.m_ElectriqueModifierPopup = Fixed("m_ElectriqueModifierPopup", canvas, "Title", "Close");
             manager.m_ModificationChoicePanelPorte = Fixed("m_ModificationChoicePanelPorte", canvas, "Title", "Close");

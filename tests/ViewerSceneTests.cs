@@ -13,7 +13,8 @@ public class ViewerSceneTests
         return DivePlayer.PlayerHost.Find(path);
     }
 
-    // La page du lot montre les images de l'appartement dans son carrousel.
+    // J15 : la page du lot montre les deux images de l'appartement dans son carrousel ; sa fleche droite amene la seconde a
+    // sa place et fait paraitre la fleche gauche.
     [Fact]
     public void ApartmentCarouselShowsItsImages()
     {
@@ -23,8 +24,50 @@ public class ViewerSceneTests
             session.Run("call CanvasManager.SelectFooterButton 0", "wait 0.5");
             Carousel carousel = CanvasManager.instance.m_CarouselAppartement;
             Assert.True(carousel.gameObject.activeInHierarchy);
-            Assert.Single(carousel.m_ListImage);
-            Assert.NotNull(carousel.m_ListImage[0].transform.GetChild(0).GetComponent<UnityEngine.UI.Image>().sprite);
+            Assert.Equal(2, carousel.m_ListImage.Count);
+            Assert.NotNull(carousel.m_ListImage[1].transform.GetChild(0).GetComponent<UnityEngine.UI.Image>().sprite);
+
+            string frame = "Canvas/m_ContentLotAppart/CarouselAppartement/";
+            Assert.False(Find(frame + "m_LeftButton").activeSelf);
+            session.Run("click " + frame + "m_RightButton", "wait 0.2");
+            Assert.Equal(Vector2.zero, ((RectTransform)carousel.m_ListImage[1].transform).anchoredPosition);
+            Assert.True(Find(frame + "m_LeftButton").activeSelf);
+            Assert.False(Find(frame + "m_RightButton").activeSelf);
+        }
+    }
+
+    // J16 : chaque bouton du pied de page ouvre sa page seule, prend la couleur active et envoie la page vue.
+    [Fact]
+    public void FooterButtonsOpenTheirPages()
+    {
+        using (Session session = new Session())
+        {
+            session.Login();
+            CanvasManager canvas = CanvasManager.instance;
+            GameObject[] pages = { canvas.m_ContentLotAppart, canvas.m_ContentCalendar, canvas.m_ContentConfigurator, canvas.m_ContentMyProject };
+            for (int i = pages.Length - 1; i >= 0; i--)
+            {
+                session.Run("click Canvas/Footer/Buttons/m_FooterButton" + i);
+                Assert.Equal(new[] { i }, Enumerable.Range(0, pages.Length).Where(p => pages[p].activeSelf));
+                Assert.All(Enumerable.Range(0, pages.Length), b => Assert.Equal(b == i ? canvas.m_FooterActivateColor : canvas.m_FooterDesactivateColor,
+                    Find("Canvas/Footer/Buttons/m_FooterButton" + b + "/Text").GetComponent<TMPro.TextMeshProUGUI>().color));
+            }
+            string events = session.DataFile("db/event.json");
+            session.Until(() => File.ReadAllText(events).Contains("\"label\":\"Accueil\""));
+            Assert.Contains("\"label\":\"Mon projet\"", File.ReadAllText(events));
+        }
+    }
+
+    // J60 : le compteur d'images, cache au depart, s'affiche par Ctrl+K.
+    [Fact]
+    public void CtrlKShowsTheFrameCounter()
+    {
+        using (Session session = new Session())
+        {
+            session.Login();
+            Assert.Equal("", session.Run("show Canvas/m_FPSCount"));
+            session.Run("key LeftControl down", "key K press", "key LeftControl up", "wait 0.1");
+            Assert.EndsWith(" FPS\"\n", session.Run("show Canvas/m_FPSCount"));
         }
     }
 
