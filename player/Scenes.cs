@@ -493,9 +493,12 @@ namespace DivePlayer
                 case "m_FaienceIterationPrefab":
                     return Wiring.Prefab(field, typeof(Image), typeof(Button), typeof(FaienceIteration));
                 case "m_ObjectIterationPrefab":
-                    return Wiring.Prefab(field, typeof(Image), typeof(Button), typeof(ObjectListIteration));
                 case "m_ModelPrefab":
-                    return Wiring.Prefab(field, typeof(Image), typeof(Button), typeof(ObjectMenuiserieIteration));
+                    GameObject item = Wiring.Prefab(field, typeof(Image), typeof(Button),
+                        field == "m_ModelPrefab" ? typeof(ObjectMenuiserieIteration) : typeof(ObjectListIteration));
+                    // La fiche de l'objet, que ToggleInformation ouvre et ferme.
+                    item.GetComponent<ObjectListIteration>().m_InfoGO = Popup("m_InfoGO", item.transform);
+                    return item;
                 case "m_PorteTypePrefab":
                     return Wiring.Prefab(field, typeof(Image), typeof(Button), typeof(PorteTypeButton));
                 case "m_PorteModelPrefab":

@@ -36,6 +36,7 @@ public class CategoryJobTests
             FurnitureBehaviour socket = ObjectManager.instance.m_ObjectsInfo.Single(f => f.name == "Prise 16A");
             session.Run("pick \"m_ObjNull/Prise 16A/Objet/Objet/Modele/Prise_0\"", "click Canvas/m_ElectriqueGeneralModifier", "click Canvas/m_ElectriqueModifierPopup/m_LabelTitlePrefab(Clone)",
                 "click \"" + list + "List/Content/m_ObjectIterationPrefab(Clone)[1]\"");
+            Assert.All(UnityEngine.Object.FindObjectsOfType<ObjectListIteration>(), row => Assert.False(row.m_InfoGO.activeSelf));
             session.Until(() => socket.m_ObjectInfo.id == 3);
             session.Run("click \"" + list + "Buttons/Validate\"");
             session.Until(() => (int?)Row(session, TypeModification.Modify)?["currentObjectID"] == 3);
