@@ -74,7 +74,7 @@ public class SampleJobTests
         }
     }
 
-    // La visionneuse seule (--import) : le modele, ses meubles par nom d'objet et ses etiquettes, la camera sur la vue exterieure.
+    // La visionneuse seule (--import) : le modele, ses meubles par nom d'objet et ses etiquettes, la camera sur la vue exterieure puis interieure.
     [Fact]
     public void StandaloneViewerLoadsTheApartmentAndItsLabels()
     {
@@ -91,6 +91,10 @@ public class SampleJobTests
                 Assert.Equal(new[] { 1, 2 }, floor.m_AllMaterial.Select(m => m.id));
                 Assert.Contains("Porte_0 @(-4, 0, 1.95)", session.Run("show ObjNull"));
                 Assert.Equal(new Vector3(-3.5f, -2f, 2f), Object.FindObjectOfType<Light>().transform.position);
+                Assert.True(Vector3.Distance(new Vector3(-1, 12, 10), Camera.main.transform.position) < 0.01f);
+
+                session.Run("call ImportAppartement.ChangeCameraView", "wait 0.5");
+                Assert.True(Vector3.Distance(new Vector3(-2, 1.6f, 1), Camera.main.transform.position) < 0.01f);
             }
         }
         finally

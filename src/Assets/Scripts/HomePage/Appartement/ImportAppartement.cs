@@ -237,9 +237,6 @@ public class ImportAppartement : MonoBehaviour
 	void SetOrbitView(Vector3 camera, Vector3 center)
 	{
         m_MainCam.SetSpherical(center, camera);
-
-        //Adapt to the orbit convention
-        m_MainCam.spherical.phi -= 90;
     }
 
     IEnumerator LoadConfiguration()
