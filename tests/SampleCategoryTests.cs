@@ -61,9 +61,9 @@ public class SampleCategoryTests
         }
     }
 
-    // Salle de bain : choisir la piece par son etiquette, puis un autre mitigeur pour le robinet pose.
+    // Salle de bain : choisir la piece par son etiquette, puis un autre mitigeur pour le robinet pose, puis la baignoire.
     [Fact]
-    public void BathroomTapModelChangeIsSaved()
+    public void BathroomTapChangeAndBathSwapAreSaved()
     {
         using (Session session = new Session())
         {
@@ -80,6 +80,16 @@ public class SampleCategoryTests
             session.Until(() => sdb.m_ModificationList.Count == 1 && sdb.m_ModificationList[0].id != 0);
             Assert.Contains("\"currentObjectID\":21", File.ReadAllText(session.DataFile("db/sdb.json")));
             Assert.Equal("Salle de bain", sdb.m_ModificationList[0].emplacement);
+
+            // La zone baignoire/douche du sol de la piece montre le bouton d'echange ; la baignoire remplace la douche.
+            Assert.True(sdb.m_SwitchDoucheBainButton.gameObject.activeSelf);
+            session.Run("call MIVATIXSalleDeBain.ToggleSwitchDB true", "call MIVATIXSalleDeBain.SetTypeToHighlight 247", "pick m_ObjNull/Douche_SDEB_01");
+            Object.FindObjectsOfType<TypeMaterialManager>().First(title => title.m_TypeName.text == "Baignoire").GetComponent<Button>().Press();
+            ObjectListIteration bath = Object.FindObjectsOfType<ObjectListIteration>().First(row => row.m_LinkedObject.id == 27);
+            bath.GetComponent<Button>().Press();
+            session.Run("wait 1");
+            bath.transform.parent.parent.parent.Find("Buttons/Validate").GetComponent<Button>().Press();
+            session.Until(() => File.ReadAllText(session.DataFile("db/sdb.json")).Contains("\"baseObjectID\":28,\"currentObjectID\":27"));
         }
     }
 
