@@ -9,7 +9,7 @@ public class SampleCategoryTests
 {
     private const string Etage = "Appartement/Appartement/Appartement/Etage_0/";
 
-    // Un interrupteur ajoute sur un mur de la zone electrique, puis le plafonnier du sejour lie a lui.
+    // Un interrupteur ajoute sur un mur de la zone electrique, enregistre avec sa piece, puis le plafonnier du sejour lie a lui.
     [Fact]
     public void AddedSwitchIsSavedAndTheCeilingLightLinkedToIt()
     {
@@ -20,7 +20,9 @@ public class SampleCategoryTests
                 "pick " + Etage + "Mur_MPeinture_01/full0/Mur_MPeinture_01_Wall_Full_right_0", "wait 3");
             MIVATIXElectrique elec = (MIVATIXElectrique)MIVATIXManager.instance.GetMIVATIXParentByTag("electrique");
             session.Until(() => elec.m_ModificationList.Any(m => m.modificationType == (int)TypeModification.Add && m.id != 0));
-            Assert.Equal(11, elec.m_ModificationList.First(m => m.modificationType == (int)TypeModification.Add).currentObjectID);
+            ModificationElectrique added = elec.m_ModificationList.First(m => m.modificationType == (int)TypeModification.Add);
+            Assert.Equal(11, added.currentObjectID);
+            Assert.Equal("Séjour", added.emplacement);
 
             session.Run("call CanvasManager.ToggleLinkMenuElectric true", "pick m_ObjNull/Plafonnier_SEJO_01");
             session.Until(() => elec.m_ModificationList.Any(m => m.modificationType == (int)TypeModification.LinkLampe && m.id != 0));

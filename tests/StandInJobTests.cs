@@ -70,7 +70,7 @@ public class StandInJobTests
     }
 
     // Une arrivee d'eau ajoutee sur un mur de la zone de plomberie : son modele vient du dossier des modeles, elle est posee
-    // contre ce mur et enregistree.
+    // au pied de ce mur et enregistree avec sa piece.
     [Fact]
     public void AddedWaterInletIsPlacedOnTheWallAndSaved()
     {
@@ -83,6 +83,7 @@ public class StandInJobTests
             session.Until(() => File.Exists(saved) && File.ReadAllText(saved).Contains("\"baseObjectID\":824"));
             Vector3 inlet = PlayerHost.Find("m_ObjNull/Arrivée d'eau").transform.position;
             Assert.Equal(-2.01f, inlet.x, 2);
+            Assert.Equal(0.01f, inlet.y, 3);
             Assert.Equal(0.11f, inlet.z, 2);
             Assert.Contains("\"emplacement\":\"Séjour\"", File.ReadAllText(saved));
         }
