@@ -10,7 +10,7 @@ public class SampleCategoryTests
 {
     private const string Etage = "Appartement/Appartement/Appartement/Etage_0/";
 
-    // Un interrupteur ajoute sur un mur de la zone electrique, puis le plafonnier du sejour lie a lui.
+    // Un interrupteur ajoute sur un mur de la zone electrique, enregistre avec sa piece, puis le plafonnier du sejour lie a lui.
     [Fact]
     public void AddedSwitchIsSavedAndTheCeilingLightLinkedToIt()
     {
@@ -21,7 +21,9 @@ public class SampleCategoryTests
                 "pick " + Etage + "Mur_MPeinture_01/full0/Mur_MPeinture_01_Wall_Full_right_0", "wait 3");
             MIVATIXElectrique elec = (MIVATIXElectrique)MIVATIXManager.instance.GetMIVATIXParentByTag("electrique");
             session.Until(() => elec.m_ModificationList.Any(m => m.modificationType == (int)TypeModification.Add && m.id != 0));
-            Assert.Equal(11, elec.m_ModificationList.First(m => m.modificationType == (int)TypeModification.Add).currentObjectID);
+            ModificationElectrique added = elec.m_ModificationList.First(m => m.modificationType == (int)TypeModification.Add);
+            Assert.Equal(11, added.currentObjectID);
+            Assert.Equal("Séjour", added.emplacement);
 
             session.Run("call CanvasManager.ToggleLinkMenuElectric true", "pick m_ObjNull/Plafonnier_SEJO_01");
             session.Until(() => elec.m_ModificationList.Any(m => m.modificationType == (int)TypeModification.LinkLampe && m.id != 0));
@@ -70,9 +72,9 @@ public class SampleCategoryTests
         }
     }
 
-    // Salle de bain : choisir la piece par son etiquette, puis un autre mitigeur pour le robinet pose.
+    // Salle de bain : choisir la piece par son etiquette, puis un autre mitigeur pour le robinet pose, puis la baignoire.
     [Fact]
-    public void BathroomTapModelChangeIsSaved()
+    public void BathroomTapChangeAndBathSwapAreSaved()
     {
         using (Session session = new Session())
         {
@@ -89,6 +91,16 @@ public class SampleCategoryTests
             session.Until(() => sdb.m_ModificationList.Count == 1 && sdb.m_ModificationList[0].id != 0);
             Assert.Contains("\"currentObjectID\":21", File.ReadAllText(session.DataFile("db/sdb.json")));
             Assert.Equal("Salle de bain", sdb.m_ModificationList[0].emplacement);
+
+            // La zone baignoire/douche du sol de la piece montre le bouton d'echange ; la baignoire remplace la douche.
+            Assert.True(sdb.m_SwitchDoucheBainButton.gameObject.activeSelf);
+            session.Run("call MIVATIXSalleDeBain.ToggleSwitchDB true", "call MIVATIXSalleDeBain.SetTypeToHighlight 247", "pick m_ObjNull/Douche_SDEB_01");
+            Object.FindObjectsOfType<TypeMaterialManager>().First(title => title.m_TypeName.text == "Baignoire").GetComponent<Button>().Press();
+            ObjectListIteration bath = Object.FindObjectsOfType<ObjectListIteration>().First(row => row.m_LinkedObject.id == 27);
+            bath.GetComponent<Button>().Press();
+            session.Run("wait 1");
+            bath.transform.parent.parent.parent.Find("Buttons/Validate").GetComponent<Button>().Press();
+            session.Until(() => File.ReadAllText(session.DataFile("db/sdb.json")).Contains("\"baseObjectID\":28,\"currentObjectID\":27"));
         }
     }
 
