@@ -70,7 +70,7 @@ public class StandInJobTests
     }
 
     // Une arrivee d'eau ajoutee sur un mur de la zone de plomberie : son modele vient du dossier des modeles, elle est posee
-    // au pied de ce mur et enregistree avec sa piece.
+    // au pied de ce mur, tournee vers la salle de bain, et enregistree avec sa piece.
     [Fact]
     public void AddedWaterInletIsPlacedOnTheWallAndSaved()
     {
@@ -78,14 +78,14 @@ public class StandInJobTests
         {
             session.Login();
             session.Run("call MIVATIXManager.OpenMIVATIX \"plomberie\"", "wait 1.5", "call MIVATIXManager.CreateNewObject 8",
-                "pick " + Etage + "Mur_MPeinture_01/full0/Mur_MPeinture_01_Wall_Full_right_0");
+                "pick " + Etage + "Mur_MPeinture_07/full0/Mur_MPeinture_07_Wall_Full_right_0");
             string saved = session.DataFile("db/plomberie.json");
             session.Until(() => File.Exists(saved) && File.ReadAllText(saved).Contains("\"baseObjectID\":824"));
             Vector3 inlet = PlayerHost.Find("m_ObjNull/Arrivée d'eau").transform.position;
-            Assert.Equal(-2.01f, inlet.x, 2);
+            Assert.Equal(-7.94f, inlet.x, 2);
             Assert.Equal(0.01f, inlet.y, 3);
             Assert.Equal(0.11f, inlet.z, 2);
-            Assert.Contains("\"emplacement\":\"Séjour\"", File.ReadAllText(saved));
+            Assert.Contains("\"emplacement\":\"Salle de bain\"", File.ReadAllText(saved));
         }
     }
 

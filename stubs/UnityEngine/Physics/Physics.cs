@@ -123,7 +123,7 @@ namespace UnityEngine
                 float t1 = (min[axis] - origin[axis]) / direction[axis];
                 float t2 = (max[axis] - origin[axis]) / direction[axis];
                 float sign = -1f;
-                if (t1 > t2)
+                if (direction[axis] < 0f)
                 {
                     float tmp = t1;
                     t1 = t2;
