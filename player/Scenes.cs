@@ -420,8 +420,7 @@ namespace DivePlayer
             GameObject head = Root("HeadLight", cam, typeof(Light));
             lights.m_HeadLight = head.GetComponent<Light>();
             loader.m_HeadLight = head;
-            lights.m_TimeSlider = Ui<Slider>("m_TimeSlider", popup.transform);
-            lights.m_TimeSlider.onValueChanged.AddPersistentListener(lights, "SlideTime");
+            lights.m_TimeSlider = BoundSlider("m_TimeSlider", popup.transform, lights, "SlideTime");
             Toggle toggle = Ui<Toggle>("HeadLightToggle", popup.transform);
             toggle.isOn = true;
             toggle.onValueChanged.AddPersistentListener(loader, "ToggleHeadLight", toggle.gameObject);
@@ -573,6 +572,22 @@ namespace DivePlayer
             // Les listes de choix gardent leur titre et leur bouton de fermeture.
             manager.m_ElectriqueModifierPopup = Fixed("m_ElectriqueModifierPopup", canvas, "Title", "Close");
             manager.m_ModificationChoicePanelPorte = Fixed("m_ModificationChoicePanelPorte", canvas, "Title", "Close");
+            // Les curseurs, en bas a droite, deplacent l'objet electrique ou de plomberie choisi le long de son mur.
+            manager.m_LeftRightSliderElectrique = BoundSlider("m_LeftRightSliderElectrique", canvas, manager, "UpdatePositionSliderXElectrique");
+            manager.m_TopDownSliderElectrique = BoundSlider("m_TopDownSliderElectrique", canvas, manager, "UpdatePositionSliderYElectrique");
+            manager.m_LeftRightSliderPlomberie = BoundSlider("m_LeftRightSliderPlomberie", canvas, manager, "UpdatePositionSliderXPlomberie");
+            Slider[] sliders = { manager.m_LeftRightSliderElectrique, manager.m_TopDownSliderElectrique, manager.m_LeftRightSliderPlomberie };
+            for (int i = 0; i < sliders.Length; i++)
+            {
+                ((RectTransform)sliders[i].transform).anchoredPosition = new Vector2(Screen.width / 2f - 240, 60 - Screen.height / 2f + 110 * i);
+            }
+        }
+
+        private static Slider BoundSlider(string name, Transform parent, MonoBehaviour target, string method)
+        {
+            Slider slider = Ui<Slider>(name, parent);
+            slider.onValueChanged.AddPersistentListener(target, method);
+            return slider;
         }
 
         private static GameObject Fixed(string name, Transform parent, params string[] children)

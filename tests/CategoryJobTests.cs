@@ -60,11 +60,11 @@ public class CategoryJobTests
                 "mouse 600 300 up", "call MIVATIXManager.CreateNewObject 2",
                 "pick Appartement/Appartement/Appartement/Etage_0/Mur_MPeinture_03/full0/Mur_MPeinture_03_Wall_Full_right_0", "wait 3",
                 "pick \"m_ObjNull/Interrupteur simple/Objet/Objet/Modele/Interrupteur_0\"", "wait 0.5", "slide Canvas/m_LeftRightSliderElectrique -0.3",
-                "call CanvasManager.UpdatePositionSliderXElectrique", "wait 0.5", "click Canvas/m_ValidatePositionButtonElectrique");
+                "wait 0.5", "click Canvas/m_ValidatePositionButtonElectrique");
             session.Until(() => Row(session, TypeModification.Add) is JsonNode added && (double)added["currentPositionZ"] - (double)added["basePositionZ"] > 0.29);
 
             session.Run("pick m_ObjNull/Prise_SEJO_01/Objet/Objet/Modele/Prise_0", "wait 0.5",
-                "slide Canvas/m_LeftRightSliderElectrique 0.5", "call CanvasManager.UpdatePositionSliderXElectrique", "wait 0.5");
+                "slide Canvas/m_LeftRightSliderElectrique 0.5", "wait 0.5");
             FurnitureBehaviour socket = ObjectManager.instance.m_ObjectsInfo.Single(f => f.name == "Prise_SEJO_01");
             Assert.Equal(-1f, socket.transform.position.x, 2);
 

@@ -47,7 +47,7 @@ public class SampleCategoryTests
             Assert.Equal(13, added.currentObjectID);
 
             session.Run("pick m_ObjNull/Plafonnier/Objet/Objet/Modele/Plafonnier_0", "wait 0.5", "slide Canvas/m_LeftRightSliderElectrique 0.5",
-                "call CanvasManager.UpdatePositionSliderXElectrique", "wait 0.5", "click Canvas/m_ValidatePositionButtonElectrique");
+                "wait 0.5", "click Canvas/m_ValidatePositionButtonElectrique");
             session.Until(() => JsonNode.Parse(File.ReadAllText(session.DataFile("db/elec.json"))).AsArray()
                 .Any(row => (int)row["id"] == added.id && Mathf.Abs((float)row["currentPositionX"] - added.basePositionX - 0.5f) < 0.01f));
             Assert.DoesNotContain("NullReferenceException", session.Log);
