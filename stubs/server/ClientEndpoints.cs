@@ -38,12 +38,12 @@ namespace DiveServer
 
         private static string Log(Req r, string kind)
         {
-            JsonObject row = new JsonObject { ["kind"] = kind, ["created_at"] = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture) };
+            JsonObject row = new JsonObject();
             foreach (string key in r.Form.Keys)
             {
                 row[key] = r.S(key);
             }
-            return r.Db.Insert("event", row).ToString(CultureInfo.InvariantCulture);
+            return r.Db.Event(kind, row).ToString(CultureInfo.InvariantCulture);
         }
 
         public static void Map(Dictionary<string, Func<Req, string>> h)
@@ -84,10 +84,8 @@ namespace DiveServer
                 client["password"] = password;
                 client["password_set"] = 0;
                 r.Db.Save("client");
-                r.Db.Insert("event", new JsonObject
+                r.Db.Event("reset_password_mail", new JsonObject
                 {
-                    ["kind"] = "reset_password_mail",
-                    ["created_at"] = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture),
                     ["client_id"] = Store.Int(client["id"]),
                     ["mail"] = Store.Text(client["mail"]),
                     ["password"] = password

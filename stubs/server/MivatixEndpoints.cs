@@ -169,10 +169,8 @@ namespace DiveServer
                 .Where(o => Store.Int(o["appart_id"]) == r.I("appart_id")));
             h["MIVATIX/UpdateCustomModification.php"] = r => Upsert(r, "option_choice");
             h["MIVATIX/DeleteCustomModification.php"] = r => Delete(r, "option_choice");
-            h["MIVATIX/SendCustomMail.php"] = r => r.Db.Insert("event", new JsonObject
+            h["MIVATIX/SendCustomMail.php"] = r => r.Db.Event("custom_mail", new JsonObject
             {
-                ["kind"] = "custom_mail",
-                ["created_at"] = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture),
                 ["appart_id"] = r.I("id"),
                 ["user_id"] = r.I("user_id"),
                 ["options"] = string.Join("/", r.Db.Where("option_choice", "appart_id", r.I("id")).Where(o => Store.Int(o["user_id"]) == r.I("user_id")).Select(o => Store.Text(o["custom_id"])))

@@ -59,6 +59,17 @@ namespace DiveServer
             return id;
         }
 
+        // Ligne du journal "event" : son genre et sa date, puis les champs donnés
+        public int Event(string kind, JsonObject fields)
+        {
+            JsonObject row = new JsonObject { ["kind"] = kind, ["created_at"] = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss", Inv) };
+            foreach (KeyValuePair<string, JsonNode> field in fields)
+            {
+                row[field.Key] = field.Value?.DeepClone();
+            }
+            return Insert("event", row);
+        }
+
         public bool Delete(string table, int id)
         {
             int removed = All(table).RemoveAll(r => Int(r["id"]) == id);
