@@ -195,6 +195,7 @@ namespace DivePlayer
                 manager.m_MIVATIXList.Add(null);
                 manager.m_MIVATIXList.Add(null);
                 manager.m_LoadingOrder.Add(TypeMIVATIX.Options);
+                Propagation(canvasManager, canvas.transform, manager.GetComponentInChildren<MIVATIXElectrique>());
 
                 Wiring.Add<ObjectManager>(Root("ObjectManager", staging)).m_ModelPath = LoadingManager.root + "library/models";
                 Partitions(Wiring.Add<CloisonManager>(Root("CloisonManager", staging)), canvasManager, staging);
@@ -569,6 +570,13 @@ namespace DivePlayer
             fullScreen.SetActive(false);
             manager.m_FSPlan = Ui<Image>("m_FSPlan", fullScreen.transform);
             manager.m_CarouselPlan = CarouselFrame("m_CarouselPlan", fullScreen.transform, 0);
+            // La liste des appartements dans le cadre que OpenListAppart ouvre et ferme, et le bouton qui l'ouvre en haut a droite.
+            manager.m_CanvasListAppart = Wiring.Ui("m_CanvasListAppart", canvas);
+            manager.m_ListAppart = Wiring.Ui("m_ListAppart", manager.m_CanvasListAppart.transform);
+            Button apartments = Ui<Button>("ListeAppartements", canvas);
+            apartments.onClick.AddPersistentListener(manager, "OpenListAppart", false);
+            ((RectTransform)apartments.transform).anchoredPosition = new Vector2(Screen.width / 2f - 80, Screen.height / 2f - 30);
+            manager.m_ResetPosErrorPopupEP = Popup("m_ResetPosErrorPopupEP", canvas);
             // Les listes de choix gardent leur titre et leur bouton de fermeture.
             manager.m_ElectriqueModifierPopup = Fixed("m_ElectriqueModifierPopup", canvas, "Title", "Close");
             manager.m_ModificationChoicePanelPorte = Fixed("m_ModificationChoicePanelPorte", canvas, "Title", "Close");
@@ -581,6 +589,19 @@ namespace DivePlayer
             {
                 ((RectTransform)sliders[i].transform).anchoredPosition = new Vector2(Screen.width / 2f - 240, 60 - Screen.height / 2f + 110 * i);
             }
+        }
+
+        // La proposition d'appliquer le nouveau modele d'une prise ou d'un interrupteur aux identiques : Oui l'applique, et
+        // chacun de ses deux boutons la ferme.
+        private static void Propagation(CanvasManager manager, Transform canvas, MIVATIXElectrique elec)
+        {
+            manager.m_PropagateElecPanel = Popup("m_PropagateElecPanel", canvas);
+            manager.m_PropagateElecText = Ui<TextMeshProUGUI>("m_PropagateElecText", manager.m_PropagateElecPanel.transform);
+            manager.m_PropagateElecPrice = Ui<TextMeshProUGUI>("m_PropagateElecPrice", manager.m_PropagateElecPanel.transform);
+            Button yes = Ui<Button>("Oui", manager.m_PropagateElecPanel.transform);
+            yes.onClick.AddPersistentListener(elec, "PropagateElecChangeToAll");
+            yes.onClick.AddPersistentListener(elec, "TogglePropagationPanel", false);
+            Bind("Non", manager.m_PropagateElecPanel.transform, elec, "TogglePropagationPanel", false);
         }
 
         private static Slider BoundSlider(string name, Transform parent, MonoBehaviour target, string method)

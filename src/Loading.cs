@@ -231,7 +231,6 @@ public class LoadFile : MonoBehaviour
         StartCoroutine(CanvasManager.instance.GetAuthorisationInterface());
         StartCoroutine(GetRender());
         StartCoroutine(Set360ButtonInteractivity());
-        CanvasManager.instance.CarouselCouroutine("../../../.." + m_CurrentAppart.filePath + "sampleImage/", CanvasManager.instance.m_CarouselAppartement, "sampleImage");
         CanvasManager.instance.CarouselCouroutine("../../../../library/architecture/p" + idProgram + "/programCarousel/", CanvasManager.instance.m_CarouselProgram, "programCarousel");
         CanvasManager.instance.SetClientInfo(ClientManager.instance.m_Client);
         CanvasManager.instance.SetInfoOnSelectAppart(m_CurrentAppart);

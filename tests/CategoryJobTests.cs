@@ -24,7 +24,8 @@ public class CategoryJobTests
         }
     }
 
-    // J41 : changer le modele d'une prise ajoutee met a jour sa ligne de changement de modele, et Reset la supprime.
+    // J41 : changer le modele d'une prise ajoutee met a jour sa ligne de changement de modele, s'applique sur demande aux prises
+    // identiques, et Reset la supprime.
     [Fact]
     public void AddedSocketModelChangeKeepsOneRowThatResetRemoves()
     {
@@ -41,15 +42,20 @@ public class CategoryJobTests
             session.Run("click \"" + list + "Buttons/Validate\"");
             session.Until(() => (int?)Row(session, TypeModification.Modify)?["currentObjectID"] == 3);
             Assert.Equal(2, Rows(session, "elec").Count);
+            // Les deux prises du modele de base de l'ajoutee, a 45 chacune, prennent le nouveau modele avec chacune sa ligne.
+            Assert.Equal("Prix des modifications : \n 90€", CanvasManager.instance.m_PropagateElecPrice.text);
+            session.Run("click Canvas/m_PropagateElecPanel/Oui");
+            session.Until(() => Rows(session, "elec").Count(r => (int)r["modificationType"] == (int)TypeModification.Modify && (int)r["furnitureID"] != 0) == 2);
+            Assert.All(new[] { "Prise_SEJO_01", "Prise_CHPA_01" }, name => Assert.Equal(3, ObjectManager.instance.m_ObjectsInfo.Single(f => f.name == name).m_ObjectInfo.id));
 
             session.Run("click Canvas/m_ElectriqueGeneralModifier", "click Canvas/m_ElectriqueModifierPopup/m_LabelTitlePrefab(Clone)", "click \"" + list + "Buttons/Reset\"");
-            session.Until(() => Row(session, TypeModification.Modify) == null);
+            session.Until(() => !Rows(session, "elec").Any(r => (int)r["modificationType"] == (int)TypeModification.Modify && (int)r["furnitureID"] == 0));
         }
     }
 
     // J40 : un interrupteur ajoute dans la chambre, hors de la sphere de l'etiquette de la fenetre, deplace au curseur, se valide
-    // et sa ligne d'ajout prend la position ; la prise du sejour deplacee reste ou il l'a mise, et sa ligne de deplacement garde sa
-    // base et cette position.
+    // et sa ligne d'ajout prend la position, sans message d'erreur de remise en place ; la prise du sejour deplacee reste ou il
+    // l'a mise, et sa ligne de deplacement garde sa base et cette position.
     [Fact]
     public void SwitchAndSocketMovedBySliderKeepTheirRows()
     {
@@ -62,6 +68,7 @@ public class CategoryJobTests
                 "pick \"m_ObjNull/Interrupteur simple/Objet/Objet/Modele/Interrupteur_0\"", "wait 0.5", "slide Canvas/m_LeftRightSliderElectrique -0.3",
                 "wait 0.5", "click Canvas/m_ValidatePositionButtonElectrique");
             session.Until(() => Row(session, TypeModification.Add) is JsonNode added && (double)added["currentPositionZ"] - (double)added["basePositionZ"] > 0.29);
+            Assert.False(CanvasManager.instance.m_ResetPosErrorPopupEP.activeSelf);
 
             session.Run("pick m_ObjNull/Prise_SEJO_01/Objet/Objet/Modele/Prise_0", "wait 0.5",
                 "slide Canvas/m_LeftRightSliderElectrique 0.5", "wait 0.5");
@@ -74,6 +81,12 @@ public class CategoryJobTests
             Assert.Equal(-1.5, (double)row["basePositionX"], 2);
             Assert.Equal(-1, (double)row["currentPositionX"], 2);
             Assert.Equal(-1f, socket.transform.position.x, 2);
+
+            // J55 : la ligne de deplacement supprimee depuis Mon projet, la prise revient a sa base et y reste.
+            session.Run("call CanvasManager.PopulateModificationList Elec",
+                "click \"Canvas/m_ModificationScroll/m_Content/m_PieceTitlePrefab(Clone)[1]/m_ModificationElementPrefab(Clone)/m_DeleteButton\"", "wait 1");
+            session.Until(() => Row(session, TypeModification.Move) == null);
+            Assert.Equal(-1.5f, socket.transform.position.x, 2);
         }
     }
 

@@ -161,7 +161,7 @@ public class HomeTests
             string gestion = Path.Combine(Application.persistentDataPath, "gestion");
             string model = Path.Combine(gestion, "appartement", "a1", "a1model_appartement.gltf");
             File.WriteAllText(Path.Combine(gestion, "ancien.txt"), "");
-            session.Run("click Canvas/m_ListAppart/m_AppartButtonPrefab(Clone)[2]");
+            session.Run("click Canvas/ListeAppartements", "click Canvas/m_CanvasListAppart/m_ListAppart/m_AppartButtonPrefab(Clone)[2]");
 
             Assert.False(File.Exists(Path.Combine(gestion, "ancien.txt")));
             session.Until(() => File.Exists(model));
@@ -175,7 +175,7 @@ public class HomeTests
         using (Session session = new Session())
         {
             session.Login();
-            session.Run("click Canvas/m_ListAppart/m_AppartButtonPrefab(Clone)[3]");
+            session.Run("click Canvas/ListeAppartements", "click Canvas/m_CanvasListAppart/m_ListAppart/m_AppartButtonPrefab(Clone)[3]");
             session.Until(() => Engine.activeScene == 0 && Shown(Popup + "m_ConnexionPopUp"));
 
             Assert.Single(UnityEngine.Object.FindObjectsOfType<ClientManager>());

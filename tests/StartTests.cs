@@ -14,7 +14,7 @@ public class StartTests
 
             Assert.Contains("m_ClientName \"Jeanne Martin\"", screen);
             Assert.Contains("m_DisplayAppartName \"A01\"", screen);
-            Assert.Contains("Text \"A02\"", screen);
+            Assert.Contains("Text \"A02\"", session.Run("click Canvas/ListeAppartements", "show Canvas/m_CanvasListAppart"));
             Assert.Contains("Porte_SEJO_CHPA", session.Run("show Appartement/Appartement/Appartement/Etage_0/Mur_Mint_01"));
             Assert.Contains("Sol Séjour", session.Run("show m_LabelNull/m_LabelSol"));
         }

@@ -36,8 +36,8 @@ public class ViewerListTests
         using (Session session = new Session())
         {
             session.Login();
-            Transform apartments = CanvasManager.instance.m_ListAppart.transform;
-            apartments.GetChild(1).GetComponent<Button>().Press();
+            string apartments = "click Canvas/m_CanvasListAppart/m_ListAppart/m_AppartButtonPrefab(Clone)";
+            session.Run("click Canvas/ListeAppartements", apartments + "[1]");
             Assert.Equal(new[] { "RDC", "1" }, Floors());
             session.Until(() => CanvasManager.instance.m_Label360.transform.Find("Vue Etage") is Transform label && label.GetComponent<LabelComponent>().m_IsLoaded);
 
@@ -45,7 +45,7 @@ public class ViewerListTests
             Assert.Equal(13, PlayerHost.Find("m_LabelNull/m_Label360/Vue Etage/Icon").layer);
             Assert.NotEqual(13, PlayerHost.Find("m_LabelNull/m_Label360/Vue Séjour/Icon").layer);
 
-            apartments.GetChild(0).GetComponent<Button>().Press();
+            session.Run("click Canvas/ListeAppartements", apartments + "[0]");
             Assert.Equal(new[] { "RDC" }, Floors());
         }
     }

@@ -14,7 +14,7 @@ public class ViewerSceneTests
     }
 
     // J15 : la page du lot montre les deux images de l'appartement dans son carrousel ; sa fleche droite amene la seconde a
-    // sa place et fait paraitre la fleche gauche.
+    // sa place et fait paraitre la fleche gauche. Un autre appartement montre les siennes une fois chacune.
     [Fact]
     public void ApartmentCarouselShowsItsImages()
     {
@@ -33,6 +33,13 @@ public class ViewerSceneTests
             Assert.Equal(Vector2.zero, ((RectTransform)carousel.m_ListImage[1].transform).anchoredPosition);
             Assert.True(Find(frame + "m_LeftButton").activeSelf);
             Assert.False(Find(frame + "m_RightButton").activeSelf);
+
+            // A02, choisi dans la liste, n'a qu'une image, chargee une fois ; la liste se ferme avec son cadre.
+            session.Run("click Canvas/ListeAppartements", "click Canvas/m_CanvasListAppart/m_ListAppart/m_AppartButtonPrefab(Clone)[1]");
+            Assert.False(CanvasManager.instance.m_ListAppart.activeInHierarchy);
+            session.Until(() => carousel.m_ListImage.Count > 0);
+            session.Run("wait 3");
+            Assert.Single(carousel.m_ListImage);
         }
     }
 

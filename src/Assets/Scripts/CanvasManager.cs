@@ -1535,6 +1535,7 @@ public class CanvasManager : MonoBehaviour
                                     basePosition = new Vector3(deplacementModif.basePositionX, deplacementModif.basePositionY, deplacementModif.basePositionZ);
                                 }
                                 actualFB.transform.position = basePosition;
+                                actualFB.GetComponent<MovementBehaviour>().DefineMovableType();
 
                                 mivatix.DeleteElectricityModification(actualFB, (int)TypeModification.Move);
                             }

@@ -1199,11 +1199,13 @@ public class MIVATIXElectrique : MIVATIXParent
         if(GetElecPart(caller.m_ObjectInfo) == 237)
         {
             m_LastPriseSelected = caller.m_ObjectInfo;
+            m_LastPriseOldSelected = caller.m_BaseObjectInfo;
             m_LastInterrupteurSelected = null;
         }
         else if(GetElecPart(caller.m_ObjectInfo) == 238)
         {
             m_LastInterrupteurSelected = caller.m_ObjectInfo;
+            m_LastInterrupteurOldSelected = caller.m_BaseObjectInfo;
             m_LastPriseSelected = null;
         }
     }
