@@ -1,3 +1,7 @@
+using System.IO;
+using System.Linq;
+using System.Text.Json.Nodes;
+using DivePlayer;
 using Xunit;
 
 public class PorteTests
@@ -23,6 +27,36 @@ public class PorteTests
             session.Until(() => session.Dossier()["porte"]["price"].GetValue<double>() > 0);
             Assert.Equal(79.2, session.Dossier()["porte"]["price"].GetValue<double>(), 3);
             Assert.Equal(0, session.Dossier()["plafond"]["price"].GetValue<double>());
+        }
+    }
+
+    // J36 : la poignee de la porte, posee sur son accroche, prend le modele choisi dans la liste ; validee, elle est
+    // enregistree et la fenetre de propagation chiffre les deux poignees de l'exemple (2 x 35 €), que la propagation
+    // enregistre toutes deux.
+    [Fact]
+    public void DoorHandleChangeIsSavedAndPropagated()
+    {
+        using (Session session = new Session())
+        {
+            session.Login();
+            string list = "Canvas/m_ModificationChoicePanelPorte/m_LabelListPrefab(Clone)/";
+            FurnitureBehaviour handle = ObjectManager.instance.m_ObjectsInfo.Single(f => f.name == "Poignee_SEJO_CHPA");
+            Assert.Equal(PlayerHost.Find("Appartement/Appartement/Appartement/Etage_0/Mur_Mint_01/Porte_SEJO_CHPA/Objet/Objet/Modele/Accroche_Poignee")
+                .transform.position, handle.transform.position);
+            session.Run("call MIVATIXManager.OpenMIVATIX \"porte\"", "wait 1.5", "pick Appartement/Appartement/Appartement/Etage_0/Mur_Mint_01/Porte_SEJO_CHPA",
+                "call MIVATIXPorte.SelectModificationPoignee", "click Canvas/m_ModificationChoicePanelPorte/m_LabelTitlePrefab(Clone)",
+                "click " + list + "List/Content/m_ObjectIterationPrefab(Clone)[1]");
+            session.Until(() => handle.m_ObjectInfo.id == 19);
+            session.Run("click " + list + "Buttons/Validate");
+            Assert.True(CanvasManager.instance.m_PropagatePortePanel.activeSelf);
+            Assert.Equal("Prix des modifications : \n 70€", CanvasManager.instance.m_PropagatePortePrice.text);
+
+            session.Run("call MIVATIXPorte.PropagateDoorChangeToAll");
+            session.Until(() => JsonNode.Parse(File.ReadAllText(session.DataFile("db/porte.json"))).AsArray().Count == 2);
+            JsonArray rows = JsonNode.Parse(File.ReadAllText(session.DataFile("db/porte.json"))).AsArray();
+            Assert.Equal(new[] { 24, 25 }, rows.Select(r => (int)r["furniture_id"]).OrderBy(id => id));
+            Assert.All(rows, r => Assert.Equal(19, (int)r["current_object_id"]));
+            Assert.All(rows, r => Assert.Equal(35, (double)r["modif_price"]));
         }
     }
 }
