@@ -195,7 +195,7 @@ namespace DivePlayer
                 manager.m_MIVATIXList.Add(null);
                 manager.m_MIVATIXList.Add(null);
                 manager.m_LoadingOrder.Add(TypeMIVATIX.Options);
-                Propagation(canvasManager, canvas.transform, manager.GetComponentInChildren<MIVATIXElectrique>());
+                Propagation(canvasManager, canvas.transform, manager);
 
                 Wiring.Add<ObjectManager>(Root("ObjectManager", staging)).m_ModelPath = LoadingManager.root + "library/models";
                 Partitions(Wiring.Add<CloisonManager>(Root("CloisonManager", staging)), canvasManager, staging);
@@ -591,17 +591,25 @@ namespace DivePlayer
             }
         }
 
-        // La proposition d'appliquer le nouveau modele d'une prise ou d'un interrupteur aux identiques : Oui l'applique, et
+        // Les propositions d'appliquer le nouveau modele d'un objet electrique ou d'une porte aux identiques : Oui l'applique, et
         // chacun de ses deux boutons la ferme.
-        private static void Propagation(CanvasManager manager, Transform canvas, MIVATIXElectrique elec)
+        private static void Propagation(CanvasManager canvas, Transform parent, MIVATIXManager manager)
         {
-            manager.m_PropagateElecPanel = Popup("m_PropagateElecPanel", canvas);
-            manager.m_PropagateElecText = Ui<TextMeshProUGUI>("m_PropagateElecText", manager.m_PropagateElecPanel.transform);
-            manager.m_PropagateElecPrice = Ui<TextMeshProUGUI>("m_PropagateElecPrice", manager.m_PropagateElecPanel.transform);
-            Button yes = Ui<Button>("Oui", manager.m_PropagateElecPanel.transform);
-            yes.onClick.AddPersistentListener(elec, "PropagateElecChangeToAll");
-            yes.onClick.AddPersistentListener(elec, "TogglePropagationPanel", false);
-            Bind("Non", manager.m_PropagateElecPanel.transform, elec, "TogglePropagationPanel", false);
+            canvas.m_PropagateElecPanel = Propose("m_PropagateElecPanel", parent, manager.GetComponentInChildren<MIVATIXElectrique>(), "PropagateElecChangeToAll");
+            canvas.m_PropagateElecText = Ui<TextMeshProUGUI>("m_PropagateElecText", canvas.m_PropagateElecPanel.transform);
+            canvas.m_PropagateElecPrice = Ui<TextMeshProUGUI>("m_PropagateElecPrice", canvas.m_PropagateElecPanel.transform);
+            canvas.m_PropagatePortePanel = Propose("m_PropagatePortePanel", parent, manager.GetComponentInChildren<MIVATIXPorte>(), "PropagateDoorChangeToAll");
+            canvas.m_PropagatePortePrice = Ui<TextMeshProUGUI>("m_PropagatePortePrice", canvas.m_PropagatePortePanel.transform);
+        }
+
+        private static GameObject Propose(string name, Transform parent, MonoBehaviour category, string propagate)
+        {
+            GameObject panel = Popup(name, parent);
+            Button yes = Ui<Button>("Oui", panel.transform);
+            yes.onClick.AddPersistentListener(category, propagate);
+            yes.onClick.AddPersistentListener(category, "TogglePropagationPanel", false);
+            Bind("Non", panel.transform, category, "TogglePropagationPanel", false);
+            return panel;
         }
 
         private static Slider BoundSlider(string name, Transform parent, MonoBehaviour target, string method)

@@ -51,7 +51,7 @@ public class PorteTests
             Assert.True(CanvasManager.instance.m_PropagatePortePanel.activeSelf);
             Assert.Equal("Prix des modifications : \n 70€", CanvasManager.instance.m_PropagatePortePrice.text);
 
-            session.Run("call MIVATIXPorte.PropagateDoorChangeToAll");
+            session.Run("click Canvas/m_PropagatePortePanel/Oui");
             session.Until(() => JsonNode.Parse(File.ReadAllText(session.DataFile("db/porte.json"))).AsArray().Count == 2);
             JsonArray rows = JsonNode.Parse(File.ReadAllText(session.DataFile("db/porte.json"))).AsArray();
             Assert.Equal(new[] { 24, 25 }, rows.Select(r => (int)r["furniture_id"]).OrderBy(id => id));
