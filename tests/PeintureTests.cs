@@ -1,8 +1,6 @@
 using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
-using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 
 public class PeintureTests
@@ -14,11 +12,7 @@ public class PeintureTests
         using (Session session = new Session())
         {
             session.Login();
-            session.Run("call MIVATIXManager.OpenMIVATIX \"peinture\"", "wait 1.5", "pick \"m_LabelNull/m_LabelPeinture/Murs Séjour\"");
-            Object.FindObjectsOfType<TypeMaterialManager>().First(title => title.m_TypeName.text == "Peinture").GetComponent<Button>().Press();
-            MaterialIteration blue = Object.FindObjectsOfType<MaterialIteration>().First(row => row.m_MaterialName.text == "Peinture bleue");
-            blue.GetComponent<Button>().Press();
-            blue.transform.parent.parent.parent.Find("Buttons/Validate").GetComponent<Button>().Press();
+            session.ChooseMaterial("peinture", "m_LabelNull/m_LabelPeinture/Murs Séjour", "Peinture", "Peinture bleue");
 
             MIVATIXPeinture peinture = (MIVATIXPeinture)MIVATIXManager.instance.GetMIVATIXParentByTag("peinture");
             session.Until(() => peinture.m_ModificationList.Count == 1 && peinture.m_ModificationList[0].id != 0);

@@ -2,7 +2,6 @@ using System.IO;
 using System.Linq;
 using DivePlayer;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 
 public class PlintheTests
@@ -14,11 +13,7 @@ public class PlintheTests
         using (Session session = new Session())
         {
             session.Login();
-            session.Run("call MIVATIXManager.OpenMIVATIX \"plinthe\"", "wait 1.5", "pick \"m_LabelNull/m_LabelPlinthe/Plinthes Séjour\"");
-            Object.FindObjectsOfType<TypeMaterialManager>().First(title => title.m_TypeName.text == "Bois").GetComponent<Button>().Press();
-            MaterialIteration oak = Object.FindObjectsOfType<MaterialIteration>().First(row => row.m_MaterialName.text == "Plinthe chêne");
-            oak.GetComponent<Button>().Press();
-            oak.transform.parent.parent.parent.Find("Buttons/Validate").GetComponent<Button>().Press();
+            session.ChooseMaterial("plinthe", "m_LabelNull/m_LabelPlinthe/Plinthes Séjour", "Bois", "Plinthe chêne");
 
             MIVATIXPlinthe plinthe = (MIVATIXPlinthe)MIVATIXManager.instance.GetMIVATIXParentByTag("plinthe");
             session.Until(() => plinthe.m_ModificationList.Count == 1 && plinthe.m_ModificationList[0].id != 0);

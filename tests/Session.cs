@@ -6,6 +6,7 @@ using DivePlayer;
 using DiveServer;
 using Microsoft.AspNetCore.Builder;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 // Le serveur de remplacement (sur un port libre, avec une copie des donnees d'exemple) et le lecteur, pour un test.
@@ -78,6 +79,17 @@ public sealed class Session : IDisposable
         Until(() => PlayerHost.Find("Canvas/HomeManager/m_ConnexionPopUp").activeInHierarchy);
         Run("type Canvas/HomeManager/m_ConnexionPopUp/m_Login " + login, "type Canvas/HomeManager/m_ConnexionPopUp/m_Password " + password,
             "click Canvas/HomeManager/m_ConnexionPopUp/Connexion");
+    }
+
+    // Une autre matiere pour une etiquette de la categorie : l'etiquette cliquee, la liste ouverte par son titre, la ligne
+    // choisie puis validee.
+    public void ChooseMaterial(string category, string label, string list, string material)
+    {
+        Run("call MIVATIXManager.OpenMIVATIX \"" + category + "\"", "wait 1.5", "pick \"" + label + "\"");
+        UnityEngine.Object.FindObjectsOfType<TypeMaterialManager>().First(title => title.m_TypeName.text == list).GetComponent<Button>().Press();
+        MaterialIteration row = UnityEngine.Object.FindObjectsOfType<MaterialIteration>().First(r => r.m_MaterialName.text == material);
+        row.GetComponent<Button>().Press();
+        row.transform.parent.parent.parent.Find("Buttons/Validate").GetComponent<Button>().Press();
     }
 
     public string DataFile(string relative)

@@ -1,7 +1,4 @@
 using System.IO;
-using System.Linq;
-using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 
 public class SolTests
@@ -13,11 +10,7 @@ public class SolTests
         using (Session session = new Session())
         {
             session.Login();
-            session.Run("call MIVATIXManager.OpenMIVATIX \"sol\"", "wait 1.5", "pick \"m_LabelNull/m_LabelSol/Sol Séjour\"");
-            Object.FindObjectsOfType<TypeMaterialManager>().First(title => title.m_TypeName.text == "Carrelage").GetComponent<Button>().Press();
-            MaterialIteration tiles = Object.FindObjectsOfType<MaterialIteration>().First(row => row.m_MaterialName.text == "Carrelage gris");
-            tiles.GetComponent<Button>().Press();
-            tiles.transform.parent.parent.parent.Find("Buttons/Validate").GetComponent<Button>().Press();
+            session.ChooseMaterial("sol", "m_LabelNull/m_LabelSol/Sol Séjour", "Carrelage", "Carrelage gris");
 
             MIVATIXSol sol = (MIVATIXSol)MIVATIXManager.instance.GetMIVATIXParentByTag("sol");
             session.Until(() => sol.m_ModificationList.Count == 1 && sol.m_ModificationList[0].id != 0);
