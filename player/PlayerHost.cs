@@ -291,7 +291,7 @@ namespace DivePlayer
                 bool hidden = input is TMP_InputField field && field.contentType == TMP_InputField.ContentType.Password;
                 sb.Append(" [input \"").Append(hidden ? new string('*', input.text.Length) : input.text).Append("\"]");
             }
-            else if (tmp != null && !string.IsNullOrEmpty(tmp.text)) sb.Append(" \"").Append(tmp.text.Replace("\n", "\\n")).Append('"');
+            else if (tmp != null && tmp.color.a > 0 && !string.IsNullOrEmpty(tmp.text)) sb.Append(" \"").Append(tmp.text.Replace("\n", "\\n")).Append('"');
             else if (text != null && !string.IsNullOrEmpty(text.text)) sb.Append(" \"").Append(text.text.Replace("\n", "\\n")).Append('"');
             if (Get<Button>(go) is Button button) sb.Append(button.interactable ? " [button]" : " [button disabled]");
             if (Get<Toggle>(go) is Toggle toggle) sb.Append(toggle.isOn ? " [on]" : " [off]");

@@ -570,16 +570,23 @@ namespace DivePlayer
             fullScreen.SetActive(false);
             manager.m_FSPlan = Ui<Image>("m_FSPlan", fullScreen.transform);
             manager.m_CarouselPlan = CarouselFrame("m_CarouselPlan", fullScreen.transform, 0);
-            // La liste des appartements dans le cadre que OpenListAppart ouvre et ferme, et le bouton qui l'ouvre en haut a droite.
+            // La liste des appartements dans le cadre que OpenListAppart ouvre et ferme, et le bouton qui l'ouvre en haut a droite ;
+            // le texte de l'appartement courant a la couleur active, comme le pied de page.
             manager.m_CanvasListAppart = Wiring.Ui("m_CanvasListAppart", canvas);
             manager.m_ListAppart = Wiring.Ui("m_ListAppart", manager.m_CanvasListAppart.transform);
+            manager.m_AppartActivateColor = new Color(0.44f, 0.76f, 0.66f);
+            manager.m_AppartDesactivateColor = Color.white;
             Button apartments = Ui<Button>("ListeAppartements", canvas);
             apartments.onClick.AddPersistentListener(manager, "OpenListAppart", false);
             ((RectTransform)apartments.transform).anchoredPosition = new Vector2(Screen.width / 2f - 80, Screen.height / 2f - 30);
             manager.m_ResetPosErrorPopupEP = Popup("m_ResetPosErrorPopupEP", canvas);
-            // Les listes de choix gardent leur titre et leur bouton de fermeture.
+            // Les listes de choix gardent leur titre et leur bouton de fermeture ; elles, l'aide et la modification globale
+            // d'une etiquette sont cachees jusqu'a ce que le code les ouvre.
             manager.m_ElectriqueModifierPopup = Fixed("m_ElectriqueModifierPopup", canvas, "Title", "Close");
             manager.m_ModificationChoicePanelPorte = Fixed("m_ModificationChoicePanelPorte", canvas, "Title", "Close");
+            manager.m_TutoPopup = Popup("m_TutoPopup", canvas);
+            manager.m_TutoText = Ui<TextMeshProUGUI>("m_TutoText", manager.m_TutoPopup.transform);
+            manager.m_GlobalModifPopup = Popup("m_GlobalModifPopup", canvas);
             // Les curseurs, en bas a droite, deplacent l'objet electrique ou de plomberie choisi le long de son mur.
             manager.m_LeftRightSliderElectrique = BoundSlider("m_LeftRightSliderElectrique", canvas, manager, "UpdatePositionSliderXElectrique");
             manager.m_TopDownSliderElectrique = BoundSlider("m_TopDownSliderElectrique", canvas, manager, "UpdatePositionSliderYElectrique");
@@ -621,7 +628,7 @@ namespace DivePlayer
 
         private static GameObject Fixed(string name, Transform parent, params string[] children)
         {
-            GameObject go = Wiring.Ui(name, parent);
+            GameObject go = Popup(name, parent);
             foreach (string child in children)
             {
                 Wiring.Ui(child, go.transform);

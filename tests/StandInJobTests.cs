@@ -2,6 +2,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
+using System.Text.RegularExpressions;
 using DivePlayer;
 using TMPro;
 using UnityEngine;
@@ -89,7 +90,8 @@ public class StandInJobTests
         }
     }
 
-    // La demande envoyee apres un deplacement de cloison : les plans SVG, legende comprise, vont a generate_pdf.php qui les garde.
+    // La demande envoyee apres un deplacement de cloison : les plans SVG, legende et modifications numerotees comprises, vont a
+    // generate_pdf.php qui les garde.
     [Fact]
     public void SendingARequestExportsThePlansToTheServer()
     {
@@ -106,6 +108,7 @@ public class StandInJobTests
             string[] svgs = Directory.GetFiles(plans, "*.svg");
             Assert.Equal(2, svgs.Length);
             Assert.Contains(svgs, f => File.ReadAllText(f).Contains("<image x=\"64\" y=\"715\" width=\"889\" height=\"87\" href=\"data:image/png;base64,"));
+            Assert.Contains(svgs, f => Regex.IsMatch(File.ReadAllText(f), ">[1-9][0-9]*- Deplacement de cloison</text>"));
         }
     }
 }

@@ -40,6 +40,28 @@ public class ViewerSceneTests
             session.Until(() => carousel.m_ListImage.Count > 0);
             session.Run("wait 3");
             Assert.Single(carousel.m_ListImage);
+            // Rouverte, la liste montre le texte de l'appartement courant comme celui des autres.
+            session.Run("click Canvas/ListeAppartements");
+            string rows = session.Run("show Canvas/m_CanvasListAppart/m_ListAppart");
+            Assert.Contains("Text \"A01\"", rows);
+            Assert.Contains("Text \"A02\"", rows);
+        }
+    }
+
+    // Les listes de choix, l'aide et la modification globale sont cachees au depart ; l'aide s'ouvre et se ferme avec son texte.
+    [Fact]
+    public void PopupsStartHiddenAndTheHelpClosesWithItsText()
+    {
+        using (Session session = new Session())
+        {
+            session.Login();
+            string screen = session.Run("show Canvas");
+            Assert.All(new[] { "m_ElectriqueModifierPopup", "m_ModificationChoicePanelPorte", "m_GlobalModifPopup", "m_TutoText" },
+                name => Assert.DoesNotContain(name, screen));
+            session.Run("call CanvasManager.SetTutoText \"cloison\"");
+            Assert.Contains("m_TutoText", session.Run("show Canvas/m_TutoPopup"));
+            session.Run("call CanvasManager.ToggleTutoPopup false");
+            Assert.DoesNotContain("m_TutoText", session.Run("show Canvas"));
         }
     }
 

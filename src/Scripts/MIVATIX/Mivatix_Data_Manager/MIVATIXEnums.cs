@@ -18,11 +18,11 @@ public enum TypeModification
     AddLabelVolet = Shutter
 }
 
-// Groupe d'envoi d'une demande : choix de finitions ou modification (TMA).
+// Groupe d'envoi d'une demande : modification (TMA), numerotee sur les plans, ou choix de finitions.
 public enum TypeRequest
 {
-    Choice,
-    Mivatix
+    Mivatix,
+    Choice
 }
 
 // Unite d'un prix (Price.type_created) : au metre lineaire, au metre carre, au forfait, une fois pour tout le lot.
