@@ -574,8 +574,8 @@ namespace DivePlayer
             // le texte de l'appartement courant a la couleur active, comme le pied de page.
             manager.m_CanvasListAppart = Wiring.Ui("m_CanvasListAppart", canvas);
             manager.m_ListAppart = Wiring.Ui("m_ListAppart", manager.m_CanvasListAppart.transform);
-            manager.m_AppartActivateColor = new Color(0.44f, 0.76f, 0.66f);
-            manager.m_AppartDesactivateColor = Color.white;
+            manager.m_AppartActivateColor = manager.m_FooterActivateColor;
+            manager.m_AppartDesactivateColor = manager.m_FooterDesactivateColor;
             Button apartments = Ui<Button>("ListeAppartements", canvas);
             apartments.onClick.AddPersistentListener(manager, "OpenListAppart", false);
             ((RectTransform)apartments.transform).anchoredPosition = new Vector2(Screen.width / 2f - 80, Screen.height / 2f - 30);
