@@ -1039,12 +1039,6 @@ public class MIVATIXManager : MonoBehaviour
         {
             return;
         }
-        if (GetMIVATIXParentByTag("plomberie").isActivate)
-        {
-            CanvasManager.instance.ToggleGeneralMenuPlomberie(true, false);
-            (instance.GetMIVATIXParentByTag("plomberie") as MIVATIXPlomberie).AddPlomberieModification(obj.GetComponent<FurnitureBehaviour>(), 2);
-        }
-
         obj.transform.position = hit.point;
         var forward = Vector3.RotateTowards(obj.transform.forward, hit.normal, 4f, 0);
         obj.transform.rotation = Quaternion.LookRotation(forward);

@@ -48,6 +48,9 @@ public class GeometryTests
 
             float moved = Vector3.Dot(mint.position - start, handle.right);
             Assert.True(moved > 0.05f, moved.ToString());
+            // Les deux cotes, prises a l'arret, se partagent toujours la meme largeur.
+            float[] cotes = CloisonManager.instance.m_Cotations.Take(2).Select(c => float.Parse(c.text3D.text.TrimEnd('m'), CultureInfo.InvariantCulture)).ToArray();
+            Assert.Equal(6.28f, cotes[0] + cotes[1], 1);
             Assert.Equal(15.1f - moved * 4f, Surface("Sol_SEJO_01"), 1);
             Assert.Equal(10.8f + moved * 4f, Surface("Sol_CHPA_01"), 1);
 

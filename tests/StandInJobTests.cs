@@ -25,7 +25,7 @@ public class StandInJobTests
         session.Run("call MIVATIXManager.OpenMIVATIX \"cloison\"", "wait 1.5", "pick " + Etage + "Mur_Mint_01", "call CloisonManager.OnSelectDeplacer");
         Transform handle = PlayerHost.Find("MovementHandlers/Right").transform;
         Vector3 from = handle.position;
-        session.Run(Mouse(from, "down"), Mouse(from + handle.right, "move"), "wait 2", Mouse(from + handle.right, "up"), "wait 1",
+        session.Run(Mouse(from, "down"), Mouse(from + handle.right, "move"), "wait 6", Mouse(from + handle.right, "up"), "wait 1",
             "call CloisonManager.OnValidateDeplacer");
     }
 

@@ -171,23 +171,39 @@ public class ViewerSceneTests
         }
     }
 
-    // La prise du sejour va sur un mur de la chambre : son deplacement est enregistre avec sa nouvelle base.
+    // J42 : la prise du sejour va sur un mur de la chambre, l'arrivee d'eau sur un mur de la salle de bain : une ligne de
+    // deplacement chacune, dont la base est la ou l'objet etait. J55 : supprimees depuis Mon projet, chacun y revient, tourne
+    // comme avant, et y reste.
     [Fact]
-    public void SocketMovedToAnotherRoomIsSaved()
+    public void ObjectsMovedToAnotherWallKeepOneRowThatMonProjetUndoes()
     {
         using (Session session = new Session())
         {
             session.Login();
+            string wall = "pick Appartement/Appartement/Appartement/Etage_0/Mur_MPeinture_0";
+            string delete = "click \"Canvas/m_ModificationScroll/m_Content/m_PieceTitlePrefab(Clone)/m_ModificationElementPrefab(Clone)/m_DeleteButton\"";
+            Transform socket = Find("m_ObjNull/Prise_SEJO_01").transform, inlet = Find("m_ObjNull/ArriveeEau_SEJO_01").transform;
             session.Run("call MIVATIXManager.OpenMIVATIX \"electrique\"", "wait 1.5", "pick m_ObjNull/Prise_SEJO_01", "call CanvasManager.ToggleChangePieceElectricPopup true",
-                "pick Appartement/Appartement/Appartement/Etage_0/Mur_MPeinture_03/full0/Mur_MPeinture_03_Wall_Full_left_0");
-            string table = session.DataFile("db/elec.json");
-            session.Until(() => File.Exists(table) && File.ReadAllText(table).Contains("Chambre parentale"));
+                wall + "3/full0/Mur_MPeinture_03_Wall_Full_left_0", "call InputController.OnUnselectObject", "call MIVATIXManager.CloseMIVATIX",
+                "call MIVATIXManager.OpenMIVATIX \"plomberie\"", "wait 1.5", "pick m_ObjNull/ArriveeEau_SEJO_01", "call CanvasManager.ToggleChangePiecePlomberiePopup true",
+                wall + "7/full0/Mur_MPeinture_07_Wall_Full_right_0", "call InputController.OnUnselectObjectPlomberie", "call MIVATIXManager.CloseMIVATIX", "wait 2");
+            string elec = session.DataFile("db/elec.json"), water = session.DataFile("db/plomberie.json");
+            session.Until(() => File.Exists(elec) && File.Exists(water));
 
-            JsonNode move = JsonNode.Parse(File.ReadAllText(table)).AsArray().Single();
-            Assert.Equal(2, (int)move["modificationType"]);
-            Assert.InRange((double)move["basePositionX"], -6.67, -6.64);
+            JsonNode move = JsonNode.Parse(File.ReadAllText(elec)).AsArray().Single();
+            Assert.Equal("Chambre parentale", (string)move["emplacement"]);
+            Assert.Equal(-1.5, (double)move["basePositionX"], 2);
+            Assert.Equal(0, (double)move["base_rotation_y"], 2);
             Assert.InRange((double)move["currentPositionX"], -6.67, -6.64);
-            Assert.InRange(Find("m_ObjNull/Prise_SEJO_01").transform.position.x, -6.67, -6.64);
+            move = JsonNode.Parse(File.ReadAllText(water)).AsArray().Single();
+            Assert.Equal(-3, (double)move["basePositionX"], 2);
+            Assert.Equal(-7.94, (double)move["currentPositionX"], 2);
+
+            session.Run("call CanvasManager.PopulateModificationList Elec", delete, "call CanvasManager.PopulateModificationList Plom", delete, "wait 3");
+            session.Until(() => JsonNode.Parse(File.ReadAllText(elec)).AsArray().Count + JsonNode.Parse(File.ReadAllText(water)).AsArray().Count == 0);
+            Assert.Equal(-1.5f, socket.position.x, 2);
+            Assert.Equal(0f, socket.localEulerAngles.y, 1);
+            Assert.Equal(-3f, inlet.position.x, 2);
         }
     }
 }

@@ -1533,6 +1533,7 @@ public class CanvasManager : MonoBehaviour
                                 if (deplacementModif != null)
                                 {
                                     basePosition = new Vector3(deplacementModif.basePositionX, deplacementModif.basePositionY, deplacementModif.basePositionZ);
+                                    actualFB.transform.localEulerAngles = new Vector3(deplacementModif.base_rotation_x, deplacementModif.base_rotation_y, deplacementModif.base_rotation_z);
                                 }
                                 actualFB.transform.position = basePosition;
                                 actualFB.GetComponent<MovementBehaviour>().DefineMovableType();
@@ -1694,6 +1695,7 @@ public class CanvasManager : MonoBehaviour
                             {
                                 actualFB.transform.localEulerAngles = new Vector3(deplacementModif.baseRotationX, deplacementModif.baseRotationY, deplacementModif.baseRotationZ);
                             }
+                            actualFB.GetComponent<MovementBehaviour>().DefineMovableType();
                             
                             mivatix.DeletePlomberieModification(actualFB, (int)TypeModification.Move);
                             break;

@@ -363,17 +363,17 @@ public class MIVATIXPlomberie : MIVATIXParent
                     actualModification.addedModificationID = 0;
                 }
 
-                actualModification.basePositionX = furniture.m_BasePosition.x;
-                actualModification.basePositionY = furniture.m_BasePosition.y;
-                actualModification.basePositionZ = furniture.m_BasePosition.z;
+                actualModification.basePositionX = furniture.m_TrueBasePosition.x;
+                actualModification.basePositionY = furniture.m_TrueBasePosition.y;
+                actualModification.basePositionZ = furniture.m_TrueBasePosition.z;
 
                 actualModification.currentPositionX = furniture.gameObject.transform.position.x;
                 actualModification.currentPositionY = furniture.gameObject.transform.position.y;
                 actualModification.currentPositionZ = furniture.gameObject.transform.position.z;
 
-                actualModification.baseRotationX = furniture.gameObject.transform.localEulerAngles.x;
-                actualModification.baseRotationY = furniture.gameObject.transform.localEulerAngles.y;
-                actualModification.baseRotationZ = furniture.gameObject.transform.localEulerAngles.z;
+                actualModification.baseRotationX = furniture.m_TrueBaseRotation.x;
+                actualModification.baseRotationY = furniture.m_TrueBaseRotation.y;
+                actualModification.baseRotationZ = furniture.m_TrueBaseRotation.z;
 
                 actualModification.currentRotationX = furniture.gameObject.transform.localEulerAngles.x;
                 actualModification.currentRotationY = furniture.gameObject.transform.localEulerAngles.y;

@@ -360,6 +360,7 @@ namespace UnityEngine
             s_All.Add(this);
         }
 
+        // A chaque pas fixe, comme Unity : la vitesse perd drag x dt de sa valeur, puis le corps avance de v x dt sur ses axes libres.
         static Rigidbody()
         {
             Engine.FixedStep += () =>
@@ -369,7 +370,7 @@ namespace UnityEngine
                 {
                     if (body.m_GameObject != null && body.m_GameObject.activeInHierarchy && !body.isKinematic && body.velocity != Vector3.zero)
                     {
-                        Vector3 v = body.velocity;
+                        Vector3 v = body.velocity = body.velocity * Mathf.Max(0f, 1f - body.drag * Time.fixedDeltaTime);
                         RigidbodyConstraints c = body.constraints;
                         Vector3 step = new Vector3(
                             (c & RigidbodyConstraints.FreezePositionX) != 0 ? 0f : v.x,

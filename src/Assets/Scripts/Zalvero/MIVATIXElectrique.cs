@@ -553,15 +553,15 @@ public class MIVATIXElectrique : MIVATIXParent
                     electricity.furnitureID = furniture.m_FurnitureInfo.id;
                     electricity.addedModificationID = 0;
                 }
-                electricity.basePositionX = furniture.m_BasePosition.x;
-                electricity.basePositionY = furniture.m_BasePosition.y;
-                electricity.basePositionZ = furniture.m_BasePosition.z;
+                electricity.basePositionX = furniture.m_TrueBasePosition.x;
+                electricity.basePositionY = furniture.m_TrueBasePosition.y;
+                electricity.basePositionZ = furniture.m_TrueBasePosition.z;
                 electricity.currentPositionX = furniture.gameObject.transform.position.x;
                 electricity.currentPositionY = furniture.gameObject.transform.position.y;
                 electricity.currentPositionZ = furniture.gameObject.transform.position.z;
-                electricity.base_rotation_x = furniture.m_BaseRotation.x;
-                electricity.base_rotation_y = furniture.m_BaseRotation.y;
-                electricity.base_rotation_z = furniture.m_BaseRotation.z;
+                electricity.base_rotation_x = furniture.m_TrueBaseRotation.x;
+                electricity.base_rotation_y = furniture.m_TrueBaseRotation.y;
+                electricity.base_rotation_z = furniture.m_TrueBaseRotation.z;
                 electricity.rotationX = furniture.gameObject.transform.localEulerAngles.x;
                 electricity.rotationY = furniture.gameObject.transform.localEulerAngles.y;
                 electricity.rotationZ = furniture.gameObject.transform.localEulerAngles.z;
