@@ -191,6 +191,7 @@ public class ViewerSceneTests
             session.Until(() => File.Exists(elec) && File.Exists(water));
 
             JsonNode move = JsonNode.Parse(File.ReadAllText(elec)).AsArray().Single();
+            Assert.Equal(2, (int)move["modificationType"]);
             Assert.Equal("Chambre parentale", (string)move["emplacement"]);
             Assert.Equal(-1.5, (double)move["basePositionX"], 2);
             Assert.Equal(0, (double)move["base_rotation_y"], 2);
