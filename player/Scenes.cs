@@ -325,11 +325,12 @@ namespace DivePlayer
             GameObject handlers = Root("MovementHandlers", staging, typeof(CloisonMovementHandlers));
             handlers.SetActive(false);
             CloisonMovementHandlers movement = handlers.GetComponent<CloisonMovementHandlers>();
+            // Les poignees gauche et droite se tiennent au-dessus des cloisons de 2,5 m : la vue d'en haut les voit toutes deux.
             movement.m_Left = Handle<HandlerCloison>("Left", handlers.transform, MovementDirection.Left);
             movement.m_Left.transform.localEulerAngles = new Vector3(0, 180, 0);
-            movement.m_Left.transform.localPosition = new Vector3(-0.6f, 0.3f, 0);
+            movement.m_Left.transform.localPosition = new Vector3(-0.6f, 2.8f, 0);
             movement.m_Right = Handle<HandlerCloison>("Right", handlers.transform, MovementDirection.Right);
-            movement.m_Right.transform.localPosition = new Vector3(0.6f, 0.3f, 0);
+            movement.m_Right.transform.localPosition = new Vector3(0.6f, 2.8f, 0);
             movement.m_Center = Handle<HandlerPorte>("Center", handlers.transform, MovementDirection.Static);
             movement.m_SensParent = Root("Sens", handlers.transform);
             movement.m_GSens = Handle<GizmoSens>("GizmoSens", movement.m_SensParent.transform, MovementDirection.Static);
@@ -587,6 +588,13 @@ namespace DivePlayer
             manager.m_TutoPopup = Popup("m_TutoPopup", canvas);
             manager.m_TutoText = Ui<TextMeshProUGUI>("m_TutoText", manager.m_TutoPopup.transform);
             manager.m_GlobalModifPopup = Popup("m_GlobalModifPopup", canvas);
+            Transform global = manager.m_GlobalModifPopup.transform;
+            manager.m_GlobalModifTitle = Ui<TextMeshProUGUI>("m_GlobalModifTitle", global);
+            manager.m_GlobalModifDescription = Ui<TextMeshProUGUI>("m_GlobalModifDescription", global);
+            manager.m_GlobalModifPrice = Ui<TextMeshProUGUI>("m_GlobalModifPrice", global);
+            manager.m_GlobalModifImageOff = Ui<Image>("m_GlobalModifImageOff", global);
+            manager.m_GlobalModifImageOn = Ui<Image>("m_GlobalModifImageOn", global);
+            manager.m_GlobalModifSwitch = Ui<Toggle>("m_GlobalModifSwitch", global);
             // Les curseurs, en bas a droite, deplacent l'objet electrique ou de plomberie choisi le long de son mur.
             manager.m_LeftRightSliderElectrique = BoundSlider("m_LeftRightSliderElectrique", canvas, manager, "UpdatePositionSliderXElectrique");
             manager.m_TopDownSliderElectrique = BoundSlider("m_TopDownSliderElectrique", canvas, manager, "UpdatePositionSliderYElectrique");

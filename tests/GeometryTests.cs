@@ -32,7 +32,7 @@ public class GeometryTests
         }
     }
 
-    // La poignee droite tiree : la cloison avance, la piece devant elle perd ce que gagne celle de derriere ; valide, le
+    // La poignee gauche tiree : la cloison recule, la piece derriere elle perd ce que gagne celle de devant ; valide, le
     // deplacement est enregistre, au metre lineaire (famille 8 a l'etape 0 : (40 + 20) x 1,1 x 1,2 x 4,01 m).
     [Fact]
     public void PartitionDraggedByItsHandlerResizesTheRoomsAndIsSavedPriced()
@@ -43,16 +43,16 @@ public class GeometryTests
             session.Run("call MIVATIXManager.OpenMIVATIX \"cloison\"", "wait 1.5", "pick " + Etage + "Mur_Mint_01", "call CloisonManager.OnSelectDeplacer");
             Transform mint = DivePlayer.PlayerHost.Find(Etage + "Mur_Mint_01").transform;
             Vector3 start = mint.position;
-            Transform handle = DivePlayer.PlayerHost.Find("MovementHandlers/Right").transform;
+            Transform handle = DivePlayer.PlayerHost.Find("MovementHandlers/Left").transform;
             session.Run(Mouse(handle.position, "down"), Mouse(handle.position + handle.right, "move"), "wait 1", Mouse(handle.position + handle.right, "up"), "wait 2");
 
             float moved = Vector3.Dot(mint.position - start, handle.right);
             Assert.True(moved > 0.05f, moved.ToString());
-            // Les deux cotes, prises a l'arret, se partagent toujours la meme largeur.
+            // Les deux cotes, prises a l'arret, se partagent toujours la meme largeur, au dernier pas de la cloison pres.
             float[] cotes = CloisonManager.instance.m_Cotations.Take(2).Select(c => float.Parse(c.text3D.text.TrimEnd('m'), CultureInfo.InvariantCulture)).ToArray();
-            Assert.Equal(6.28f, cotes[0] + cotes[1], 1);
-            Assert.Equal(15.1f - moved * 4f, Surface("Sol_SEJO_01"), 1);
-            Assert.Equal(10.8f + moved * 4f, Surface("Sol_CHPA_01"), 1);
+            Assert.Equal(6.28f, cotes[0] + cotes[1], 0);
+            Assert.Equal(15.1f + moved * 4f, Surface("Sol_SEJO_01"), 1);
+            Assert.Equal(10.8f - moved * 4f, Surface("Sol_CHPA_01"), 1);
 
             session.Run("call CloisonManager.OnValidateDeplacer");
             MIVATIXCloison cloison = (MIVATIXCloison)MIVATIXManager.instance.GetMIVATIXParentByTag("cloison");

@@ -37,14 +37,14 @@ public class SampleJobTests
         {
             session.Login();
             session.Run("call MIVATIXManager.OpenMIVATIX \"sol\"", "wait 1.5", "pick \"m_LabelNull/m_LabelAutre/Plancher chauffant\"", "wait 0.5");
-            Assert.Contains("m_GlobalModifPrice \"2 400 €\"", session.Run("show Canvas/m_GlobalModifPrice"));
+            Assert.Contains("m_GlobalModifPrice \"2 400 €\"", session.Run("show Canvas/m_GlobalModifPopup/m_GlobalModifPrice"));
 
-            session.Run("click Canvas/m_GlobalModifSwitch");
+            session.Run("click Canvas/m_GlobalModifPopup/m_GlobalModifSwitch");
             session.Until(() => MIVATIXManager.instance.m_GlobalModifications.Count == 1 && MIVATIXManager.instance.m_GlobalModifications[0].id != 0);
             session.Until(() => session.Dossier()["sol"]["price"].GetValue<double>() == 2400);
             Assert.Contains("\"label_id\":30,\"modif_price\":2400", File.ReadAllText(session.DataFile("db/global_modification.json")));
 
-            session.Run("click Canvas/m_GlobalModifSwitch");
+            session.Run("click Canvas/m_GlobalModifPopup/m_GlobalModifSwitch");
             session.Until(() => MIVATIXManager.instance.m_GlobalModifications.Count == 0);
             session.Until(() => session.Dossier()["sol"]["price"].GetValue<double>() == 0);
             Assert.DoesNotContain("label_id", File.ReadAllText(session.DataFile("db/global_modification.json")));

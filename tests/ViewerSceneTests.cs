@@ -56,7 +56,7 @@ public class ViewerSceneTests
         {
             session.Login();
             string screen = session.Run("show Canvas");
-            Assert.All(new[] { "m_ElectriqueModifierPopup", "m_ModificationChoicePanelPorte", "m_GlobalModifPopup", "m_TutoText" },
+            Assert.All(new[] { "m_ElectriqueModifierPopup", "m_ModificationChoicePanelPorte", "m_GlobalModifPopup", "m_GlobalModifSwitch", "m_TutoText" },
                 name => Assert.DoesNotContain(name, screen));
             session.Run("call CanvasManager.SetTutoText \"cloison\"");
             Assert.Contains("m_TutoText", session.Run("show Canvas/m_TutoPopup"));
