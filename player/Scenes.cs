@@ -347,11 +347,12 @@ namespace DivePlayer
                 canvas.m_PossibleChangeCheckCloison.Add(option);
             }
             canvas.m_OpenModifierPanelCloison = new System.Collections.Generic.List<CanvasManager.OpenPanelCloisonAssociation>();
-            foreach (int count in new[] { 2, 3, 1 })
+            // Les sections suivent CloisonParent.m_TypeAssociation : verrières, types de base, demi-cloison.
+            foreach ((CloisonType first, int count) in new[] { (CloisonType.MiVerriere, 2), (CloisonType.Base, 3), (CloisonType.Demi, 1) })
             {
                 CanvasManager.OpenPanelCloisonAssociation section = new CanvasManager.OpenPanelCloisonAssociation();
                 section.m_OpenModifierTitle = Wiring.Ui("CloisonSection" + count, canvas.transform, typeof(OpenPanelCloison)).GetComponent<OpenPanelCloison>();
-                section.m_AssociatedButton = canvas.m_PossibleChangeCheckCloison.GetRange(0, count);
+                section.m_AssociatedButton = canvas.m_PossibleChangeCheckCloison.GetRange((int)first, count);
                 canvas.m_OpenModifierPanelCloison.Add(section);
             }
         }
