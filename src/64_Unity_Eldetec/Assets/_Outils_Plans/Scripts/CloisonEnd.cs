@@ -448,6 +448,8 @@ public class CloisonManager : MonoBehaviour
 
     public void ResetCloisonPosition(CloisonParent cloison = null)
     {
+        if (cloison == null) cloison = m_SelectedCloison;
+        if (cloison == null) return;
         List<CloisonParent> selected = cloison.MutualisedMovement();
         for (int i = 0; i < selected.Count; i++)
         {
