@@ -354,7 +354,7 @@ public class MovementBehaviour : MonoBehaviour
             case MovableType.Vertical:
                 float leftDistance = GetDistanceInDirection(transform.position + initialVelocity* Time.deltaTime, -transform.right);
                 float rightDistance = GetDistanceInDirection(transform.position + initialVelocity* Time.deltaTime, transform.right);
-                if (leftDistance <= m_Limit.left || rightDistance <= m_Limit.right)
+                if ((leftDistance <= m_Limit.left && initialVelocity.x < 0) || (rightDistance <= m_Limit.right && initialVelocity.x > 0))
                 {
                     initialVelocity.x = 0;
                     
@@ -376,7 +376,7 @@ public class MovementBehaviour : MonoBehaviour
             case MovableType.Vertical:
                 float topDistance = GetDistanceInDirection(transform.position + initialVelocity* Time.deltaTime, transform.up);
                 float botDistance = GetDistanceInDirection(transform.position + initialVelocity* Time.deltaTime, -transform.up);
-                if (topDistance <= m_Limit.top || botDistance <= m_Limit.bot)
+                if ((topDistance <= m_Limit.top && initialVelocity.y > 0) || (botDistance <= m_Limit.bot && initialVelocity.y < 0))
                 {
                     initialVelocity.y = 0;
                 }
@@ -515,7 +515,7 @@ public class MovementBehaviour : MonoBehaviour
         Ray ray = new Ray(origin + transform.forward / 40, direction);
         int layer = LayerMask.GetMask("Appartement");
 
-        float distance = 0;
+        float distance = Mathf.Infinity;
 
         bool hitted = Physics.Raycast(ray, out hit, Mathf.Infinity, layer);
         if (hitted)
