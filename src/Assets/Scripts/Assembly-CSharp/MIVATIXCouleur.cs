@@ -366,7 +366,7 @@ public class MIVATIXCouleur : MIVATIXParent
                 mod.pos_z = objectTr.position.z;
                 break;
             case TypeModification.Color:
-                if (zone != "" || material != null)
+                if (zone != "" && material != null)
                 {
                     mod.zone = zone;
                     mod.material_id = material.id;
@@ -386,6 +386,7 @@ public class MIVATIXCouleur : MIVATIXParent
         {
 
             TypeModification typeModif = (TypeModification)m_ModificationList[i].modification_type;
+            if (typeModif != type) continue;
             switch (typeModif)
             {
                 case TypeModification.Move:
