@@ -2354,7 +2354,7 @@ public class CanvasManager : MonoBehaviour
                         break;
                     case 6:
                         Debug.Log(actualMat);
-                        mod.m_TypeModification.text = char.ToUpper(modif.zone[0]) + modif.zone.Substring(1) + " : " + actualMat.name;
+                        mod.m_TypeModification.text = char.ToUpper(modif.zone[0]) + modif.zone.Substring(1) + " : " + (actualMat != null ? actualMat.name : "?");
                         mod.m_FabricantText.text = actualMat != null ? actualMat.maker : "Fabricant Inconu";
                         mod.m_CaracText.text = actualMat != null ? actualMat.detail : "Information Inconu";
                         break;
