@@ -356,6 +356,7 @@ public class MIVATIXPorte : MIVATIXParent
                         }
                         break;
                     case TypeModification.Orientation:
+                        if (fb == null) break;
                         switch ((PorteOrientation)m_ModificationList[i].opening_direction)
                         {
                             case PorteOrientation.Base:
