@@ -1300,7 +1300,7 @@ public class CloisonParent : MonoBehaviour
             {
                 Vector3 posS = m_CloisonPartList[i].transform.TransformPoint(m_CloisonPartList[i].m_Start);
                 Vector3 posE = m_CloisonPartList[i].transform.TransformPoint(m_CloisonPartList[i].m_End);
-                if(PointIsBetween(posS,posE,wantedPos, false, 0))
+                if(PointIsBetween(posS,posE,transform.TransformPoint(wantedPos), false, 0))
                 {
                     return true;
                 }
@@ -2292,6 +2292,8 @@ public class CloisonParent : MonoBehaviour
 
             if (actual.Contains(n))
                 continue;
+
+            actual.Add(n);
 
             for (int a = 0; a < n.m_Extention.Count; a++)
             {
