@@ -42,7 +42,7 @@ namespace elronor
                 }));
             }
 
-            string nameB = (TypeMIVATIX.Global).ToString().ToLower() + ".png";
+            string nameB = nameof(TypeMIVATIX.Global).ToLower() + ".png";
             StartCoroutine(Tools.LoadTexture(Path.Combine(dir, nameB), delegate (Texture2D tex)
             {
                 if (tex != null)
@@ -51,7 +51,7 @@ namespace elronor
                 }
                 m_LoadedIcon++;
             }));
-            string nameC = (TypeMIVATIX.Options).ToString().ToLower() + ".png";
+            string nameC = nameof(TypeMIVATIX.Options).ToLower() + ".png";
             StartCoroutine(Tools.LoadTexture(Path.Combine(dir, nameC), delegate (Texture2D tex)
             {
                 if (tex != null)
