@@ -168,7 +168,18 @@ public class HomeManager : MonoBehaviour
     public void ToggleConnection(bool wantOpen) {
         m_Bienvenu.SetActive(!wantOpen);
         Dictionary<string, string> dic = new Dictionary<string, string>();
-        dic.Add("dtu", GetLocalIPAddress());
+        StartCoroutine(FetchPublicIP(dic));
+    }
+
+    private IEnumerator FetchPublicIP(Dictionary<string, string> dic) {
+        UnityWebRequest www = UnityWebRequest.Get("https://api.ipify.org");
+        yield return www.SendWebRequest();
+        if (www.isNetworkError || www.isHttpError) {
+            Debug.Log(www.error);
+            m_ConnexionPopUp.SetActive(true);
+            yield break;
+        }
+        dic.Add("dtu", www.downloadHandler.text);
         AutomaticConection(dic);
     }
 
