@@ -1,9 +1,11 @@
+using System.Collections.Generic;
 using UnityEngine;
 
 public class DoorDetection : MonoBehaviour
 {
     public FurnitureBehaviour m_Furniture;
     public CloisonPart m_Ouverture;
+    private HashSet<DoorDetection> m_MirroredDoors = new HashSet<DoorDetection>();
 
     void Start()
     {
@@ -39,9 +41,17 @@ public class DoorDetection : MonoBehaviour
                                     var door = CloisonManager.instance.m_DoorDetectionList[i];
                                     if (CheckCollision(door))
                                     {
+                                        if (!m_MirroredDoors.Add(door))
+                                        {
+                                            continue;
+                                        }
                                         door.m_Furniture.MirrorFurnitureZ();
                                         CloisonManager.instance.mivatix_porte.AddModification(door.m_Furniture, TypeModification.Orientation);
                                         Debug.Log("detect door");
+                                    }
+                                    else
+                                    {
+                                        m_MirroredDoors.Remove(door);
                                     }
                                 }
                                 break;
