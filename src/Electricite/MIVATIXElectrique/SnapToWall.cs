@@ -218,10 +218,10 @@ public class SnapToWall : MonoBehaviour
         {
             Vector3 tP = this.transform.position;
             Vector3 newPos = Vector3.Project(this.transform.position - m_Furniture.m_BasePosition, this.transform.right);
-            CanvasManager.instance.UpdatePositionValuesXElectrique(newPos.x);
+            CanvasManager.instance.UpdatePositionValuesXElectrique(Vector3.Dot(newPos, this.transform.right));
 
             newPos = Vector3.Project(this.transform.position - m_Furniture.m_BasePosition, this.transform.up);
-            CanvasManager.instance.UpdatePositionValuesYElectrique(newPos.z);
+            CanvasManager.instance.UpdatePositionValuesYElectrique(Vector3.Dot(newPos, this.transform.up));
             this.transform.position = tP;
         }
         else if (m_MovableType == MovableType.WATER)
@@ -641,8 +641,8 @@ public class SnapToWall : MonoBehaviour
 
         bool maxLeftLine = Physics.Raycast(new Ray(pV, -transform.up), m_LimitMaxFromLeftSide, mask);
         bool minLeftLine = Physics.Raycast(new Ray(pV, -transform.up), m_LimitMinFromLeftSide, mask);
-        bool maxLeftLineD = Physics.Raycast(new Ray(pV, -transform.up), m_LimitMaxFromLeftSide, mask);
-        bool minLeftLineD = Physics.Raycast(new Ray(pV, -transform.up), m_LimitMinFromLeftSide, mask);
+        bool maxLeftLineD = Physics.Raycast(new Ray(pV, transform.up), m_LimitMaxFromLeftSide, mask);
+        bool minLeftLineD = Physics.Raycast(new Ray(pV, transform.up), m_LimitMinFromLeftSide, mask);
         bool maxRightLine = Physics.Raycast(new Ray(pV, transform.right), m_LimitMaxFromRightSide, mask);
         bool minRightLine = Physics.Raycast(new Ray(pV, transform.right), m_LimitMinFromRightSide, mask);
         bool maxLeftLineH = Physics.Raycast(new Ray(pV, -transform.right), m_LimitMaxFromLeftSide, mask);
