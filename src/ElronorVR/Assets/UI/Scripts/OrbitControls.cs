@@ -356,11 +356,14 @@ namespace elronor
 			camObject = GetComponent<Camera>();
             if (enableNMLF && lanczosRender == null)
             {
-                targetRenderTexture.gameObject.SetActive(false);
                 lanczosRender = new Material(Shader.Find("Elronor/LanczosRender"));
                 if (targetRenderTexture == null)
                 {
                     Debug.LogError("OrbitControls: You have to create a Canvas UI Raw Image and set it to Target Render Texture.");
+                }
+                else
+                {
+                    targetRenderTexture.gameObject.SetActive(false);
                 }
             }
 			
@@ -463,12 +466,12 @@ namespace elronor
 				sphericalDelta.theta += angle;
 				if(!isAzimuthLooping)
 				{
-					if(angle > 0 && maxAzimuthAngle - spherical.theta <= decelerateOffset)
+					if(decelerateOffset > 0 && angle > 0 && maxAzimuthAngle - spherical.theta <= decelerateOffset)
 					{
 						float overlap = (maxAzimuthAngle - spherical.theta) / decelerateOffset;
 						sphericalDelta.theta *= overlap;
 					}
-					else if(angle < 0 && spherical.theta - minAzimuthAngle <= decelerateOffset)
+					else if(decelerateOffset > 0 && angle < 0 && spherical.theta - minAzimuthAngle <= decelerateOffset)
 					{
 						float overlap = (spherical.theta - minAzimuthAngle) / decelerateOffset;
 						sphericalDelta.theta *= overlap;
@@ -478,12 +481,12 @@ namespace elronor
 				sphericalDelta.theta -= angle;
 				if(!isAzimuthLooping)
 				{
-					if(angle < 0 && maxAzimuthAngle - spherical.theta <= decelerateOffset)
+					if(decelerateOffset > 0 && angle < 0 && maxAzimuthAngle - spherical.theta <= decelerateOffset)
 					{
 						float overlap = (maxAzimuthAngle - spherical.theta) / decelerateOffset;
 						sphericalDelta.theta *= overlap;
 					}
-					else if(angle > 0 && spherical.theta - minAzimuthAngle <= decelerateOffset)
+					else if(decelerateOffset > 0 && angle > 0 && spherical.theta - minAzimuthAngle <= decelerateOffset)
 					{
 						float overlap = (spherical.theta - minAzimuthAngle) / decelerateOffset;
 						sphericalDelta.theta *= overlap;
