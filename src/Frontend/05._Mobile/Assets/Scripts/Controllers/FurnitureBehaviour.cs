@@ -551,7 +551,10 @@ public class FurnitureBehaviour : MonoBehaviour
 
         CanvasManager.instance.m_FileLoader.ApplayMatObj(gameObject, false);
 
-        GetComponent<Rigidbody>().isKinematic = true;
+        if (GetComponent<Rigidbody>())
+        {
+            GetComponent<Rigidbody>().isKinematic = true;
+        }
 
         SaveBaseMaterial();
         SaveTrueMaterial();
@@ -1209,7 +1212,10 @@ public class FurnitureBehaviour : MonoBehaviour
         matTemp.SetFloat("_Metallic", matmap.metalness);
         matTemp.SetFloat("_Cutoff", matmap.alphaTest);
 
-        DestroyImmediate(allRenderers[zone].material.mainTexture);
+        if (zone >= m_ChildrenMat.Count || m_ChildrenMat[zone] == null || m_ChildrenMat[zone].mainTexture != allRenderers[zone].material.mainTexture)
+        {
+            DestroyImmediate(allRenderers[zone].material.mainTexture);
+        }
         allRenderers[zone].material = matTemp;
 
         yield break;
