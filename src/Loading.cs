@@ -346,9 +346,9 @@ public class LoadFile : MonoBehaviour
 
     private void LoadingBarRefresh()
     {
-        if (m_CountLoaded < m_AllFurniture.Length || labelLoaded < m_AllLabel.Length)
+        if (null != m_AllFurniture && null != m_AllLabel)
         {
-            if (null != m_AllFurniture && null != m_AllLabel)
+            if (m_CountLoaded < m_AllFurniture.Length || labelLoaded < m_AllLabel.Length)
             {
                 CanvasManager.instance.m_LoadingPopupScript.m_ActualLoaded = m_CountLoaded + labelLoaded;
                 CanvasManager.instance.m_LoadingPopupScript.m_NeededToLoad = m_AllFurniture.Length + m_AllLabel.Length;
@@ -360,7 +360,7 @@ public class LoadFile : MonoBehaviour
 
     private void DoOnFullLoading()
     {
-        if (m_CountLoaded == m_AllFurniture.Length && labelLoaded == m_AllLabel.Length && OnceUpdate == true)
+        if (m_CountLoaded == m_AllFurniture.Length && null != m_AllLabel && labelLoaded == m_AllLabel.Length && OnceUpdate == true)
         {
             OnceUpdate = false;
             StartCoroutine(Set360ButtonInteractivity());
@@ -1038,7 +1038,9 @@ public class LoadFile : MonoBehaviour
                 m_AllLabel = new Label[array.Length];
                 for (int i = 0; i < array.Length; i++)
                 {
-                    if (i == 0)
+                    if (i == 0 && array.Length == 1)
+                        array[i] = array[i];
+                    else if (i == 0)
                         array[i] = array[i] + "}";
                     else if (i == array.Length - 1)
                         array[i] = "{" + array[i];
@@ -1186,12 +1188,15 @@ public class LoadFile : MonoBehaviour
         else
         {
             string[] array = ClearArrayForDeserialize(www.downloadHandler.text);
+            m_AllFurniture = new Furniture[0];
             if (array[0] != "")
             {
                 m_AllFurniture = new Furniture[array.Length];
                 for (int i = 0; i < array.Length; i++)
                 {
-                    if (i == 0)
+                    if (i == 0 && array.Length == 1)
+                        array[i] = array[i];
+                    else if (i == 0)
                         array[i] = array[i] + "}";
                     else if (i == array.Length - 1)
                         array[i] = "{" + array[i];
@@ -1648,7 +1653,7 @@ public class LoadFile : MonoBehaviour
         }
 
         byte[] exportData = File.ReadAllBytes(System.IO.Path.Combine(Application.persistentDataPath, "gestion/tempAppart/lastAppart.glb"));
-        string[] datetime = System.DateTime.Now.ToString().Split(' ');
+        string[] datetime = System.DateTime.Now.ToString(System.Globalization.CultureInfo.InvariantCulture).Split(' ');
         string[] date = datetime[0].Split('/');
         string[] time = datetime[1].Split(':');
         string remastered = date[0] + "_" + date[1] + "_" + date[2] + "_" + time[0] + "_" + time[1] + "_" + time[2];
