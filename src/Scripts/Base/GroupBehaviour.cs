@@ -35,6 +35,7 @@ public class GroupBehaviour : MonoBehaviour
         else if(m_Rigidbody != null)
         {
             Destroy(m_Rigidbody);
+            m_Rigidbody = null;
         }
 
 
