@@ -395,7 +395,7 @@ namespace elronor
                             List<Vector3> vertices = WorldVertices(m);
                             if (vertices.Count != 4)
                             {
-                                return "";
+                                continue;
                             }
                             float length1 = (vertices[1] - vertices[0]).magnitude;
                             float length2 = (vertices[3] - vertices[0]).magnitude;
@@ -521,7 +521,7 @@ namespace elronor
                             List<Vector3> vertices = WorldVertices(m);
                             if (vertices.Count != 4)
                             {
-                                return "";
+                                continue;
                             }
                             float length1 = (vertices[1] - vertices[0]).magnitude;
                             float length2 = (vertices[3] - vertices[0]).magnitude;
@@ -1458,7 +1458,7 @@ namespace elronor
             svg += "font-family=\"Arial\" ";
             svg += "font-weight=\"bold\" ";
             svg += "text-anchor=\"" + anchor + "\" ";
-            svg += "fill=\"" + color + "\">" + text + "</text>";
+            svg += "fill=\"" + color + "\">" + System.Security.SecurityElement.Escape(text) + "</text>";
             return svg;
         }
 
