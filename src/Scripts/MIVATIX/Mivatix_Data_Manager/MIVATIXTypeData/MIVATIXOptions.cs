@@ -169,7 +169,7 @@ public class MIVATIXOptions : MIVATIXParent
 
                     StartCoroutine(UpdateModification(newModif, opt));
                 }
-                else
+                else if (opt.m_ActualModif != null)
                 {
                     StartCoroutine(DeleteModificationRequest(opt.m_ActualModif, opt));
                 }
