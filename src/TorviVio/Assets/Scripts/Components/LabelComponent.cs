@@ -543,7 +543,7 @@ public class LabelComponent : MonoBehaviour
             {
                 if (wcChild != null && wcChild.wcActivate == 0 && i != 0 && parent.m_LinkedLabels[i].m_Label.name.ToLower().Contains("!wc"))
                 {
-                    float wcCloisonSize = GetCloisonsLength(GetAffectedCloison(wcChild.m_LinkedLabels[i].m_AllSurfaces));
+                    float wcCloisonSize = GetCloisonsLength(GetAffectedCloison(wcChild.m_AllSurfaces));
                     finalPrice[i] -= parent.m_LinkedLabels[i].m_AllMaterial[parent.m_LinkedLabels[i].m_CurrentIndex].added_price * wcCloisonSize;
                 }
 
@@ -607,13 +607,14 @@ public class LabelComponent : MonoBehaviour
                     
                     //define number of diveMaterial
                     m_AllMaterial = new DiveMaterial[materialsList.dive_materials.Length];
+                    int filled = 0;
                     for (int i = 0; i < splited.Length; i++)
                     {
                         for (int o = 0; o < materialsList.dive_materials.Length; o++)
                         {
-                            if (splited[i] == materialsList.dive_materials[o].id + "")
+                            if (splited[i] == materialsList.dive_materials[o].id + "" && filled < m_AllMaterial.Length)
                             {
-                                m_AllMaterial[i] = materialsList.dive_materials[o];
+                                m_AllMaterial[filled++] = materialsList.dive_materials[o];
                             }
                         }
                     }
@@ -758,6 +759,8 @@ public class LabelComponent : MonoBehaviour
         if (!File.Exists(path))
         {
             yield return StartCoroutine(DownloadMaterial(LoadingManager.root + "library/materials", wanted.matInfo.id.ToString() + ".mat", System.IO.Path.Combine("gestion", "label")));
+            if (!File.Exists(path))
+                yield break;
             File.SetLastWriteTime(path, System.DateTime.Now);
         }
         byte[] fileData = File.ReadAllBytes(
