@@ -1146,7 +1146,7 @@ public class MIVATIXSalleDeBain : MIVATIXParent
         MIVATIXManager.instance.m_ObjectListIteration.Clear();
         int typeReceiver = GetTypeOfReceiverInActualFloor();
 
-        for (int i = 0; i < workingList.Count; i++)
+        for (int i = 0; workingList != null && i < workingList.Count; i++)
         {
             if (typeReceiver != 0)
             {
@@ -1181,7 +1181,7 @@ public class MIVATIXSalleDeBain : MIVATIXParent
             }
             objIte.m_MaterialPrice.text = "+ " + CanvasManager.FormatNumber((int)workingList[i].price) + CanvasManager.instance.m_FileLoader.m_CurrentAppart.devise;
         }
-        for (int i = 0; i < workingList2.Count; i++)
+        for (int i = 0; workingList2 != null && i < workingList2.Count; i++)
         {
             if (typeReceiver != 0)
             {
