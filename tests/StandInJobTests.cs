@@ -70,6 +70,33 @@ public class StandInJobTests
         }
     }
 
+    // Une finition choisie pour les facades de la bibliotheque, puis la cloison deplacee : remettre la finition n'efface que sa
+    // ligne, le deplacement de la bibliotheque reste.
+    [Fact]
+    public void FurnitureFinishResetKeepsItsMoveRecord()
+    {
+        using (Session session = new Session())
+        {
+            session.Login();
+            const string Panel = "Canvas/m_ModificationChoicePanelPorte/";
+            string[] facades = { "call MIVATIXManager.OpenMIVATIX \"couleur\"", "wait 2",
+                "pick m_ObjNull/Bibliotheque_SEJO_01/Objet/Objet/Modele/Facades_0", "wait 1", "click " + Panel + "m_LabelTitlePrefab(Clone)[1]" };
+            session.Run(facades);
+            session.Run("click " + Panel + "m_LabelListPrefab(Clone)[1]/List/Content/m_LabelIterationPrefab(Clone)[1]",
+                "click " + Panel + "m_LabelListPrefab(Clone)[1]/Buttons/Validate");
+            string saved = session.DataFile("db/couleur.json");
+            session.Until(() => File.Exists(saved) && File.ReadAllText(saved).Contains("\"material_id\":12"));
+            MovePartition(session);
+            session.Until(() => File.ReadAllText(saved).Contains("\"modification_type\":" + (int)TypeModification.Move));
+
+            session.Run(facades);
+            session.Run("click " + Panel + "m_LabelListPrefab(Clone)[1]/Buttons/Reset");
+            session.Until(() => !File.ReadAllText(saved).Contains("\"material_id\":12"));
+            JsonNode move = JsonNode.Parse(File.ReadAllText(saved)).AsArray().Single();
+            Assert.Equal((int)TypeModification.Move, (int)move["modification_type"]);
+        }
+    }
+
     // Une arrivee d'eau ajoutee sur un mur de la zone de plomberie : son modele vient du dossier des modeles, elle est posee
     // au pied de ce mur, tournee vers la salle de bain, et enregistree avec sa piece.
     [Fact]
