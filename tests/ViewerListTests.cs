@@ -160,4 +160,22 @@ public class ViewerListTests
             Assert.Same(types[0].m_Uncheck, types[0].m_Checkbox.sprite);
         }
     }
+
+    // Cloison : chaque type propose est affiche avec son prix ; la mi-verriere choisie s'enregistre comme aspect de la cloison.
+    [Fact]
+    public void PartitionTypesArePricedAndTheChosenOneIsSaved()
+    {
+        using (Session session = new Session())
+        {
+            session.Login();
+            session.Run("call MIVATIXManager.OpenMIVATIX \"cloison\"", "wait 1.5", "pick Appartement/Appartement/Appartement/Etage_0/Mur_Mint_01",
+                "call CloisonManager.OnSelectModifierCloison");
+            Assert.All(CanvasManager.instance.m_PossibleChangeCheckCloison.Take((int)CloisonType.Delete), option => Assert.Equal("+ 120 €/ml", option.m_Price.text));
+
+            session.Run("call CloisonManager.ChangeTypeOfSelectedCloison " + (int)CloisonType.MiVerriere, "call CloisonManager.OnValidateModifierCloison");
+            MIVATIXCloison cloison = (MIVATIXCloison)MIVATIXManager.instance.GetMIVATIXParentByTag("cloison");
+            session.Until(() => cloison.m_ModificationList.Count == 1 && cloison.m_ModificationList[0].id != 0);
+            Assert.Equal((int)CloisonType.MiVerriere, cloison.m_ModificationList[0].aspect);
+        }
+    }
 }
