@@ -5,7 +5,7 @@ using Xunit;
 
 public class CategoryJobTests
 {
-    // J19/J62 : une ligne du calendrier porte le nom de sa categorie et ouvre le mois de sa date limite (31.12.2027),
+    // Une ligne du calendrier porte le nom de sa categorie et ouvre le mois de sa date limite (31.12.2027),
     // nom du mois et annee chacun dans son texte, la grille gardant ses 7 en-tetes de jours.
     [Fact]
     public void CalendarRowOpensTheMonthOfItsDeadline()
@@ -24,7 +24,7 @@ public class CategoryJobTests
         }
     }
 
-    // J41 : changer le modele d'une prise ajoutee met a jour sa ligne de changement de modele, s'applique sur demande aux prises
+    // Changer le modele d'une prise ajoutee met a jour sa ligne de changement de modele, s'applique sur demande aux prises
     // identiques, et Reset la supprime.
     [Fact]
     public void AddedSocketModelChangeKeepsOneRowThatResetRemoves()
@@ -53,7 +53,7 @@ public class CategoryJobTests
         }
     }
 
-    // J40 : un interrupteur ajoute dans la chambre, hors de la sphere de l'etiquette de la fenetre, deplace au curseur, se valide
+    // Un interrupteur ajoute dans la chambre, hors de la sphere de l'etiquette de la fenetre, deplace au curseur, se valide
     // et sa ligne d'ajout prend la position, sans message d'erreur de remise en place ; la prise du sejour deplacee reste ou il
     // l'a mise, et sa ligne de deplacement garde sa base et cette position.
     [Fact]
@@ -82,7 +82,7 @@ public class CategoryJobTests
             Assert.Equal(-1, (double)row["currentPositionX"], 2);
             Assert.Equal(-1f, socket.transform.position.x, 2);
 
-            // J55 : la ligne de deplacement supprimee depuis Mon projet, la prise revient a sa base et y reste.
+            // La ligne de deplacement supprimee depuis Mon projet, la prise revient a sa base et y reste.
             session.Run("call CanvasManager.PopulateModificationList Elec",
                 "click \"Canvas/m_ModificationScroll/m_Content/m_PieceTitlePrefab(Clone)[1]/m_ModificationElementPrefab(Clone)/m_DeleteButton\"", "wait 1");
             session.Until(() => Row(session, TypeModification.Move) == null);
@@ -90,7 +90,7 @@ public class CategoryJobTests
         }
     }
 
-    // J44 : les liens d'un interrupteur ajoute tiennent dans une seule ligne, qui part avec le dernier lien.
+    // Les liens d'un interrupteur ajoute tiennent dans une seule ligne, qui part avec le dernier lien.
     [Fact]
     public void AddedSwitchLinksKeepOneRow()
     {

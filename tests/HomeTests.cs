@@ -23,7 +23,7 @@ public class HomeTests
         return PlayerHost.Find(path).activeInHierarchy;
     }
 
-    // J01 : une version plus recente en ligne ouvre sa fenetre ; l'archive est ecrite ou la boite de dialogue l'a dit, puis
+    // Une version plus recente en ligne ouvre sa fenetre ; l'archive est ecrite ou la boite de dialogue l'a dit, puis
     // l'application se ferme.
     [Fact]
     public void NewerVersionDownloadsTheZipWhereTheDialogAnswers()
@@ -40,7 +40,7 @@ public class HomeTests
         File.Delete(saved);
     }
 
-    // J03 : le jeton de l'appareil encore valable connecte son client sans login et n'est plus bon ensuite.
+    // Le jeton de l'appareil encore valable connecte son client sans login et n'est plus bon ensuite.
     [Fact]
     public void DeviceTokenLogsInOnce()
     {
@@ -53,7 +53,7 @@ public class HomeTests
         }
     }
 
-    // J04 : seule la connexion s'ouvre ; un mauvais mot de passe le dit, et l'oeil montre le mot de passe tape.
+    // Seule la connexion s'ouvre ; un mauvais mot de passe le dit, et l'oeil montre le mot de passe tape.
     [Fact]
     public void WrongPasswordIsToldAndTheEyeShowsIt()
     {
@@ -71,7 +71,7 @@ public class HomeTests
         }
     }
 
-    // J05 : a la premiere connexion, le nouveau mot de passe confirme (champ rouge puis vert) est enregistre.
+    // A la premiere connexion, le nouveau mot de passe confirme (champ rouge puis vert) est enregistre.
     [Fact]
     public void FirstLoginSetsTheNewPassword()
     {
@@ -94,7 +94,7 @@ public class HomeTests
         }
     }
 
-    // J07 : un appartement attribue librement, sans dossier, fait la liste du client.
+    // Un appartement attribue librement, sans dossier, fait la liste du client.
     [Fact]
     public void FreeAssignmentGivesTheApartment()
     {
@@ -111,7 +111,7 @@ public class HomeTests
         }
     }
 
-    // J08 : les CGV de DIVE puis du promoteur, signalees comme mises a jour, acceptees l'une apres l'autre ouvrent la vue.
+    // Les CGV de DIVE puis du promoteur, signalees comme mises a jour, acceptees l'une apres l'autre ouvrent la vue.
     [Fact]
     public void AcceptingBothTermsOpensTheViewer()
     {
@@ -135,7 +135,7 @@ public class HomeTests
         }
     }
 
-    // J10 : le portail CRM d'un programme suivi par le CRM 1 s'ouvre avec le promoteur, puis l'application se ferme.
+    // Le portail CRM d'un programme suivi par le CRM 1 s'ouvre avec le promoteur, puis l'application se ferme.
     [Fact]
     public void CrmProgramOpensItsPortal()
     {
@@ -151,7 +151,7 @@ public class HomeTests
         }
     }
 
-    // J11 : "Rafraichir" vide le cache puis recharge l'appartement.
+    // "Rafraichir" vide le cache puis recharge l'appartement.
     [Fact]
     public void RefreshEmptiesTheCacheAndReloads()
     {
@@ -168,7 +168,7 @@ public class HomeTests
         }
     }
 
-    // J13 : "Deconnexion" ramene l'accueil sans les gestionnaires de la session precedente.
+    // "Deconnexion" ramene l'accueil sans les gestionnaires de la session precedente.
     [Fact]
     public void LogOutReturnsHome()
     {
@@ -183,7 +183,7 @@ public class HomeTests
         }
     }
 
-    // J22 : au centre de l'ecran, que l'interface laisse a la vue, un glisser du bouton gauche tourne la camera autour de sa
+    // Au centre de l'ecran, que l'interface laisse a la vue, un glisser du bouton gauche tourne la camera autour de sa
     // cible et la molette l'en eloigne.
     [Fact]
     public void DragAndWheelAtTheScreenCentreOrbitAndZoom()

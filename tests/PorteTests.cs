@@ -30,7 +30,7 @@ public class PorteTests
         }
     }
 
-    // J36 : la poignee de la porte, posee sur son accroche, prend le modele choisi dans la liste ; validee, elle est
+    // La poignee de la porte, posee sur son accroche, prend le modele choisi dans la liste ; validee, elle est
     // enregistree et la fenetre de propagation chiffre les deux poignees de l'exemple (2 x 35 €), que la propagation
     // enregistre toutes deux.
     [Fact]

@@ -13,7 +13,7 @@ public class ViewerSceneTests
         return DivePlayer.PlayerHost.Find(path);
     }
 
-    // J15 : la page du lot montre les deux images de l'appartement dans son carrousel ; sa fleche droite amene la seconde a
+    // La page du lot montre les deux images de l'appartement dans son carrousel ; sa fleche droite amene la seconde a
     // sa place et fait paraitre la fleche gauche. Un autre appartement montre les siennes une fois chacune.
     [Fact]
     public void ApartmentCarouselShowsItsImages()
@@ -65,7 +65,7 @@ public class ViewerSceneTests
         }
     }
 
-    // J16 : chaque bouton du pied de page ouvre sa page seule, prend la couleur active et envoie la page vue.
+    // Chaque bouton du pied de page ouvre sa page seule, prend la couleur active et envoie la page vue.
     [Fact]
     public void FooterButtonsOpenTheirPages()
     {
@@ -87,7 +87,7 @@ public class ViewerSceneTests
         }
     }
 
-    // J60 : le compteur d'images, cache au depart, s'affiche par Ctrl+K.
+    // Le compteur d'images, cache au depart, s'affiche par Ctrl+K.
     [Fact]
     public void CtrlKShowsTheFrameCounter()
     {
@@ -171,8 +171,8 @@ public class ViewerSceneTests
         }
     }
 
-    // J42 : la prise du sejour va sur un mur de la chambre, l'arrivee d'eau sur un mur de la salle de bain : une ligne de
-    // deplacement chacune, dont la base est la ou l'objet etait. J55 : supprimees depuis Mon projet, chacun y revient, tourne
+    // La prise du sejour va sur un mur de la chambre, l'arrivee d'eau sur un mur de la salle de bain : une ligne de
+    // deplacement chacune, dont la base est la ou l'objet etait. Supprimees depuis Mon projet, chacun y revient, tourne
     // comme avant, et y reste.
     [Fact]
     public void ObjectsMovedToAnotherWallKeepOneRowThatMonProjetUndoes()
