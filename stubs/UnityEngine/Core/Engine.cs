@@ -1,7 +1,6 @@
 // Stand-in for the host side of the Unity Player: what the player program (player/) and the tests drive. The scenes
 // are registered by the host and built in code; each Step runs one frame.
 using System;
-using System.Net;
 
 namespace UnityEngine
 {
@@ -11,30 +10,9 @@ namespace UnityEngine
         internal static event Action BeforeUpdate;
         internal static event Action EndOfFrame;
 
-        private static string s_Server;
-
-        // Le serveur qui répond à toute requête vers un hôte distant (chemin et requête gardés), celles des scripts par
-        // System.Net (WebClient) comprises ; ce poste n'a pas d'autre réseau.
-        public static string server
-        {
-            get { return s_Server; }
-            set
-            {
-                s_Server = value;
-                WebRequest.RegisterPrefix("http://", RemoteCreator.instance);
-                WebRequest.RegisterPrefix("https://", RemoteCreator.instance);
-            }
-        }
-
-        private sealed class RemoteCreator : IWebRequestCreate
-        {
-            internal static readonly RemoteCreator instance = new RemoteCreator();
-
-            public WebRequest Create(Uri uri)
-            {
-                return WebRequest.CreateHttp(Redirect(uri.ToString()));
-            }
-        }
+        // Le serveur qui répond à toute requête des scripts vers un hôte distant (chemin et requête gardés) ; ce poste n'a
+        // pas d'autre réseau.
+        public static string server;
 
         internal static Uri Redirect(string url)
         {
