@@ -284,7 +284,7 @@ public class MIVATIXManager : MonoBehaviour
         UniqueRefreshMIVATIX(TypeMIVATIX.Pte, m_ListMIVATIX.porte, CanvasManager.instance.m_PorteButton, first);
         UniqueRefreshMIVATIX(TypeMIVATIX.Plom, m_ListMIVATIX.plomberie, CanvasManager.instance.m_PlomberieButton, first);
         UniqueRefreshMIVATIX(TypeMIVATIX.Cloi, m_ListMIVATIX.cloison, CanvasManager.instance.m_CloisonButton, first, true);
-        UniqueRefreshMIVATIX(TypeMIVATIX.Plaf, m_ListMIVATIX.plafond, CanvasManager.instance.m_CuisineButton, first, true);
+        UniqueRefreshMIVATIX(TypeMIVATIX.Plaf, m_ListMIVATIX.plafond, CanvasManager.instance.m_FauxPlafondButton, first, true);
         UniqueRefreshMIVATIX(TypeMIVATIX.Color, m_ListMIVATIX.couleur, CanvasManager.instance.m_CouleurButton, first);
         UniqueRefreshMIVATIX(TypeMIVATIX.Menui, m_ListMIVATIX.menuiserie, CanvasManager.instance.m_MenuiserieButton, first);
 

@@ -6,13 +6,18 @@ using Xunit;
 public class CategoryJobTests
 {
     // Une ligne du calendrier porte le nom de sa categorie et ouvre le mois de sa date limite (31.12.2027),
-    // nom du mois et annee chacun dans son texte, la grille gardant ses 7 en-tetes de jours.
+    // nom du mois et annee chacun dans son texte, la grille gardant ses 7 en-tetes de jours. Le cadenas d'une categorie
+    // envoyee (ici le faux plafond) se montre sur son bouton, et sur lui seul.
     [Fact]
     public void CalendarRowOpensTheMonthOfItsDeadline()
     {
-        using (Session session = new Session())
+        using (Session session = new Session(s => File.WriteAllText(s.DataFile("db/mivatix.json"),
+            File.ReadAllText(s.DataFile("db/mivatix.json")).Replace("\"plafond\":{\"id\":1,\"price\":0,\"dateStart\":\"2026-01-01\",\"dateLimit\":\"2027-12-31\",\"state\":0",
+                "\"plafond\":{\"id\":1,\"price\":0,\"dateStart\":\"2026-01-01\",\"dateLimit\":\"2027-12-31\",\"state\":1"))))
         {
             session.Login();
+            Assert.Contains("m_Locked", session.Run("show Canvas/m_FauxPlafondButton"));
+            Assert.DoesNotContain("m_Locked", session.Run("show Canvas/m_CuisineButton"));
             session.Run("call CanvasManager.SelectFooterButton 1", "wait 0.5", "click Canvas/m_ContentCalendar/m_CalendarRight/m_CPrefab(Clone)", "wait 0.2");
             string shown = session.Run("show Canvas/m_ContentCalendar");
             Assert.Contains("Title \"Revetement de sol\"", shown);
