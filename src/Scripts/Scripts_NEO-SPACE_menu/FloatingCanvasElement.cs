@@ -18,7 +18,6 @@ public class FloatingCanvasElement : MonoBehaviour
 	// Update is called once per frame
 	void Update ()
     {
-        isVisible = IsPointVisible(Camera.main, wantedPos);
         UpdatePointToCanvas(Camera.main, GetComponent<RectTransform>(), wantedPos);
     }
 
