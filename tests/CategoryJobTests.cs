@@ -11,9 +11,12 @@ public class CategoryJobTests
     [Fact]
     public void CalendarRowOpensTheMonthOfItsDeadline()
     {
-        using (Session session = new Session(s => File.WriteAllText(s.DataFile("db/mivatix.json"),
-            File.ReadAllText(s.DataFile("db/mivatix.json")).Replace("\"plafond\":{\"id\":1,\"price\":0,\"dateStart\":\"2026-01-01\",\"dateLimit\":\"2027-12-31\",\"state\":0",
-                "\"plafond\":{\"id\":1,\"price\":0,\"dateStart\":\"2026-01-01\",\"dateLimit\":\"2027-12-31\",\"state\":1"))))
+        using (Session session = new Session(s =>
+        {
+            JsonArray dossiers = JsonNode.Parse(File.ReadAllText(s.DataFile("db/mivatix.json"))).AsArray();
+            dossiers.First(d => (int)d["id"] == 1)["plafond"]["state"] = 1;
+            File.WriteAllText(s.DataFile("db/mivatix.json"), dossiers.ToJsonString());
+        }))
         {
             session.Login();
             Assert.Contains("m_Locked", session.Run("show Canvas/m_FauxPlafondButton"));
